@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using Firebase.Analytics;
-using TORVONO;
 using UnityEngine;
 
 using Debug = UnityEngine.Debug;

@@ -1,6 +1,5 @@
 using DBData;
 using Spine.Unity;
-using GameEnums;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -39,4 +39,9 @@ public enum AudioNames
     Play_ShieldHUD,
     Play_TransitionRouletteToBuild,
     Play_TransitionBuildToRoulette,
+    Music_Idle,
+    Music_Battle,
+    Music_Steal,
+    Battle,
+    Steal,
 }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using Arcana.Analytics;
 
 /// <summary>
 /// Guessing mini-game screen: three islands, one holding the richest rival; handles the guess, its

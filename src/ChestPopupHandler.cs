@@ -598,7 +598,7 @@ public partial class ChestPopupHandler : MVCElement
             app.hudManager.interactionManager.AddBackButtonPriority(this.BackButton);
         else if (currentScreen != screen.MYSTERY)
             app.hudManager.interactionManager.BlockBackButton = true;
-        if (app.hudManager.screenNavigationHandler.currentGameplayScreenSection == SectionID.Island)
+        if (app.hudManager.screenNavigationHandler.currentGameplayScreenSection == GameplayScreenSection.Upper)
             app.hudManager.screenNavigationHandler.SetActivateUpperScreen(false);
     }
     private void Close()
@@ -612,7 +612,7 @@ public partial class ChestPopupHandler : MVCElement
         else if (currentScreen != screen.MYSTERY)
             app.hudManager.interactionManager.BlockBackButton = false;
 
-        if (app.hudManager.screenNavigationHandler.currentGameplayScreenSection == SectionID.Island) {
+        if (app.hudManager.screenNavigationHandler.currentGameplayScreenSection == GameplayScreenSection.Upper) {
             app.hudManager.screenNavigationHandler.workersHUDHandler.gameObject.Activate();
             app.hudManager.screenNavigationHandler.SetActivateUpperScreen(true);
         }
@@ -783,11 +783,11 @@ public partial class ChestPopupHandler : MVCElement
         },(code)=>{
             string Event = string.Empty, status = string.Empty;
             switch(code){
-                case (int)ResponseCode.AvailableNotFinished:
+                case ErrorCode.FYBER_AD_NOT_FINISHED:
                     status = "NotCompleted";
                     Event = "Ads_VideoWatchedNotFinished";
                     break;
-                case (int)ResponseCode.NotAvailable:
+                case ErrorCode.FYBER_AD_NOT_AVAILABLE:
                     Event = "Ads_VideoNotAvailable";
                     status = "NotAvailable";
                     break;
@@ -812,7 +812,7 @@ public partial class ChestPopupHandler : MVCElement
                             new Parameter("ResourceOffered", "ExtraCard"),
                             new Parameter("Placement", "PostChest_" + GetCurrentChest().chestType)
             );
-            if(code == (int)ResponseCode.AvailableNotFinished){
+            if(code == ErrorCode.FYBER_AD_NOT_FINISHED){
                 ExtraCardCallBack();
             }
             else{

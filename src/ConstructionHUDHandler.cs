@@ -237,6 +237,17 @@ public class ConstructionHUDHandler : NavigableHUD
         SetRibbonTextToBuildingComplete(false);
     }
 
+    public void EndIslandCompleteAnimation()
+    {
+        advanceButton.Deactivate();
+        ribbonAndBuilderSpine.Initialize(false);
+        ribbonAndBuilderSpine.AnimationState.SetAnimation(0, "island_complete_desapear", false);
+        ribbonAndBuilderSpine.AnimationState.Update(0);
+        // The copy made behind the island by SetupBackRibbon leaves with the ribbon.
+        Destroy(backCompleteRibbon);
+        SetRibbonTextToIslandComplete(false);
+    }
+
     public void MoveIslandOnComplete()
     {
         Vector3 fromPosition = new Vector3(objectRect.localPosition.x, objectRect.localPosition.y, objectRect.localPosition.z);

@@ -20,7 +20,7 @@ public class DeckView : MVCElement
     public FXManager deckFX;
 
     public Vector3 deckOriginalPosition;
-    public List<Animation> deckAnimations;
+    public List<UnityEngine.Animation> deckAnimations;
 
     public GameObject petSpot;
 
@@ -253,7 +253,7 @@ public class DeckView : MVCElement
         // These notifications only fire after the timer reaches 1, so the hit and the end of the
         // attack follow the ball's arrival.
         app.InGamePlayNotify("cannon.ball.hit.builing");
-        app.InGamePlayNotify("end.attack.process", finalPosition);
+        app.InGamePlayNotify("end.attack.process", null, finalPosition);
     }
 
     IEnumerator Co_SetCannonRotationForHittingShield(float newRotation)

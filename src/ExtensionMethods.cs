@@ -113,7 +113,7 @@ public static class ExtensionMethods
 	/// <param name="mono">Class that is going to execute the coroutine</param>
 	/// <param name="method">Method.</param>
 	/// <param name="delay">Delay time in seconds.</param>
-	public static Coroutine ExecuteDelayed(this MonoBehaviour mono, Action method, float delay)
+	public static Coroutine ExecuteDelayed(this MonoBehaviour mono, Action method, float delay = 0f)
 	{
 		// When inactive, nothing runs and null is returned, unlike the generic overloads below.
 		if(mono.gameObject.activeInHierarchy)

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using SparkLinq;
 using System.Linq;
 using Firebase.Analytics;
 using DG.Tweening;
-using Utils;
 using DBData;
 
 /// <summary>

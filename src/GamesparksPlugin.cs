@@ -358,7 +358,7 @@ public class GamesparksPlugin : MonoBehaviour
 		
 		SendGenericRequest<LogEventRequest, LogEventResponse>(request, logSuccess, logError);
 	}
-	public void GetLeaderboard(string lbName, Action<LeaderboardDataResponse> logSuccess, Action<string> logError)
+	public void GetLeaderboard(string lbName, Action<LeaderboardDataResponse> logSuccess, Action<string> logError = null)
 	{
 		LeaderboardDataRequest request = new LeaderboardDataRequest()
 			.SetLeaderboardShortCode(lbName)

@@ -27,7 +27,7 @@ public class IAIPopup: IPopup
                     {
                         // Gold purchases show the item effect; other store types only trigger the
                         // plain effect.
-                        if (shopItem.Type == StoreType.Gold)
+                        if (shopItem.ValueResource == DBData.UserResources.Cash)
                         {
                             MVCApplication.instance.hudManager.popUpsHandler.storePopup.m_confirmationPopup.SetupToShowFX (shopItem, null);
                         }

@@ -19,7 +19,7 @@ public class IAPPopup: IPopup
             // perform fx and money update
             if (success)
             {
-                if (shopItem.Type == StoreType.Gold)
+                if (shopItem.ValueResource == DBData.UserResources.Cash)
                 {
                     MVCApplication.instance.hudManager.popUpsHandler.storePopup.m_confirmationPopup.SetupToShowFX (shopItem, null);
                 }

@@ -5,9 +5,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
-using SparkLinq;
 using TMPro;
-using Utils;
 using Firebase.Analytics;
 using DBData;
 

@@ -127,7 +127,7 @@ public partial class IslandsController : InGamePlayNotifiable
 
             case "island.is.complete":
                 CompletedIsland((Island)data[0]);
-                IslandCompleteSequence((double)data[1]);
+                IslandCompleteSequence();
                 // The pet panel is locked so the pet stays the same during the completion
                 // sequence.
                 app.hudManager.popUpsHandler.petQuestsPopup.LockPanel(); //avoid changing the pet on island complete
@@ -265,7 +265,7 @@ public partial class IslandsController : InGamePlayNotifiable
                 // for the next island.
                 if (app.model.IslandsModel.IslandCompleteGuessTries >= 3)
                 {
-                    app.Notify("mystery.over", false);
+                    app.Notify("mystery.over", null, false);
                     app.Notify("disable.mystery");
                     app.model.IslandsModel.IslandCompleteGuessTries = 0;
                 }
@@ -414,7 +414,7 @@ public partial class IslandsController : InGamePlayNotifiable
 
     private void CallCheckFunds(double amountSpent)
     {
-        app.InGamePlayNotify("remove.funds", amountSpent);
+        app.InGamePlayNotify("remove.funds", null, amountSpent);
     }
 
     public void BlockBackButton()
@@ -453,11 +453,11 @@ public partial class IslandsController : InGamePlayNotifiable
     {
         if (app.model.IslandsModel.HasFoundSecret())
         {
-            app.Notify("mystery.over", true);
+            app.Notify("mystery.over", null, true);
         }
         else
         {
-            app.Notify("mystery.over", false);
+            app.Notify("mystery.over", null, false);
         }
     }
 
@@ -687,7 +687,7 @@ public partial class IslandsController : InGamePlayNotifiable
         }
         else
         {
-            app.InGamePlayNotify("remove.funds", amountSpent);
+            app.InGamePlayNotify("remove.funds", null, amountSpent);
         }
     }
 
@@ -700,7 +700,7 @@ public partial class IslandsController : InGamePlayNotifiable
             // removed.
             if (island.IslandNumber >= app.serverJsonManager.GetIntField("TotalIslands") - 1)
             {
-                app.InGamePlayNotify("remove.funds", amountSpent);
+                app.InGamePlayNotify("remove.funds", null, amountSpent);
                 return;
             }
             app.hudManager.interactionManager.DisableAllTouches();
@@ -950,7 +950,7 @@ public partial class IslandsController : InGamePlayNotifiable
 
     public void CheckIfHaveEnoughFunds()
     {
-        InventoryManager.instance.GetResource(UserResources.Cash, (Action<double>)this.addAction<double>(cash =>
+        InventoryManager.instance.GetResource(UserResources.Cash, this.addAction<double>(cash =>
         {
             List<BuildingBase> _buildingBaseList = app.model.IslandsModel.PlayerIsland.BuildingBases;
             app.model.InGameplayModel.canNotify[1] = false;
@@ -1014,7 +1014,7 @@ public partial class IslandsController : InGamePlayNotifiable
         // Repair is half price, rounded down. Example: 1001 gives 500.
         double price = Math.Floor(buildingBase.CurrentActiveBuilding.Price * 0.5);
 
-        InventoryManager.instance.CanBuy(UserResources.Cash, price, (Action<bool>)this.addAction<bool>((canBuy) =>
+        InventoryManager.instance.CanBuy(UserResources.Cash, price, this.addAction<bool>((canBuy) =>
         {
             if (canBuy)
             {
@@ -1036,7 +1036,7 @@ public partial class IslandsController : InGamePlayNotifiable
                             app.hudManager.interactionManager.DisableGestures();
                         }
                     };
-                    app.hudManager.popUpsHandler.contextualOfferPopup.Open(missingPrice, UserResources.Cash, (Action<int>)this.addAction<int>((gemsPrice) =>
+                    app.hudManager.popUpsHandler.contextualOfferPopup.Open(missingPrice, UserResources.Cash, this.addAction<int>((gemsPrice) =>
                     {
                         // On a gem purchase, all of the player's current cash is what gets charged
                         // as coins, while fullPrice keeps the real cost for chests and
@@ -1172,7 +1172,7 @@ public partial class IslandsController : InGamePlayNotifiable
             _buildingPrice = buildingBase.Buildings[buildingBase.CurrentActiveBuildingNumber + 1].Price;
         }
 
-        InventoryManager.instance.CanBuy(UserResources.Cash, _buildingPrice, (Action<bool>)this.addAction<bool>((canBuy) =>
+        InventoryManager.instance.CanBuy(UserResources.Cash, _buildingPrice, this.addAction<bool>((canBuy) =>
         {
             // Upgrades stop at level 4; at or above it, or when cash is short, the flow goes to
             // the gem offer instead.
@@ -1192,7 +1192,7 @@ public partial class IslandsController : InGamePlayNotifiable
                     {
                         app.hudManager.interactionManager.DisableGestures();
                     };
-                    app.hudManager.popUpsHandler.contextualOfferPopup.Open(price, UserResources.Cash, (Action<int>)this.addAction<int>((gemsPrice) =>
+                    app.hudManager.popUpsHandler.contextualOfferPopup.Open(price, UserResources.Cash, this.addAction<int>((gemsPrice) =>
                     {
                         ExecuteUpgradeBuilding(cash, _buildingPrice, gemsPrice, buildingBase, buildPopUpItem);
                     }));

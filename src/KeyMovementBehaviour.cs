@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using TORVONO;
 using UnityEngine;
 
 public class KeyMovementBehaviour : MVCElement
@@ -22,7 +21,7 @@ public class KeyMovementBehaviour : MVCElement
 	/// </summary>
 	public Coroutine StartCoroutine()
 	{
-		GameObject ceilingObj = (GameObject) app.hudManager.treasureHUDHandler.KeyClaimButton.parent.gameObject;
+		GameObject ceilingObj = (GameObject) app.hudManager.treasureHUDHandler.keyClaimButton.parent.gameObject;
 
 		transform.SetParent(ceilingObj.transform);
 

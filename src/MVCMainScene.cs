@@ -45,8 +45,8 @@ public class MVCMainScene : MVCScene {
 					// ChestsWallet.
 					application.model.TreasuresModel.LoadModel (user.Treasures);
 					application.model.IslandsIdleModel.PiggyBankAmount = user.WorkersBank.Amount;
-					application.model.IslandsIdleModel.LastInteraction = user.WorkersBank.LastInteraction.DateTimeFromMilliseconds();
-					application.model.IslandsIdleModel.CurrentDate = user.WorkersBank.CurrentDate.DateTimeFromMilliseconds();
+					application.model.IslandsIdleModel.LastInteraction = DBUtils.DateTimeFromMilliseconds(user.WorkersBank.LastInteraction);
+					application.model.IslandsIdleModel.CurrentDate = DBUtils.DateTimeFromMilliseconds(user.WorkersBank.CurrentDate);
 
 					foreach (CompletedIsland item in user.CompletedIsland) {
 						// Insert places workers at index item.Id, so completed islands must arrive

@@ -113,6 +113,12 @@ public class PetCard : Card
         SoundManager.instance.PlaySoundEffect (string.Format ("Treasure_Earn{0}Pet", suffix));
     }
 
+    public override string GetDescription ()
+    {
+        // string.Empty: CardView shows this card as an icon and +value, never its description; no key fits.
+        return string.Empty;
+    }
+
     #endregion
 
 }

@@ -263,7 +263,7 @@ public class PetController : InGamePlayNotifiable
                 app.hudManager.screenNavigationHandler.mainOptionsHUDHandler.TryToShowGenericNotificationIcon();
 
                 if (!app.NeedStartup() && !isPreloading) {
-                    app.hudManager.CheckStartupTutorials(preLoad: false);
+                    app.hudManager.CheckStartupTutorials(isStartup: false);
                 }
             }
             else

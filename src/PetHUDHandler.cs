@@ -515,7 +515,7 @@ public class PetHUDHandler : MVCElement
             {
                 if (unlockablePets.Contains(PetType.Pig))
                 {
-                    if (app.hudManager.screenNavigationHandler.currentBottomGameScreen == BottomGameScreens.World ||
+                    if (app.hudManager.screenNavigationHandler.currentBottomGameScreen == BottomGameScreens.Roulette ||
                     app.hudManager.screenNavigationHandler.currentBottomGameScreen == BottomGameScreens.Construction)
                     {
                         needsCB(true);
@@ -553,13 +553,13 @@ public class PetHUDHandler : MVCElement
             {
                 if (unlockablePets.Contains(PetType.Pig))
                 {
-                    if (app.hudManager.screenNavigationHandler.currentGameplayScreenSection == GameplayScreenSections.Lateral_World)
+                    if (app.hudManager.screenNavigationHandler.currentGameplayScreenSection == GameplayScreenSection.Upper)
                     {
                         // Moves off the lateral world section first, so the check below can match
                         // World or Construction.
                         app.hudManager.screenNavigationHandler.GoToLowerScreensByButton();
                     }
-                    if (app.hudManager.screenNavigationHandler.currentBottomGameScreen == BottomGameScreens.World ||
+                    if (app.hudManager.screenNavigationHandler.currentBottomGameScreen == BottomGameScreens.Roulette ||
                     app.hudManager.screenNavigationHandler.currentBottomGameScreen == BottomGameScreens.Construction)
                     {
                         var petTutorialPrefab = Asset.Load<PetLevelTutorialManager>("Tutorial/pnlPetLevelTutorial");

@@ -74,7 +74,7 @@ public class PetView : MVCElement {
 
     public void PetReactionButton()
     {
-        if (app.hudManager.screenNavigationHandler.currentBottomGameScreen == ScreenNavigationSettings.BottomPortraitScreen.HomeScreen)
+        if (app.hudManager.screenNavigationHandler.currentBottomGameScreen == BottomGameScreens.Roulette)
         {
             // The Laugh is not restarted while it is still playing, so repeated taps count toward
             // the quest only once per laugh.

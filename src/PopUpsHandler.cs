@@ -38,4 +38,11 @@ public class PopUpsHandler : UnityEngine.MonoBehaviour {
 	public void CloseLoadingOnRequest() {
 		loadingSpine.transform.parent.gameObject.Deactivate ();
 	}
+
+	/// <summary>
+	/// Fades the screen while the raid islands swap in; the trigger name is the fader animator's, chosen here.
+	/// </summary>
+	public void FadeScreen() {
+		screenFader.SetTrigger ("fade");
+	}
 }

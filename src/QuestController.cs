@@ -252,7 +252,7 @@ public class QuestController : MVCElement
         }
     }
 
-    public void EventProgress(QuestType type, QuestSources source, string subType, int quantity)
+    public void EventProgress(QuestType type, QuestSources source, string subType, int quantity = 1)
     {
         IQuest currentQuest;
         for (int i = 0; i < app.model.QuestsModel.QuestList.Count; i++)

@@ -1,4 +1,3 @@
-using DBCommands;
 using DBData;
 using System;
 using System.Collections.Generic;
@@ -130,11 +129,12 @@ public class QuestHUDManager : MVCElement
     private void FillQuests(Action fillCB = null)
     {
         // INSTANTITATE NEW QUEST SLOTS
-        int petCount = Enum.GetValues(typeof(PetType)).Length;
+        int petCount = Enum.GetValues(typeof(PetType)).Length - 1; // PetType.None gets no slot
         int loadCount = 0;
 
         foreach (PetType petType in Enum.GetValues(typeof(PetType)))
         {
+            if (petType == PetType.None) continue;
             if (!m_questItems.ContainsKey(petType))
             {
                 GameObject questItem = Instantiate(m_questItemPrefab, m_questItemContent, false);

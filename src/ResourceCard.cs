@@ -87,16 +87,16 @@ public class ResourceCard : Card
         {
             switch (rarity)
             {
-                case Card.CardRarity.Common:
+                case CardRarity.Common:
                     sfx = "SmallCash";
                     break;
-                case Card.CardRarity.Rare:
+                case CardRarity.Rare:
                     sfx = "MidCash";
                     break;
-                case Card.CardRarity.Epic:
+                case CardRarity.Epic:
                     sfx = "BigCash";
                     break;
-                case Card.CardRarity.Legendary:
+                case CardRarity.Legendary:
                     sfx = "BigCash";
                     break;
             }
@@ -105,5 +105,11 @@ public class ResourceCard : Card
         // For a rarity the switch does not cover, sfx stays empty and the bare "Treasure_Earn"
         // name is played.
         SoundManager.instance.PlaySoundEffect(string.Format("Treasure_Earn{0}", sfx));
+    }
+
+    public override string GetDescription()
+    {
+        // string.Empty: CardView shows this card as an icon and +value, never its description; no key fits.
+        return string.Empty;
     }
 }

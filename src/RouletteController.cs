@@ -952,7 +952,7 @@ public class RouletteController : InGamePlayNotifiable
 				AnalyticsPlugin.LogEvent(RESOURCE_SPEND_EVENT, analytics);
 				
 				SoundManager.instance.PlaySoundEffect("Play_UpgradeWheel");
-				SoundManager.instance.TransitionAudioSnapshots("Generic Overlay");
+				SoundManager.instance.TransitionAudioSnapshots("Generic Overlay", SoundManager.instance.shortSnapshotTransitionTime);
 				
 				Firebase.Analytics.FirebaseAnalytics.LogEvent("Powerup_Used_Upgrade");
 

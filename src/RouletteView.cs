@@ -220,7 +220,7 @@ public class RouletteView : MVCElement
         }
     }
 
-    void StartUpgradeAnimation(SliceComponent sliceToUpgrade)
+    public void RouletteUpgrade(SliceComponent sliceToUpgrade)
     {
         app.model.RouletteModel.rouletteReference.GoToSlice(sliceToUpgrade, InstantiateRouletteUpgradeFX);
     }
@@ -335,6 +335,16 @@ public class RouletteView : MVCElement
         }
 
         spinCounterSlider.value = newValue;
+    }
+
+    /// <summary>
+    /// Plays the result icon over the slice's value, where the upgrade effect also goes; complete
+    /// runs when the icon animation ends.
+    /// </summary>
+    public void PlaySpinIconAnimation(string animationName, SliceComponent slice, Spine.AnimationState.TrackEntryDelegate complete)
+    {
+        IconsSpine.transform.position = slice.sliceTextRect.position;
+        IconsSpine.AnimationState.SetAnimation(0, animationName, false).Complete += complete;
     }
 
     /// <summary>

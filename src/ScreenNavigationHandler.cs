@@ -391,6 +391,39 @@ public class ScreenNavigationHandler : MVCElement
         }
     }
 
+    /// <summary>
+    /// Undoes GoToAttackHUD and the attack start: the attack island leaves, and the wheel and the
+    /// player island (MoveIslandOut toggles) come back. The deck plays its own return.
+    /// </summary>
+    public void BackFromAttackHUD()
+    {
+        attackHUDHandler.MoveObject();
+        mainOptionsHUDHandler.panelRect.gameObject.Activate();
+        currentBottomGameScreen = BottomGameScreens.Roulette;
+        rouletteHUDHandler.MoveObject();
+        MoveCurrentIslandOutOfScreen();
+        CrossFadeToIdleMusic();
+
+        app.model.RouletteModel.SetRouletteVisibility();
+    }
+
+    /// <summary>
+    /// Undoes GoToCashKingHUD and the steal start, as BackFromAttackHUD does, and gives back the
+    /// gestures that GoToCashKingHUD took.
+    /// </summary>
+    public void BackFromCashKingHUD()
+    {
+        cashKingHUDHandler.MoveObject();
+        mainOptionsHUDHandler.panelRect.gameObject.Activate();
+        currentBottomGameScreen = BottomGameScreens.Roulette;
+        rouletteHUDHandler.MoveObject();
+        MoveCurrentIslandOutOfScreen();
+        CrossFadeToIdleMusic();
+
+        app.model.RouletteModel.SetRouletteVisibility();
+        app.hudManager.interactionManager.EnableGestures();
+    }
+
     void CrossFadeToIdleMusic()
     {
         SoundManager.instance.CrossFadeMusics("Music_Idle");
@@ -675,7 +708,7 @@ public class ScreenNavigationHandler : MVCElement
     /// Closes both side menus whatever their state. The menu screens are removed from the flow only
     /// for menus that were actually open, which is why this happens before the flags are cleared.
     /// </summary>
-    public void ResetLateralMenus(bool instant){
+    public void ResetLateralMenus(bool instant = false){
 
         mainOverlay.Deactivate();
         if (app.gameStatus == GameStatus.GAMEPLAY_DEFAULT)

@@ -24,7 +24,7 @@ public class ShopItemHUD : ShopItemView
         Setup(shopItem);
         switch (ShopItem.Type)
         {
-            case ShopData.ShopItemType.InApp:
+            case ShopData.ItemKind.IAP:
                 // Store price is filled in asynchronously, so the label keeps its old text until
                 // the product answers.
                 InAppPlugin.Instance.GetProduct(ShopItem.ID, 
@@ -40,7 +40,7 @@ public class ShopItemHUD : ShopItemView
                 }
 
                 break;
-            case ShopData.ShopItemType.IG:
+            case ShopData.ItemKind.IAI:
             // Unknown types fall back to an in-game currency price.
             default:
                 m_priceText.text = NumberFormatter.ToFormattedString(ShopItem.Price);
@@ -75,7 +75,7 @@ public class ShopItemHUD : ShopItemView
         {
             if (success)
             {
-                if (ShopItem.Type == ShopData.ShopItemType.InApp)
+                if (ShopItem.Type == ShopData.ItemKind.IAP)
                 {
                     app.hudManager.popUpsHandler.storePopup.gameObject.Deactivate();
                     app.hudManager.popUpsHandler.storePopup.m_confirmationPopup.SetupToShowFX(ShopItem, m_oncloseConfirmation);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DBData;
-using DBData.Character;
 using TMPro;
 using UnityEngine;
 

@@ -2,7 +2,6 @@
 
 using System;
 using System.Collections.Generic;
-using Dream;
 using GameSparks.Api.Responses;
 using Firebase.Analytics;
 using UnityEngine;

@@ -2,10 +2,6 @@ using System;
 using Spine.Unity;
 using UnityEngine.UI;
 using UnityEngine;
-using StateMachine;
-using class_extensions;
-using game_data;
-using Direction = InteractionManager.Direction;
 
 /// <summary>
 /// This manager has all the methods to control all the touches and swipes which are seen in the tutorial flow.

@@ -116,7 +116,7 @@ public class UpperHUDHandler : MVCElement {
 		
 		// Outside default gameplay on the roulette screen, no upgrade is offered and the callback
 		// runs at once.
-		if ( app.gameStatus != GameStatus.GAMEPLAY_DEFAULT || FlowManager.CurrentOpenedScreen != FlowManager.screen.Roulette.ToString() ) {
+		if ( app.gameStatus != GameStatus.GAMEPLAY_DEFAULT || FlowManager.CurrentScreen != FlowManager.screen.Roulette.ToString() ) {
 			if ( wheelUpgradeCB != null ) {
 				wheelUpgradeCB();
 				wheelUpgradeCB = null;
@@ -155,7 +155,7 @@ public class UpperHUDHandler : MVCElement {
 			sliceUpgradeButton.SetButtonText( strValue );
 
 			if (app.hudManager.screenNavigationHandler.currentGameplayScreenSection == GameplayScreenSection.Lower &&
-				app.hudManager.screenNavigationHandler.currentBottomGameScreen == BottomGameScreen.Wheel) {
+				app.hudManager.screenNavigationHandler.currentBottomGameScreen == BottomGameScreens.Roulette) {
 				// An upgrade needs a positive value and a next level in wheelUpgradeOrder, e.g.
 				// level 3 of 5 entries is allowed, level 4 is not.
 				if (value > 0 && app.model.RouletteModel.rouletteUpgradeLevel+1 < app.model.RouletteModel.wheelUpgradeOrder.Count ) {

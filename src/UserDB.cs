@@ -9,9 +9,6 @@ using UnityAsync;
 using UnityEngine;
 using Firebase.Analytics;
 
-public enum Chest { DAILY, NEWBIE, WEEKLY, MONTHLY }
-public enum RouletteType { Free, Modified, Special}
-
 public class UserDB {
 	/// <summary>
 	/// Gets the user, if it doesn't exist, sets the first most important info that will be populated in GameSparks

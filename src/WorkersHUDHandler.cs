@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using Spine.Unity;
 using System.Collections;
-using GameEnums;
 using TMPro;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;

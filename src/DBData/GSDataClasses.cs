@@ -110,6 +110,7 @@ namespace DBData
             List<Pet> petList = new List<Pet>();
             foreach (var petType in Enum.GetValues(typeof(PetType)).Cast<PetType>())
             {
+                if (petType == PetType.None) continue;
                 // A pet type missing from the data still gets an entry built from an empty string,
                 // so the result always holds one Pet per PetType value, in enum order.
                 string jsonData = string.Empty;

@@ -155,6 +155,8 @@ public enum GameStatus
 {
     NOT_STARTED = 0,
     TUTORIAL_START = 10000,
+    // Roulette, deck and upper HUD stay hidden up to here (MVCMainScene), so it comes before the step-3 raid.
+    FIRST_WORKER = 10500,
     TUTORIAL_STEP1 = 11000,
     TUTORIAL_STEP2 = 12000,
     TUTORIAL_STEP3 = 13000,
@@ -163,7 +165,16 @@ public enum GameStatus
     TUTORIAL_STEP6 = 16000,
     TUTORIAL_STEP7 = 17000,
     TUTORIAL_STEP8 = 18000,
+    // 19000-19500: past every tutorial step (whose touches and spins the tutorial drives) and below DEFAULT.
+    GAMEPLAY_APPSTART = 19000,
+    GAMEPLAY_SPLASH = 19100,
+    PLAYER_ON_ISLAND = 19200,
+    // The tutorial runs below it (MVCMainScene), so it sits last before DEFAULT.
+    PERMANENT_UPGRADES_01 = 19500,
     GAMEPLAY_DEFAULT = 20000,
+    // Swipes need DEFAULT <= status <= QUEST and the upper screens QUEST <= status, both in DEFAULT play
+    // (ScreenNavigationHandler), so only DEFAULT's own value fits.
+    GAMEPLAY_QUEST = GAMEPLAY_DEFAULT,
     GAMEPLAY_ATTACK = 21000,
     GAMEPLAY_ATTACK2 = 21001,
     GAMEPLAY_ATTACK_POWER = 21100,
@@ -174,7 +185,17 @@ public enum GameStatus
     GAMEPLAY_STEAL_ONEOFF2 = 22101,
     GAMEPLAY_STEAL_TWOOFF = 22200,
     GAMEPLAY_STEAL_TWOOFF2 = 22201,
-    ISLAND_COMPLETE = 23000
+    // Upper bound of the steal range (RouletteController.MVCStart), so above STEAL_TWOOFF2 and below ISLAND_COMPLETE.
+    GAMEPLAY_BONUS = 22500,
+    ISLAND_COMPLETE = 23000,
+    // Older names, each the same threshold as the member it is set to:
+    InGame = PLAYER_ON_ISLAND, // the same chest-by-spending gate as ShopController.CheckIfWillWinChests
+    Roulette = PLAYER_ON_ISLAND, // the same slice-chance refill gate as ShopController (SwitchToSpecialRoulette)
+    OnIsland = PLAYER_ON_ISLAND, // the same name
+    MapMode = TUTORIAL_STEP8, // the tutorial's steal uses the dummy cash king, later ones the real one
+    AttackMode = TUTORIAL_STEP8, // touches come back after the shield effect only past the tutorial, which drives them
+    AttackState = GAMEPLAY_ATTACK, // the name only: nothing calls PlayPetSound
+    TutorialComplete = PERMANENT_UPGRADES_01 // the end of the tutorial, as in MVCMainScene
 }
 internal enum WorkersIdleAnimations
 {
@@ -425,6 +446,7 @@ public enum GameplayScreenSection
 }
 public enum PetType
 {
+    None = -1,
     Pig,
     Wolf,
     Duck,

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 
-using Objectlibrary;
 using System;
 
-namespace MVC {
   public class ShopData {
     public enum ItemKind { IAP, IAI, RESOURCE, BUNDLE }
     /// <summary>
@@ -169,4 +167,3 @@ namespace MVC {
 			}
 		}
   }
-}

@@ -1,0 +1,59 @@
+using UnityEngine;
+
+/// <summary>
+/// The Loading scene's script, where the game starts: it makes the application object with its
+/// persistent managers, signs in to the server, loads the game config, the bundle versions and the languages, then
+/// loads the main scene. A failed step takes the connection's own close path.
+/// </summary>
+public class LoadingScene : MonoBehaviour
+{
+    public LoadingOverlay loadingOverlay;
+    public SFXData soundsScriptable;
+
+    void Start()
+    {
+        MVCApplication app = MVCApplication.instance;
+        if (!app)
+        {
+            GameObject go = new GameObject("Application");
+            go.SetActive(false);
+            app = go.AddComponent<MVCApplication>();
+            app.scenesManager = go.AddComponent<ScenesManager>();
+            app.scenesManager.loadingOverlay = loadingOverlay;
+            loadingOverlay.transform.SetParent(go.transform);
+            go.AddComponent<InventoryManager>();
+            SoundManager sound = go.AddComponent<SoundManager>();
+            sound.soundsScriptable = soundsScriptable;
+            sound.audioMixer = new UnityEngine.Audio.AudioMixer();
+            sound.sfxHolder = go.AddComponent<AudioSource>();
+            go.AddComponent<SaveAndLoadPreferences>();
+            go.AddComponent<Localization>();
+            go.AddComponent<SocialManager>();
+            go.AddComponent<AssetsManager>();
+            go.SetActive(true);
+            app.AwakeApplication();
+        }
+
+        GamesparksPlugin.Instance.Authenticate(success =>
+        {
+            if (!success)
+            {
+                GamesparksPlugin.Instance.CloseConnection();
+                return;
+            }
+            Debug.Log("Authenticated as " + GamesparksPlugin.Instance.UserID);
+            MetaDB.GetJson(json =>
+            {
+                app.serverJsonManager = new JSONManager(json);
+                AssetsManager.instance.LoadBundlesVersion(() =>
+                {
+                    Localization.Instance.LoadLanguages(() =>
+                    {
+                        Debug.Log("Language: " + Localization.Instance.GetCurrentLanguage.Name);
+                        app.scenesManager.LoadScene(Scenes.MainScene);
+                    });
+                });
+            });
+        });
+    }
+}
