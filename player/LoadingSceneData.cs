@@ -1,5 +1,6 @@
 // The Loading scene's contents, which the engine would load from scene data: the object with the
 // start script, and the loading overlay with its serialized fields wired as the scene wires them.
+using System.Collections.Generic;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
@@ -13,7 +14,8 @@ public static class LoadingSceneData
         go.SetActive(false);
         LoadingScene loading = go.AddComponent<LoadingScene>();
         loading.loadingOverlay = CreateOverlay();
-        loading.soundsScriptable = new SFXData();
+        loading.soundsScriptable = new SFXData { sfxList = new List<SoundEffect>(), musicList = new List<SoundEffect>() };
+        loading.audioSnapshots = new List<string> { "Default", "Menu", "Generic Overlay", "Chest Pop Up", "Open Chest Overlay", "Pet Pop Up", "My Islands", "My Islands Overlay", "Shop Screen", "Shop Screen Overlay", "Battle", "Steal" };
         go.SetActive(true);
         return loading;
     }
@@ -25,8 +27,11 @@ public static class LoadingSceneData
         LoadingOverlay overlay = root.AddComponent<LoadingOverlay>();
         Set(overlay, "m_root", Child(root, "Root"));
         Set(overlay, "m_fullscreenLoading", Child(root, "FullscreenLoading"));
-        Set(overlay, "m_loadingOverlay", Child(root, "Overlay"));
+        GameObject layer = Child(root, "Overlay");
+        layer.SetActive(false);
+        Set(overlay, "m_loadingOverlay", layer);
         GameObject fail = Child(root, "ConnectionFail");
+        fail.SetActive(false);
         Set(overlay, "m_connectionFail", fail);
         Set(overlay, "m_loadingBar", Child(root, "LoadingBar").AddComponent<Slider>());
         Set(overlay, "m_connectionFailText", Child(fail, "Text").AddComponent<TextMeshProUGUI>());

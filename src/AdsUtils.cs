@@ -296,8 +296,6 @@ public static class AdsUtils
             // nothing for None.
             resourceCB(DBData.UserResources.Cash, 0);
         }
-        // Keys never invoke the callback, so the Keys case inside the switch is not reached.
-        if(adsResources != DBData.AdsResource.Keys)
         {
             InventoryManager.instance.GetResources((usrResources) =>
             {

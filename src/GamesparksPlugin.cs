@@ -496,7 +496,7 @@ public class GamesparksPlugin : MonoBehaviour
             }
             else
             {
-                if ((bool)MVCApplication.instance.hudManager && (bool)MVCApplication.instance.hudManager.interactionManager)
+                if ((bool)MVCApplication.instance.scene && (bool)MVCApplication.instance.hudManager && (bool)MVCApplication.instance.hudManager.interactionManager)
                 {
                     MVCApplication.instance.hudManager.interactionManager.DisableAllTouches();
                     MVCApplication.instance.hudManager.interactionManager.enabled = false;

@@ -683,7 +683,7 @@ public partial class IslandsController : InGamePlayNotifiable
         // any other purchase removes funds straight away.
         if (buildingBase.CurrentActiveBuildingNumber == BuildingBase.MaxBuildingsPerBase)
         {
-            app.InGamePlayNotify("building.max.level.reached", buildingBase.Island, buildingBase, amountSpent);
+            app.InGamePlayNotify("building.max.level.reached", null, buildingBase.Island, buildingBase, amountSpent);
         }
         else
         {
@@ -706,7 +706,7 @@ public partial class IslandsController : InGamePlayNotifiable
             app.hudManager.interactionManager.DisableAllTouches();
             // The 3-second delay lets the building-complete animation play before the
             // island-complete flow starts.
-            this.ExecuteDelayed(() => app.InGamePlayNotify("island.is.complete", island, amountSpent), 3);
+            this.ExecuteDelayed(() => app.InGamePlayNotify("island.is.complete", null, island, amountSpent), 3);
         }
     }
 
@@ -1165,10 +1165,9 @@ public partial class IslandsController : InGamePlayNotifiable
         {
             _buildingPrice = buildingBase.Buildings[0].Price;
         }
-        else
+        else if (buildingBase.CurrentActiveBuildingNumber < 4)
         {
-            // Next level price is read at index level + 1; with level 4 or above this is outside
-            // the upgrade range.
+            // Next level price is read at index level + 1, only below the top level.
             _buildingPrice = buildingBase.Buildings[buildingBase.CurrentActiveBuildingNumber + 1].Price;
         }
 

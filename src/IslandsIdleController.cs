@@ -435,10 +435,11 @@ public class IslandsIdleController : InGamePlayNotifiable
                 app.model.IslandsIdleModel.LastInteraction = DBData.DBUtils.DateTimeFromMilliseconds(bank.LastInteraction);
                 app.model.IslandsIdleModel.CurrentDate = DBData.DBUtils.DateTimeFromMilliseconds(bank.CurrentDate);
 
+                // The list is rebuilt from the fetched islands, as at boot, so it keeps one entry
+                // per finished island.
+                app.model.IslandsIdleModel.WorkersPerIslands.Clear();
                 foreach (var island in completedIslands)
                 {
-                    // Insert shifts later entries rather than replacing the one at island.Id, so
-                    // the list grows by one on every fetch.
                     app.model.IslandsIdleModel.WorkersPerIslands.Insert(island.Id, island.Workers);
                 }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -9,6 +10,7 @@ public class LoadingScene : MonoBehaviour
 {
     public LoadingOverlay loadingOverlay;
     public SFXData soundsScriptable;
+    public List<string> audioSnapshots;
 
     void Start()
     {
@@ -26,6 +28,7 @@ public class LoadingScene : MonoBehaviour
             sound.soundsScriptable = soundsScriptable;
             sound.audioMixer = new UnityEngine.Audio.AudioMixer();
             sound.sfxHolder = go.AddComponent<AudioSource>();
+            sound.availableSnapshotsStrings = audioSnapshots;
             go.AddComponent<SaveAndLoadPreferences>();
             go.AddComponent<Localization>();
             go.AddComponent<SocialManager>();

@@ -635,10 +635,10 @@ public class RouletteController : InGamePlayNotifiable
 
 	public void GiveSpinsBack(int spinBack)
 	{
-		// The popup shows at 0.75 s and the count updates at 1 s. The new count is built from
-		// SpinsLeft as it is when this is called.
+		// The popup shows at 0.75 s and the count updates at 1 s. The server charged only the
+		// shields granted, so the count is read back from it: SpinsLeft may already hold its answer.
 		this.ExecuteDelayed(app.view.rouletteView.ShowEarnSpinsFromRoulette, spinBack, 0.75f);
-		this.ExecuteDelayed(UpdateSpinsValue, app.model.RouletteModel.SpinsLeft + spinBack, 1f);
+		this.ExecuteDelayed(() => InventoryManager.instance.GetResource(DBData.UserResources.Spins, (spins) => UpdateSpinsValue((int)spins)), 1f);
 		this.ExecuteDelayed(app.view.rouletteView.UpdateSpinsValueHUD);
 	}
 

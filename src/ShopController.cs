@@ -455,6 +455,7 @@ public class ShopController : MVCElement
             DBData.ItemPurchased newItem = new DBData.ItemPurchased();
             newItem.CurrentIndex = index;
             newItem.AmountPurchased = amount;
+            tierItemPurchasedCB(newItem);
         });
     }
 

@@ -21,6 +21,8 @@ public class ShopItemGroupHUD : MVCElement
             return;
 
         StoreHUDHandler store = app.hudManager.popUpsHandler.storePopup;
+        // A group in the Gems tab's scroll content reopens that tab; any other the Items tab.
+        System.Action reopen = transform.parent == store.m_gemsGroup.content ? (System.Action)store.OpenGems : store.OpenItems;
         foreach (ShopData.ItemKind kind in new[] { ShopData.ItemKind.IAI, ShopData.ItemKind.IAP })
         {
             List<string> ids = app.serverJsonManager.GetJSONObject(kind.ToString()).keys;
@@ -31,8 +33,8 @@ public class ShopItemGroupHUD : MVCElement
 
                 ShopItemHUD item = Instantiate(kind == ShopData.ItemKind.IAI ? store.IAIPrefab : store.IAPPrefab, transform, false);
                 // ShopItemHUD hides the store while its confirmation shows, so closing it opens the
-                // store again on this tab; out of gems needs nothing more once the store closes.
-                item.Setup(ShopData.ShopItem.LoadItem(kind, ids[i]), store.OpenItems, null);
+                // store again on this group's tab; out of gems needs nothing more once the store closes.
+                item.Setup(ShopData.ShopItem.LoadItem(kind, ids[i]), reopen, null);
                 m_items.Add(item.gameObject);
             }
         }

@@ -41,13 +41,13 @@ public class UpperHUDHandler : MVCElement {
 			else {
 				gems.text = NumberFormatter.ToFormattedString(gemsValue,false);
 			}
-		})));
+		})), true);
 	}
 
 	public void UpdateGold(float delay = 0f){
 		InventoryManager.instance.GetResource(DBData.UserResources.Cash, DActionExtension.addAction<double>(this, new Action<double>( (cashValue) => {
 			this.ExecuteDelayed(UpdateCoins, cashValue, delay);
-		 })));
+		 })), true);
 	}
 
 	public void UpdateGold(double cashValue, int delay = 0) {
@@ -61,12 +61,12 @@ public class UpperHUDHandler : MVCElement {
 	public void UpdateShield(bool isLosing = false) {
 		InventoryManager.instance.GetResource(DBData.UserResources.Shields, DActionExtension.addAction<double>(this, new Action<double>( (shieldsValue) => {
 			UpdateShields((int) shieldsValue, 0f, isLosing);
-		 })));
+		 })), true);
 	}
 	public void UpdateStars() {
 		InventoryManager.instance.GetResource(DBData.UserResources.Exp, DActionExtension.addAction<double>(this, new Action<double>( (starsValue) => {
 			stars.text = ((int)starsValue).ToString();
-		 })));
+		 })), true);
 	 }
 
 	/// <summary>

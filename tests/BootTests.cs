@@ -1,0 +1,47 @@
+using GameSparks.Core;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+// The start (jobs.md "Boot sequence" 1, job 41): the Loading scene's script signs in, loads the game config, the
+// bundle versions and the languages, then loads MainScene.
+public class BootTests : GameTest
+{
+    [Fact]
+    public void TheStartSignsInLoadsTheConfigAndTheLanguageAndLoadsMainScene()
+    {
+        Boot();
+
+        Assert.Equal(3, App.serverJsonManager.GetIntField("TotalIslands"));
+        Assert.Equal("English", Localization.Instance.GetCurrentLanguage.Name);
+        Assert.Equal(Scenes.MainScene, App.scenesManager.currentScene);
+        Assert.Equal(1, SceneManager.sceneCount);
+        Assert.Equal("MainScene", SceneManager.GetSceneAt(0).name);
+        Assert.Equal(GamesparksPlugin.Instance.UserID, PlayerId);
+        Assert.Equal(PlayerPrefs.GetString("GameSpakrs_GUID"), (string)Record["DeviceId"]);
+        Assert.Equal(50, (int)Record["UserResources"]["Spins"]);
+    }
+
+    [Fact]
+    public void AConfigErrorClosesTheConnectionWithTheServerErrorPopup()
+    {
+        LoadingSceneData.Load();
+        GameSparksServer.FailNext("GetMetaJson", "UNAVAILABLE");
+
+        Frames(60);
+
+        LoadingOverlay overlay = App.scenesManager.loadingOverlay;
+        Assert.True(Get<GameObject>(overlay, "m_connectionFail").activeInHierarchy);
+        Assert.Equal(Localization.Instance.GetText("network_serverError"), Get<TextMeshProUGUI>(overlay, "m_connectionFailText").text);
+        Assert.Null(App.serverJsonManager);
+        Assert.Equal(0, SceneManager.sceneCount);
+        Assert.False(GamesparksPlugin.Instance.Available);
+
+        // The popup's button reloads the Loading scene.
+        Get<Button>(overlay, "m_button").onClick.Invoke();
+        Until(() => App.scenesManager.currentScene == Scenes.Loading && SceneManager.sceneCount == 1);
+        Assert.False(Get<GameObject>(overlay, "m_connectionFail").activeSelf);
+    }
+}

@@ -49,8 +49,8 @@ using System;
 			public static ShopItem LoadUserResourceItem(string itemId) {
 				
 				// Splits on every underscore, so the id needs at least three parts: parts[1] names
-				// the resource and parts[2] the amount. "UR_Gold_50" gives value 50 of Gold with
-				// id "UR_Gold"; fewer parts throw IndexOutOfRange and a non-numeric amount throws
+				// the resource and parts[2] the amount. "UR_Cash_50" gives value 50 of Cash with
+				// id "UR_Cash"; fewer parts throw IndexOutOfRange and a non-numeric amount throws
 				// FormatException.
 				string[] parts = itemId.Split ('_');
 

@@ -132,7 +132,8 @@ namespace UnityEngine
 
         void Collect<T>(List<T> found, bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) return;
+            // A loaded prefab is never active in the hierarchy, but its active parts are found, as in Unity.
+            if (!includeInactive && !activeInHierarchy && !(m_ActiveSelf && m_Transform.Root().gameObject.m_Asset)) return;
             found.AddRange(GetComponents<T>());
             foreach (Transform child in m_Transform.m_Children.ToArray())
                 child.m_GameObject.Collect(found, includeInactive);

@@ -65,7 +65,12 @@ namespace UnityEngine.SceneManagement
                 s_Scenes.Add(p.name);
                 p.op.m_IsDone = true;
                 Debug.Log("Scene loaded: " + p.name);
-                if (sceneLoaded != null) sceneLoaded(new Scene(p.name), p.mode);
+                if (sceneLoaded == null) continue;
+                foreach (UnityAction<Scene, LoadSceneMode> handler in sceneLoaded.GetInvocationList())
+                {
+                    try { handler(new Scene(p.name), p.mode); }
+                    catch (System.Exception e) { Debug.LogException(e, null); }  // logged, as in Unity
+                }
             }
         }
 
