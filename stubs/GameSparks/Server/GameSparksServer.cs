@@ -59,6 +59,15 @@ namespace GameSparks.Core
             s_newPlayers = 0;
             s_random = new Random(0);
             s_failures.Clear();
+            s_promotions = null;
+        }
+
+        static JArray s_promotions;
+
+        /// <summary>The live list of promotions that GetPromotions answers, read from data/promotions.json.</summary>
+        public static JArray Promotions
+        {
+            get { return s_promotions ?? (s_promotions = (JArray)ReadData("promotions.json")); }
         }
 
         /// <summary>The id of the player the last device authentication gave; null before it or after GS.Reset.</summary>
@@ -247,8 +256,7 @@ namespace GameSparks.Core
                     sd["result"] = new JArray();
                     return Response("LogEventResponse", sd);
                 case "GetPromotions":
-                    // No promotions in data/.
-                    sd["Promotions"] = new JArray();
+                    sd["Promotions"] = Promotions.DeepClone();
                     return Response("LogEventResponse", sd);
             }
 
