@@ -308,6 +308,7 @@ public partial class IslandsController : InGamePlayNotifiable
     {
         UserDB.CompleteActiveIsland(app.model.IslandsModel.PlayerIsland.IslandNumber, AddSpinsAfterComplete, null);
         UserDB.UpdateGameplayStatus(GameStatus.GAMEPLAY_DEFAULT, null, false);
+        SetIslandCompletedSequence();
     }
 
     /// <summary>

@@ -245,7 +245,7 @@ public class QuestController : MVCElement
     {
         for (int i = 0; i < app.model.QuestsModel.QuestList.Count; i++)
         {
-            if (app.model.QuestsModel.QuestList[i].QuestState != QuestStates.Completed)
+            if (app.model.QuestsModel.QuestList[i].QuestState == QuestStates.Progress)
             {
                 app.model.QuestsModel.QuestList[i].CheckProgress();
             }

@@ -34,7 +34,7 @@ public class RateUsHUDHandler : MVCElement
 		FlowManager.SetScreen(FlowManager.screen.RateUs);
 
 		// Only RateUs stores the asked flag, so Cancel alone does not stop future prompts.
-		if(PlayerPrefs.GetInt(rateUsAskedKey, 0) != 0) return;
+		if(PlayerPrefs.GetInt(rateUsAskedKey, 0) != 0) { if(closeCB != null) closeCB(); return; }
 		
 		app.hudManager.interactionManager.DisableAllTouches();
 

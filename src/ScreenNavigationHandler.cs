@@ -73,7 +73,7 @@ public class ScreenNavigationHandler : MVCElement
     /// </summary>
     public void BackButton() {
         if (isMainActive) {
-            MoveMainMenu(0,false);
+            MoveMainOptionsMenuByButton();
         }
         else if (currentGameplayScreenSection == GameplayScreenSection.Upper)
         {

@@ -73,6 +73,9 @@ public class SoundManager : MonoBehaviour
             // Reads the mixer's current exposed values as defaults, so it must run before anything
             // changes them.
             SetDefaultVolumeValues();
+            // The saved settings choices (SettingsHUDHandler), a missing one counting as on.
+            isMusicMute = PlayerPrefs.GetInt("Settings_Music", 1) == 0;
+            isSFXMute = PlayerPrefs.GetInt("Settings_Sound", 1) == 0;
         }
     }
 

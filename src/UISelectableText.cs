@@ -51,6 +51,7 @@ public class UISelectableText : MonoBehaviour
     /// </summary>
     public void Setup(int initialIndex = 0)
     {
+        index = initialIndex;
         if (Texts.Count > 0)
             m_text.text = Texts[initialIndex];
         else
