@@ -52,10 +52,17 @@ public static class FlowManager
         get { return (m_screens.Count > 0 ? m_screens[m_screens.Count - 1] : screen.Roulette).ToString(); }
     }
 
+    /// <summary>
+    /// A screen already on top is not pushed again: callers set the screen both when a panel
+    /// opens and when its content loads (e.g. FacebookAssociate), and one back must leave it.
+    /// </summary>
     public static void SetScreen(screen newScreen)
     {
         string previous = CurrentScreen;
-        m_screens.Add(newScreen);
+        if (m_screens.Count == 0 || m_screens[m_screens.Count - 1] != newScreen)
+        {
+            m_screens.Add(newScreen);
+        }
         ScreenChanged(previous);
     }
 

@@ -83,7 +83,7 @@ public partial class IslandsController : InGamePlayNotifiable
                 break;
 
             case "hit.shield":
-                SubtractIslandShield((Island)data[0]);
+                SubtractIslandShield((Island)target);
                 break;
 
             case "cannon.ball.hit.shield":
@@ -91,11 +91,11 @@ public partial class IslandsController : InGamePlayNotifiable
                 break;
 
             case "damage.building":
-                DamageBuilding((BuildingBase)data[0]);
+                DamageBuilding((BuildingBase)target);
                 break;
 
             case "destroy.building":
-                DestroyBuilding((BuildingBase)data[0]);
+                DestroyBuilding((BuildingBase)target);
                 break;
 
             case "start.attack.process":

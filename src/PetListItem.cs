@@ -45,7 +45,7 @@ public class PetListItem : MVCElement
                 m_petLevel.transform.parent.gameObject.Deactivate();
 
                 //set unlock island
-                m_unlockInfo.text = string.Format(Localization.Instance.GetText("pet_unlockedIsland"), app.controller.petController.GetPetUnlockIsland(pet.PetType));
+                m_unlockInfo.text = string.Format(Localization.Instance.GetText("pet_unlockedIsland"), app.controller.petController.GetPetUnlockIsland(pet.PetType)+1);
                 
                 //prompt to unlock pet
                 m_unlockNow.text = Localization.Instance.GetText("pet_unlockable");

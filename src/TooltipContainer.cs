@@ -40,11 +40,11 @@ public class TooltipContainer : MVCElement
     }
 
     /// <summary>
-    /// Contextual texts stay active on close, and the back-button priority added on open is not
-    /// removed here.
+    /// Contextual texts stay active on close; the back-button priority added on open goes with it.
     /// </summary>
     public void Close()
     {
+        app.hudManager.interactionManager.RemoveBackButtonPriority(Close);
         m_tooltipMask.Deactivate();
         app.hudManager.bgOverlayTooltip.Deactivate();
 
