@@ -203,13 +203,15 @@ public class TutorialManager : MVCElement
 
     /// <summary>
     /// Brings back what MVCMainScene hid up to FIRST_WORKER (roulette, deck, upper HUD) and the wheel
-    /// data that DataLoaded fills only for a visible wheel. Before the end of the tutorial the cash
-    /// king shown is the dummy one (RouletteView.GetDummyCashKing).
+    /// data that DataLoaded fills only for a visible wheel; the wheel, laid out while hidden, finds
+    /// its slices again first, as RouletteHUDHandler.FirstShowRoulette does. Before the end of the
+    /// tutorial the cash king shown is the dummy one (RouletteView.GetDummyCashKing).
     /// </summary>
     void ShowMainHUD()
     {
         app.hudManager.ActivateMainHUDElements();
         app.hudManager.bgOverlayGameplay.Deactivate();
+        app.model.RouletteModel.rouletteReference.InitiateRoulette();
         app.model.RouletteModel.FillRouletteData(app.model.UserModel.RouletteType);
         app.view.rouletteView.GetDummyCashKing();
 
