@@ -219,7 +219,8 @@ public class AttackSocialList : MVCElement
 
     private void SetButtonAction(AttackSocialHUDHandler attackSocialHUD, string id, bool isRevenge)
     {
-        Button btn = attackSocialHUD.GetComponentInChildren<Button>();
+        // Rows are filled before their tab is shown (ClosePanel hides it), so inactive ones count.
+        Button btn = attackSocialHUD.GetComponentInChildren<Button>(true);
         btn.onClick.RemoveAllListeners();
         btn.onClick.AddListener(() =>
         {

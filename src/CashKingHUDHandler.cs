@@ -362,6 +362,16 @@ public class CashKingHUDHandler : NavigableHUD {
 			}
 
 			InventoryManager.instance.ConsumeResourcesSetStatus(DBData.UserResources.CEasySteal, _gameStatus, (success, dict) => {
+				// A spent Easy Steal rules out the first wrong island, the one CheckForEasyStealUse takes
+				// on re-entry. The islands take a guess again, and the button stays on while a wrong
+				// island and an Easy Steal are left.
+				if (success) {
+					app.gameStatus = _gameStatus;
+					_wrongCashKingIslands[0].wasCaughtOnEasySteal = true;
+					_wrongCashKingIslands[0].DeactivateOnEasySteal();
+				}
+				SetInteractiveCashKingButtons(true);
+				app.hudManager.powerUpHud.Use(DBData.UserResources.CEasySteal, GetWrongIslands().Count > 0 && dict[DBData.UserResources.CEasySteal] > 0, dict[DBData.UserResources.CEasySteal]);
 			});
 		}
 	}
