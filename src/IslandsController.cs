@@ -127,7 +127,7 @@ public partial class IslandsController : InGamePlayNotifiable
 
             case "island.is.complete":
                 CompletedIsland((Island)data[0]);
-                IslandCompleteSequence();
+                IslandCompleteSequence((double)data[1]);
                 // The pet panel is locked so the pet stays the same during the completion
                 // sequence.
                 app.hudManager.popUpsHandler.petQuestsPopup.LockPanel(); //avoid changing the pet on island complete
@@ -887,8 +887,8 @@ public partial class IslandsController : InGamePlayNotifiable
                 {
                     _status = GameStatus.GAMEPLAY_ATTACK;
                 }
-                // For a dummy target the server receives only the status change; app.gameStatus
-                // itself is not updated in this branch.
+                // For a dummy target the server receives only the status change, which
+                // UpdateGameplayStatus also sets locally.
                 UserDB.UpdateGameplayStatus(_status, null, true);
             }
 
@@ -1515,7 +1515,7 @@ public partial class IslandsController : InGamePlayNotifiable
 
     void IslandCompleteSequence()
     {
-        // Feature-unlock popups are keyed to the island just completed: island 1 unlocks missions,
+        // Feature-unlock popups are keyed to the island just reached: island 1 unlocks missions,
         // island 2 unlocks workers and the second spin.
         if (app.model.IslandsModel.PlayerIsland.IslandNumber == 2)
             app.hudManager.popUpsHandler.featureUnlockPopup.SetupGenericImageUnlocked(GenericImageUnlockedContent.type.workers);

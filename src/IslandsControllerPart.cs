@@ -20,6 +20,8 @@ public partial class IslandsController
     /// runs before ResetIsland, which copies the prefab of the island number it is given. The
     /// reference is dropped first, so a popup closing meanwhile does not start the rest again.
     /// The 2.2 s before the HUD shows the +20 spins is the spin-fill wait of RouletteView.FillSpins.
+    /// The unlock popups come after the move, as they are keyed to the island reached, and the pet
+    /// panel locked at "island.is.complete" is unlocked at the end.
     /// </summary>
     void SetIslandCompletedSequence()
     {
@@ -27,8 +29,27 @@ public partial class IslandsController
         methodSequencer.AddToQueue(NullIslandCompletedMSReference);
         methodSequencer.AddToQueue(UpgradeIsland);
         methodSequencer.AddToQueue(ResetIsland);
+        methodSequencer.AddToQueue(IslandCompleteSequence);
         methodSequencer.AddToQueue(SetRouletteToSpinSlice);
         methodSequencer.AddToQueue(UpdateHUD, 2.2f);
+        methodSequencer.AddToQueue(app.hudManager.popUpsHandler.petQuestsPopup.UnlockPanel);
         app.model.IslandsModel.IslandCompletedMS = methodSequencer;
+    }
+
+    /// <summary>
+    /// "island.is.complete": the last building's spend goes to the chest accounting with the
+    /// island-complete presentation, which starts there at once, or when the popup of a chest that
+    /// spend won closes ("check.island.complete"). The ribbon waits the 0.5 s of the island's move,
+    /// at which the fireworks start. The back button is blocked after the wait, once that popup
+    /// has released it, until the feature-unlock chain of the next island releases it again.
+    /// </summary>
+    void IslandCompleteSequence(double amountSpent)
+    {
+        MethodSequencer methodSequencer = new MethodSequencer();
+        methodSequencer.AddToQueue(app.hudManager.screenNavigationHandler.constructionHUDManager.MoveIslandOnComplete);
+        methodSequencer.AddToQueue(app.hudManager.screenNavigationHandler.constructionHUDManager.PlayIslandCompleteAnimation, 0.5f);
+        methodSequencer.AddToQueue(BlockBackButton);
+        app.model.IslandsModel.IslandCompletedMS = methodSequencer;
+        app.InGamePlayNotify("remove.funds", null, amountSpent, methodSequencer);
     }
 }

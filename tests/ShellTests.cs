@@ -336,13 +336,13 @@ public class ShellTests : GameTest
     // ---- Job 37: rate us -----------------------------------------------------------------------------------------
 
     /// <summary>
-    /// Island 1 completed, as IslandsController sends it 3 s after the last building: the island-complete chain
-    /// (upgrade check, rate us, the "feature unlocked" popups) runs. The pets are past level 0, so none unlocks;
+    /// Island 0 completed and its chest popup closed, so island 1 is reached: the island-complete chain (upgrade
+    /// check, rate us, the "feature unlocked" popups) runs. The pets are past level 0, so none unlocks; reaching
     /// island 1 unlocks the missions (a generic popup) and its cards.
     /// </summary>
     static MainSceneData CompleteIslandOne()
     {
-        Player["ActiveIsland"]["Id"] = 1;
+        Player["ActiveIsland"]["Id"] = 0;
         foreach (JProperty pet in ((JObject)Player["Pets"]).Properties()) pet.Value["Level"] = 1;
         MainSceneData scene = Start(s =>
         {
@@ -362,7 +362,9 @@ public class ShellTests : GameTest
             cards.m_cardPrefab = s.Popups.chestPopUp.cardView;
             cards.m_cardPrefab.gameObject.AddComponent<LayoutElement>();
         });
-        App.InGamePlayNotify("island.is.complete", null, App.model.IslandsModel.PlayerIsland, 1000d);
+        // The island chest opened and its popup closed: the next-island sequence runs.
+        App.InGamePlayNotify("go.next.island", null);
+        App.InGamePlayNotify("check.island.complete", null);
         return scene;
     }
 
