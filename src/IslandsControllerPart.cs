@@ -42,6 +42,8 @@ public partial class IslandsController
     /// spend won closes ("check.island.complete"). The ribbon waits the 0.5 s of the island's move,
     /// at which the fireworks start. The back button is blocked after the wait, once that popup
     /// has released it, until the feature-unlock chain of the next island releases it again.
+    /// CheckIslandProgression took the touches away; they come back, gestures still off, so the
+    /// advance button can be pressed.
     /// </summary>
     void IslandCompleteSequence(double amountSpent)
     {
@@ -49,6 +51,7 @@ public partial class IslandsController
         methodSequencer.AddToQueue(app.hudManager.screenNavigationHandler.constructionHUDManager.MoveIslandOnComplete);
         methodSequencer.AddToQueue(app.hudManager.screenNavigationHandler.constructionHUDManager.PlayIslandCompleteAnimation, 0.5f);
         methodSequencer.AddToQueue(BlockBackButton);
+        methodSequencer.AddToQueue(app.hudManager.interactionManager.EnableTouchesOnly);
         app.model.IslandsModel.IslandCompletedMS = methodSequencer;
         app.InGamePlayNotify("remove.funds", null, amountSpent, methodSequencer);
     }

@@ -317,6 +317,22 @@ public class IslandTests : GameTest
         Assert.False(Base(3).ButtonPosition.activeSelf);
     }
 
+    // With no chest won by the last building's spend, the presentation starts at once and gives the touches back
+    // that CheckIslandProgression took, so the advance button can be pressed.
+    [Fact]
+    public void WithNoChestWonTheAdvanceButtonComesAtOnceWithTouches()
+    {
+        Start(0, new[] { 4, 4, 4, 4, 3 }, 1600);
+        App.model.TreasuresModel.ChestIndexValue = 100000;
+        App.hudManager.screenNavigationHandler.GoToConstructHUD();
+        App.hudManager.OpenBuildPopUp();
+        Items(4)[4].GetComponent<Button>().onClick.Invoke();
+        Until(() => Advance.activeSelf);
+
+        Assert.False(App.hudManager.interactionManager.touchBlocker.activeSelf);
+        Assert.Equal(1600, App.model.TreasuresModel.MoneySpent);
+    }
+
     [Fact]
     public void AResumedIslandWhoseGuessesAreUsedUpGoesStraightToTheChest()
     {
@@ -324,6 +340,7 @@ public class IslandTests : GameTest
         // advance button skips the mystery.
         Start(0, new[] { 4, 4, 4, 4, 4 }, 0, p => p["ActiveIsland"]["Secret"] = new JArray(0, 1, 2));
         Until(() => Advance.activeSelf);
+        Assert.False(App.hudManager.interactionManager.touchBlocker.activeSelf);
 
         App.controller.IslandController.IslandCompleteSequenceOnPressButton();
         Until(() => Chests.openNowButton.gameObject.activeInHierarchy);
