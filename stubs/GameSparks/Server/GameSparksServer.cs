@@ -197,6 +197,7 @@ namespace GameSparks.Core
             }
             string id = (string)player["Id"];
             s_session = id;
+            UnityEngine.Debug.Log("Server: device " + deviceId + (newPlayer ? ", a new player's record: " : " signs in as ") + id);
 
             JObject social = player["SocialInfo"] as JObject ?? new JObject();
             JObject response = Response("AuthenticationResponse", new JObject { ["FacebookId"] = (string)social["FacebookId"] ?? string.Empty });
