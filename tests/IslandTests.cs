@@ -243,10 +243,12 @@ public class IslandTests : GameTest
     /// <summary>Island 0 at the top but base 4 (level 3): buying its level 4 (1600) from the construction screen
     /// completes the island. The spend counts for chests (1000 on island 0, 600 kept): the chest won is stored, and
     /// when its popup closes the island-complete ribbon shows its advance button, the back button blocked. 10 spins,
-    /// so the +20 for the next island stays under the HUD's 50.</summary>
+    /// so the +20 for the next island stays under the HUD's 50. The game seeds Random from the clock at boot, and the
+    /// chest's loot is drawn from it (some draws give spins, pushing the HUD past 50): a fixed seed keeps it out.</summary>
     static void CompleteIsland()
     {
         Start(0, new[] { 4, 4, 4, 4, 3 }, 1600, p => p["UserResources"]["Spins"] = 10);
+        UnityEngine.Random.InitState(0);
         App.hudManager.screenNavigationHandler.GoToConstructHUD();
         App.hudManager.OpenBuildPopUp();
         Items(4)[4].GetComponent<Button>().onClick.Invoke();

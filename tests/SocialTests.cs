@@ -183,6 +183,8 @@ public class SocialTests : GameTest
         InviteFriendList invites = social.m_inviteFriendList;
         Loaded(invites, 40, 50);
 
+        // The hours left are read on both sides of the wall-clock countdown, which may pass an hour meanwhile.
+        int hoursBefore = (int)(DateTime.UtcNow.Date.AddDays(1) - DateTime.UtcNow).TotalHours;
         OpenInviteTab(social);
         Until(() => Text(invites.m_timer.m_text) != string.Empty);
         Assert.Equal("40/40", Text(invites.m_inviteAmountText));
@@ -192,7 +194,7 @@ public class SocialTests : GameTest
         Assert.False(invites.m_button.interactable);
         Assert.Empty(invites.GetInviteListData);
         TimeSpan left = DateTime.UtcNow.Date.AddDays(1) - DateTime.UtcNow;
-        Assert.Matches("^" + (int)left.TotalHours + ":[0-5][0-9]:[0-5][0-9]$", Text(invites.m_timer.m_text));
+        Assert.Matches("^(" + (int)left.TotalHours + "|" + hoursBefore + "):[0-5][0-9]:[0-5][0-9]$", Text(invites.m_timer.m_text));
     }
 
     [Fact]
