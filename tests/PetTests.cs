@@ -407,8 +407,6 @@ public class PetTests : GameTest
     {
         Fill(s.Navigation);
         Fill(s.Navigation.mainOptionsHUDHandler);
-        foreach (Component panel in new Component[] { s.Navigation.pnlMain, s.Navigation.pnlMainWorkers, s.Navigation.questHUDManager })
-            if (panel.GetComponent<RectTransform>() == null) panel.gameObject.AddComponent<RectTransform>();
     }
 
     static PetQuestItem OpenMissions(MainSceneData s, PetType pet)

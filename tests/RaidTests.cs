@@ -378,13 +378,6 @@ public class RaidTests : GameTest
         if (upper.mainGameplayStats == null) upper.mainGameplayStats = Slide(MainSceneData.Child(upper.gameObject, "MainStats"), s);
         if (upper.attackSelectionPanel == null) upper.attackSelectionPanel = Slide(MainSceneData.Child(upper.gameObject, "AttackSelection"), s).gameObject;
         if (s.Popups.loadingSpine == null) s.Popups.loadingSpine = MainSceneData.Add<SkeletonGraphic>(MainSceneData.Child(p, "Loading"), "Spine");
-        // The side menus that FacebookHudHandler.OpenAssociate slides shut (ResetLateralMenus).
-        MainOptionsHUDHandler options = s.Navigation.mainOptionsHUDHandler;
-        if (options.panelRect == null) options.panelRect = MainSceneData.Add<Image>(options.gameObject, "Panel").rectTransform;
-        if (options.mainButton == null) options.mainButton = MainSceneData.Add<Button>(options.gameObject, "MainButton");
-        if (s.Navigation.pnlMainWorkers == null) s.Navigation.pnlMainWorkers = MainSceneData.Add<Animator>(s.Navigation.gameObject, "PnlMainWorkers");
-        foreach (Component c in new Component[] { s.Navigation.pnlMain, s.Navigation.pnlMainWorkers, s.Navigation.questHUDManager })
-            if (c.GetComponent<RectTransform>() == null) c.gameObject.AddComponent<RectTransform>();
         AttackHUDHandler attack = s.Navigation.attackHUDHandler;
         if (attack.centerTransform == null) attack.centerTransform = MainSceneData.Add<Image>(attack.gameObject, "Center").rectTransform;
         if (attack.attackHitFX == null) attack.attackHitFX = MainSceneData.Add<FXManager>(attack.gameObject, "AttackHitFX");

@@ -32,8 +32,6 @@ public class RouletteTests : GameTest
             decelerationCurve = new AnimationCurve(), decelerationSpins = 1, decelerationTimeToComplete = 1f
         });
         s.Controller.rouletteController.rouletteView = s.View.rouletteView;
-        // The game opens on the wheel, the lower section.
-        s.Navigation.currentGameplayScreenSection = GameplayScreenSection.Lower;
 
         RouletteView view = s.View.rouletteView;
         foreach (string fx in new[] { "SpinWheel", "EarnCoins_1", "EarnCoins_2", "EarnCoins_3", "EarnCoins_4", "EarnCoins_5", "EarnCoins_6", "EarnAttack", "EarnSteal", "EarnShield", "EarnSpins" })

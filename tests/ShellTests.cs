@@ -27,10 +27,7 @@ public class ShellTests : GameTest
     internal static void Shell(MainSceneData s)
     {
         ScreenNavigationHandler nav = s.Navigation;
-        nav.currentGameplayScreenSection = GameplayScreenSection.Lower;
         nav.mainOverlay.SetActive(false);
-        Rect(nav.pnlMain);
-        nav.pnlMainWorkers = Ui<Animator>(nav.gameObject, "PnlMainWorkers");
         nav.transitionAnimator = Ui<Animator>(nav.gameObject, "Transition");
         nav.WorkersAndMapCanvas = MainSceneData.Child(s.Root, "WorkersAndMapCanvas");
         nav.WorkersAndMapCanvas.SetActive(false);
@@ -40,8 +37,6 @@ public class ShellTests : GameTest
 
         MainOptionsHUDHandler options = nav.mainOptionsHUDHandler;
         Rect(options);
-        options.mainButton = Ui<Button>(options.gameObject, "MainButton");
-        options.panelRect = Ui<RectTransform>(options.gameObject, "Panel");
         options.listToDeactivate.Add(options.panelRect.gameObject);
         options.socialPanel = Ui<SocialMenuHUDManager>(options.gameObject, "Social");
         options.socialPanel.gameObject.SetActive(false);
@@ -53,7 +48,6 @@ public class ShellTests : GameTest
         options.cashTxt = Ui<TextMeshProUGUI>(options.gameObject, "Cash");
         options.currentIslandSprite = Ui<Image>(options.gameObject, "Island");
         options.progressionMap = Ui<Slider>(options.gameObject, "Progression");
-        Rect(nav.questHUDManager);
 
         SettingsHUDHandler settings = Ui<SettingsHUDHandler>(s.Popups.gameObject, "Settings");
         settings.m_picture = Ui<UserPictureHUD>(settings.gameObject, "Picture");

@@ -322,17 +322,8 @@ public class ShopTests : GameTest
         {
             s.References.resourcesReferences = Array.ConvertAll((UserResources[])Enum.GetValues(typeof(UserResources)),
                 r => new ResourceImgColor { resource = r, sprite = NewSprite(), titleMaterial = Resources.Load<Material>("store/title") });
-            // The game starts on the lower section (the roulette); the store resets the side menus.
-            s.Navigation.currentGameplayScreenSection = GameplayScreenSection.Lower;
             MainOptionsHUDHandler options = s.Navigation.mainOptionsHUDHandler;
             options.pnlMain = Child(options.gameObject, "PnlMain");
-            options.mainButton = Add<Button>(options.gameObject, "MainButton");
-            options.panelRect = Child(options.gameObject, "Panel").AddComponent<RectTransform>();
-            s.Navigation.pnlMain = Add<Animator>(s.Navigation.gameObject, "PnlMain");
-            s.Navigation.pnlMain.gameObject.AddComponent<RectTransform>();
-            s.Navigation.pnlMainWorkers = Add<Animator>(s.Navigation.gameObject, "PnlMainWorkers");
-            s.Navigation.pnlMainWorkers.gameObject.AddComponent<RectTransform>();
-            if (!s.Navigation.questHUDManager.GetComponent<RectTransform>()) s.Navigation.questHUDManager.gameObject.AddComponent<RectTransform>();
             ShopController shop = s.Controller.shopController;
             shop.m_coinsText = new[] { Add<TextMeshProUGUI>(shop.gameObject, "Coins") };
             shop.m_gemsText = new[] { Add<TextMeshProUGUI>(shop.gameObject, "Gems") };

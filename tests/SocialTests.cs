@@ -319,22 +319,8 @@ public class SocialTests : GameTest
 
     // ---- The scene's social objects, wired as the scene wires them --------------------------------------------------
 
-    // What ScreenNavigationHandler.ResetLateralMenus (called by every popup here) slides: the side menus' panels.
-    static void SideMenus(MainSceneData s)
-    {
-        MainOptionsHUDHandler options = s.Navigation.mainOptionsHUDHandler;
-        if (options.mainButton != null) return;
-        options.mainButton = MainSceneData.Add<Button>(options.gameObject, "MainButton");
-        options.panelRect = MainSceneData.Child(options.gameObject, "Panel").AddComponent<RectTransform>();
-        s.Navigation.pnlMain.gameObject.AddComponent<RectTransform>();
-        s.Navigation.pnlMainWorkers = MainSceneData.Add<Animator>(s.Navigation.gameObject, "PnlMainWorkers");
-        s.Navigation.pnlMainWorkers.gameObject.AddComponent<RectTransform>();
-        s.Navigation.questHUDManager.gameObject.AddComponent<RectTransform>();
-    }
-
     static void AddFacebookPopup(MainSceneData s)
     {
-        SideMenus(s);
         FacebookHudHandler fb = MainSceneData.Wire<FacebookHudHandler>(s.Popups, "facebookPopup", s.Popups.gameObject, "FacebookPopup");
         foreach (string panel in new[] { "m_associatePopup", "m_alreadyAssociated", "m_rewardPopup" })
             MainSceneData.Set(fb, panel, MainSceneData.Child(fb.gameObject, panel));
@@ -346,7 +332,6 @@ public class SocialTests : GameTest
     // The social popup (its object stays on, m_root shows it) with the gift and invite tabs.
     static void AddSocialPopup(MainSceneData s)
     {
-        SideMenus(s);
         SocialPopup social = MainSceneData.Wire<SocialPopup>(s.Popups, "socialPopup", s.Popups.gameObject, "SocialPopup");
         GameObject root = social.m_root = MainSceneData.Child(social.gameObject, "Root");
         social.m_buttonsAction = MainSceneData.Child(root, "Buttons");
@@ -403,7 +388,6 @@ public class SocialTests : GameTest
 
     static FriendsLeaderboard AddLeaderboard(MainSceneData s)
     {
-        SideMenus(s);
         FriendsLeaderboard board = MainSceneData.Add<FriendsLeaderboard>(s.Popups.gameObject, "Leaderboard");
         GameObject g = board.gameObject;
         MainSceneData.Set(board, "m_loading", MainSceneData.Child(g, "Loading"));
@@ -448,7 +432,6 @@ public class SocialTests : GameTest
     // The news popup: its object stays on and m_root shows it.
     static NewsfeedList AddNewsfeed(MainSceneData s)
     {
-        SideMenus(s);
         NewsfeedList news = s.Popups.newsfeedPopup;
         news.gameObject.SetActive(true);
         GameObject root = MainSceneData.Child(news.gameObject, "Root");

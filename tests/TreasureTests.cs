@@ -115,12 +115,11 @@ public class TreasureTests : GameTest
     }
 
     /// <summary>
-    /// Shared with IdleTests: the start on the lower screens (wheel and island), the menu's key and idle icons, the
+    /// Shared with IdleTests: the menu's key and idle icons, the
     /// gem offer's texts, and the missions' progress strip (hidden while the missions panel is closed).
     /// </summary>
     public static void WireCommon(MainSceneData s)
     {
-        s.Navigation.currentGameplayScreenSection = GameplayScreenSection.Lower;
         MainOptionsHUDHandler options = s.Navigation.mainOptionsHUDHandler;
         if (!options.m_keyNotificationIcon) options.m_keyNotificationIcon = MainSceneData.Child(options.gameObject, "KeyIcon");
         if (!options.m_idleNotificationIcon) options.m_idleNotificationIcon = MainSceneData.Child(options.gameObject, "IdleIcon");
