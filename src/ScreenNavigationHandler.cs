@@ -397,14 +397,7 @@ public class ScreenNavigationHandler : MVCElement
     /// </summary>
     public void BackFromAttackHUD()
     {
-        attackHUDHandler.MoveObject();
-        mainOptionsHUDHandler.panelRect.gameObject.Activate();
-        currentBottomGameScreen = BottomGameScreens.Roulette;
-        rouletteHUDHandler.MoveObject();
-        MoveCurrentIslandOutOfScreen();
-        CrossFadeToIdleMusic();
-
-        app.model.RouletteModel.SetRouletteVisibility();
+        BackToRouletteFrom(attackHUDHandler);
     }
 
     /// <summary>
@@ -413,7 +406,13 @@ public class ScreenNavigationHandler : MVCElement
     /// </summary>
     public void BackFromCashKingHUD()
     {
-        cashKingHUDHandler.MoveObject();
+        BackToRouletteFrom(cashKingHUDHandler);
+        app.hudManager.interactionManager.EnableGestures();
+    }
+
+    void BackToRouletteFrom(NavigableHUD raidHUD)
+    {
+        raidHUD.MoveObject();
         mainOptionsHUDHandler.panelRect.gameObject.Activate();
         currentBottomGameScreen = BottomGameScreens.Roulette;
         rouletteHUDHandler.MoveObject();
@@ -421,7 +420,6 @@ public class ScreenNavigationHandler : MVCElement
         CrossFadeToIdleMusic();
 
         app.model.RouletteModel.SetRouletteVisibility();
-        app.hudManager.interactionManager.EnableGestures();
     }
 
     void CrossFadeToIdleMusic()
