@@ -846,6 +846,12 @@ public class RouletteController : InGamePlayNotifiable
 			{
 				app.InGamePlayNotify("Out.Spins", null, onClose);
 			}
+			else if (onClose != null)
+			{
+				// With spins left the caller goes on at once, with the touches back as the popup's Close gives them.
+				app.hudManager.interactionManager.EnableAllTouches();
+				onClose();
+			}
 		}, true);
 	}
 	

@@ -34,6 +34,9 @@ public class RaidTests : GameTest
         Assert.Equal(GameStatus.GAMEPLAY_DEFAULT, App.gameStatus);
         Confirm(s);
         Until(() => s.Navigation.currentBottomGameScreen == BottomGameScreens.Roulette && App.model.RouletteModel.spinRouletteButton.interactable);
+        Seconds(3);
+        Assert.Equal("Roulette", FlowManager.CurrentScreen);
+        SpinPressTurnsTheWheel();
     }
 
     // A shielded island takes the shot on its shield: 100000, one shield less on the server.
@@ -199,6 +202,9 @@ public class RaidTests : GameTest
         Confirm(s);
         Until(() => s.Navigation.currentBottomGameScreen == BottomGameScreens.Roulette);
         Assert.Equal(GameStatus.GAMEPLAY_DEFAULT, App.gameStatus);
+        Seconds(3);
+        Assert.Equal("Roulette", FlowManager.CurrentScreen);
+        SpinPressTurnsTheWheel();
     }
 
     // With the cash king the only other player, the two other slots get bot islands with 40% to 60% of his cash.

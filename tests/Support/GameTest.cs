@@ -15,6 +15,7 @@
 //   App, Record, PlayerId  the application object, the player's live server record, the player's id.
 //   Get<T>(obj, field) / MainSceneData.Set(obj, field, value)  read / write any field by name (private ones too).
 //   Text(tmp)          the text a TextMeshProUGUI shows.
+//   SpinPressTurnsTheWheel()  asserts the touch blocker is down and a press of the spin button turns the wheel.
 using System;
 using System.Collections;
 using System.Reflection;
@@ -129,4 +130,12 @@ public abstract class GameTest : IDisposable
     }
 
     protected static string Text(TMPro.TMP_Text text) { return text.text; }
+
+    /// <summary>The player can play on: the touch blocker is down and a press of the spin button turns the wheel.</summary>
+    protected static void SpinPressTurnsTheWheel()
+    {
+        Assert.False(App.hudManager.interactionManager.touchBlocker.activeSelf);
+        App.hudManager.SpinRoulette();
+        Until(() => App.model.RouletteModel.rouletteReference.isSpinning, 30);
+    }
 }
