@@ -333,6 +333,7 @@ public class ScreenNavigationHandler : MVCElement
 
 
             app.hudManager.interactionManager.DisableAllTouches();
+            this.ExecuteDelayed(app.hudManager.interactionManager.EnableAllTouches, 1f);
 
             app.model.IslandsModel.PlayerIsland.DisableActionButtons();
             FlowManager.SetScreen(FlowManager.screen.Roulette);

@@ -21,7 +21,7 @@ public class RouletteTests : GameTest
     /// the upgrade button's click (TryToUpgradeRoulette) and the out-of-spins popup. Waves of 3600 s and a
     /// stake of up to x3.
     /// </summary>
-    static void Wheel(MainSceneData s)
+    internal static void Wheel(MainSceneData s)
     {
         RouletteModel model = s.Model.RouletteModel;
         model.maxMultiplier = 3;

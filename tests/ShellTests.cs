@@ -125,7 +125,7 @@ public class ShellTests : GameTest
     [Fact]
     public void ALeftSwipeGoesToTheBuildingScreenAndTheBackKeyBackToTheWheel()
     {
-        Start();
+        Start(RouletteTests.Wheel);
 
         Swipe(Direction.Left);
         Assert.Equal(BottomGameScreens.Construction, Nav.currentBottomGameScreen);
@@ -141,6 +141,8 @@ public class ShellTests : GameTest
         Assert.True(Nav.rouletteHUDHandler.isEnabled);
         Assert.False(Nav.constructionHUDManager.isEnabled);
         Assert.Equal("Roulette", FlowManager.CurrentScreen);
+        Seconds(1);
+        SpinPressTurnsTheWheel();
     }
 
     // The main menu opens with a right swipe on the wheel and its screen goes on the history; closing it by a left
