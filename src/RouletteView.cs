@@ -271,6 +271,13 @@ public class RouletteView : MVCElement
     void ChangeUpgradedSliceValue(SliceComponent sliceToUpgrade)
     {
         app.model.RouletteModel.FillRouletteSliceValue();
+        // The upgrade is over: the bunny comes back, and the touches with a check for a further upgrade.
+        app.view.rewardVideoView.SetPause(false);
+        app.hudManager.upperHUDHandler.UpdateSliceUpgradeButtonValue(() =>
+        {
+            app.hudManager.interactionManager.EnableAllTouches();
+            app.hudManager.upperHUDHandler.CheckIfUpgradable(true);
+        });
     }
 
     public void SetUpSpinCounterSlider()

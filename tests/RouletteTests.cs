@@ -379,6 +379,9 @@ public class RouletteTests : GameTest
         Assert.Equal(1, App.model.RouletteModel.rouletteUpgradeLevel);
         Assert.Equal("200", Text(gold1.sliceTextComponent));
         Assert.False(button.activeSelf);
+        // The bunny, sent off for the upgrade, offers its video again, and the wheel is free to spin.
+        Until(() => App.view.rewardVideoView.bunnySpine.gameObject.activeSelf, 300);
+        SpinPressTurnsTheWheel();
     }
 
     // The offer needs a card and a next level in Wheel_UpgradeOrder (7 entries: level 6 is the last).
