@@ -146,6 +146,8 @@ public class IslandsModel : MVCElement, ResetableModel
 			var cashKing = stealIslands[i].GetComponentInChildren<CashKingIsland>();
 			cashKing.money = 0;
 			cashKing.isCashKing = false;
+			cashKing.wasNotSelected = false;
+			cashKing.wasCaughtOnEasySteal = false;
 		}
 	}
 

@@ -254,12 +254,14 @@ public class RaidTests : GameTest
         Until(() => s.Navigation.currentBottomGameScreen == BottomGameScreens.Roulette);
     }
 
-    // Job 16: each Easy Steal rules out one wrong island (STEAL -> ONEOFF -> TWOOFF) and the islands take a guess again.
+    // Job 16: each Easy Steal rules out one wrong island (STEAL -> ONEOFF -> TWOOFF) and the islands take a guess again;
+    // the next steal starts with all three islands in.
     [Fact]
     public void EachEasyStealRulesOutOneWrongIsland()
     {
-        GameSparksServer.NewPlayerTemplate["UserResources"]["CEasySteal"] = 2;
+        GameSparksServer.NewPlayerTemplate["UserResources"]["CEasySteal"] = 3;
         MainSceneData s = StartRaidScene();
+        UnityEngine.Random.InitState(0); // the second steal's king is in the first one's slot
         CashKingHUDHandler hud = LandOnSteal(s);
         Button easySteal = Get<Button>(s.Hud.powerUpHud, "m_easySteal");
         Assert.True(easySteal.interactable);
@@ -269,7 +271,7 @@ public class RaidTests : GameTest
         Assert.Single(hud.cashKingIslands, i => !i.islandButton.gameObject.activeSelf && !i.isCashKing);
         Assert.All(hud.cashKingIslands, i => Assert.True(i.islandButton.interactable));
         Assert.True(easySteal.interactable);
-        Assert.Equal(1, (int)Record["UserResources"]["CEasySteal"]);
+        Assert.Equal(2, (int)Record["UserResources"]["CEasySteal"]);
         Assert.Equal((int)GameStatus.GAMEPLAY_STEAL_ONEOFF, (int)Record["PlayerStatus"]["GameStatus"]);
 
         easySteal.onClick.Invoke();
@@ -279,6 +281,16 @@ public class RaidTests : GameTest
         Assert.False(easySteal.interactable);
         Guess(king);
         Assert.Equal("message_steal_getCashKing", Message(s));
+
+        Confirm(s);
+        Until(() => s.Navigation.currentBottomGameScreen == BottomGameScreens.Roulette);
+        // "back.steal" leaves the touches off while spins are left (CheckOutOfSpins calls back only from its popup).
+        App.hudManager.interactionManager.EnableAllTouches();
+        easySteal.gameObject.SetActive(false);
+        LandOnSteal(s);
+        easySteal.onClick.Invoke();
+        Until(() => App.gameStatus == GameStatus.GAMEPLAY_STEAL_ONEOFF);
+        Assert.Single(hud.cashKingIslands, i => !i.islandButton.gameObject.activeSelf && !i.isCashKing);
     }
 
     // A steal saved after one Easy Steal comes back at the next start with one wrong island already out.
