@@ -893,6 +893,7 @@ public partial class IslandsController : InGamePlayNotifiable
             }
 
             InventoryManager.instance.AddResource(UserResources.Cash, collectAmount);
+            app.model.IslandsModel.isPowerShotEnabled = false;
         }
 
         app.controller.questController.EventProgress(QuestType.EarnResource, QuestSources.Attack, UserResources.Cash.ToString(), collectAmount);

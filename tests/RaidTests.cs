@@ -60,18 +60,29 @@ public class RaidTests : GameTest
     }
 
     // With no other player the server names no target: a bot island, paid locally (AddResource) and the status set back.
+    // A power shot fired at a bot is spent on it: the second attack of an x2 pays single.
     [Fact]
     public void WithNoOtherPlayerABotIslandIsAttackedAndPaid()
     {
+        GameSparksServer.NewPlayerTemplate["UserResources"]["CPowerShot"] = 1;
         MainSceneData s = StartRaidScene();
         OnlyPlayers();
+        App.InGamePlayNotify("roulette.toggle");
         double cash = Cash();
 
         Island island = LandOnAttack();
         Assert.Equal("", island.OwnerId);
+        Button powerShot = Get<Button>(s.Hud.powerUpHud, "m_powerShot");
+        Until(() => powerShot.interactable);
+        powerShot.onClick.Invoke();
+        Until(() => App.gameStatus == GameStatus.GAMEPLAY_ATTACK_POWER2 && !s.TouchBlocker.activeSelf);
+        Tap(island.BuildingBases.First(b => b.ButtonPosition.activeSelf));
+        Assert.Equal(cash + 600000, Cash());
+        Confirm(s);
+        Until(() => Text(s.Hud.multipleActionsIndicator.m_amount) == "1" && island.BuildingBases.Any(b => b.ButtonPosition.activeSelf));
         Tap(island.BuildingBases.First(b => b.ButtonPosition.activeSelf));
 
-        Assert.Equal(cash + 300000, Cash());
+        Assert.Equal(cash + 900000, Cash());
         Assert.Equal(GameStatus.GAMEPLAY_DEFAULT, App.gameStatus);
         Assert.Equal((int)GameStatus.GAMEPLAY_DEFAULT, (int)Record["PlayerStatus"]["GameStatus"]);
     }
