@@ -92,13 +92,22 @@ public class RaidTests : GameTest
     public void AnAttackAtTimesTwoGivesASecondTargetThenTheWheel()
     {
         MainSceneData s = StartRaidScene();
-        foreach (JObject other in OtherPlayers()) other["UserResources"]["Shields"] = 0;
+        foreach (JObject other in OtherPlayers())
+        {
+            other["UserResources"]["Shields"] = 0;
+            other["ActiveIsland"]["Buildings"] = new JArray(2, 2, 2, 2, 2);
+            other["ActiveIsland"]["Damaged"] = new JArray(true, true, true, true, true);
+        }
         App.InGamePlayNotify("roulette.toggle");
         double cash = Cash();
 
         Island island = LandOnAttack();
         Assert.Equal("2", Text(s.Hud.multipleActionsIndicator.m_amount));
-        Tap(island.BuildingBases.First(b => b.ButtonPosition.activeSelf));
+        // A hit on a damaged building lowers its level, on the target's record too.
+        BuildingBase hit = island.BuildingBases.First(b => b.ButtonPosition.activeSelf);
+        Tap(hit);
+        Assert.Equal(1, hit.CurrentActiveBuildingNumber);
+        Assert.Equal(1, (int)GameSparksServer.Record(island.OwnerId)["ActiveIsland"]["Buildings"][(int)hit.CurrentActiveBuilding.BuildingType]);
         Assert.Equal(GameStatus.GAMEPLAY_ATTACK, App.gameStatus);
         Assert.Equal((int)GameStatus.GAMEPLAY_ATTACK, (int)Record["PlayerStatus"]["GameStatus"]);
 

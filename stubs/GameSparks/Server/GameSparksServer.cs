@@ -447,7 +447,8 @@ namespace GameSparks.Core
                 case "AttackTarget":
                 case "PowerShot":
                 {
-                    // Destroyed: 1 the building fell below its first stage, 0 it was damaged, -1 a shield took the hit.
+                    // Destroyed: 1 the building fell below its first stage, 0 it was hit (a hit marks it damaged, a hit
+                    // on a damaged one lowers its level; a power shot is two hits), -1 a shield took the hit.
                     Inc(resources, "Cash", Num(json["Cash"]));
                     SetStatus(status, json["GameStatus"]);
                     JObject target = Find((string)json["Target"]);
@@ -464,7 +465,11 @@ namespace GameSparks.Core
                             Arr(targetIsland, "Damaged")[building] = false;
                         }
                         else
-                            Arr(targetIsland, "Damaged")[building] = true;
+                            for (int hit = key == "PowerShot" ? 2 : 1; hit > 0; hit--)
+                                if ((bool)Arr(targetIsland, "Damaged")[building])
+                                    Arr(targetIsland, "Buildings")[building] = (int)Num(Arr(targetIsland, "Buildings")[building]) - 1;
+                                else
+                                    Arr(targetIsland, "Damaged")[building] = true;
                     }
                     break;
                 }
