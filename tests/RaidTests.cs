@@ -247,11 +247,13 @@ public class RaidTests : GameTest
         }
     }
 
-    // At x2 the first guess leaves one more steal (STEAL2 -> STEAL, "next.steal.process"), the second ends it.
+    // At x2 the first guess leaves one more steal (STEAL2 -> STEAL, "next.steal.process"), the second ends it;
+    // the panel's cash king is the one on the king island.
     [Fact]
     public void AStealAtTimesTwoGivesASecondRoundThenTheWheel()
     {
         MainSceneData s = StartRaidScene();
+        UnityEngine.Random.InitState(0); // the second round draws a tier whose king is not the richest left
         App.InGamePlayNotify("roulette.toggle");
         double cash = Cash();
 
@@ -267,6 +269,7 @@ public class RaidTests : GameTest
         Confirm(s);
         Until(() => easySteal.activeSelf && Text(s.Hud.multipleActionsIndicator.m_amount) == "1");
         CashKingIsland second = hud.cashKingIslands.Single(i => i.isCashKing);
+        Assert.Equal(Text(hud.cashKingSocialHUD.userName), Text(second.socialInfoHUD.userName));
         Guess(second);
         Assert.Equal(GameStatus.GAMEPLAY_DEFAULT, App.gameStatus);
         Assert.Equal(cash + stolen + second.money, Cash());

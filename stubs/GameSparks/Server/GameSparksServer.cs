@@ -27,9 +27,10 @@ namespace GameSparks.Core
     /// for invites or gifts, no stats. SetImmunity and SwitchToSpecialRoulette send neither a
     /// duration nor a roulette type, so they answer the stored PlayerStatus / RouletteInfo as they
     /// are. Where the client asks the server to choose, the answer comes from the other records:
-    /// the cash king is the richest other player (within min..max for GetCashKing), the steal
-    /// targets are the cash king and the other players, a random attack target is one of the other
-    /// players with a building (seeded random). GetMetaJson answers data/config.json and
+    /// the cash king is the richest other player (within min..max for GetCashKing), kept on the
+    /// caller's record as CashKing; the steal targets are that cash king and the other players, a
+    /// random attack target is one of the other players with a building (seeded random).
+    /// GetMetaJson answers data/config.json and
     /// GetLanguages data/languages.json. An unknown event key answers {"eventKey": "INVALID"}.
     ///
     /// Test hooks: Reset() (also run by EngineLoop.OnReset), LocalPlayerId, Record(id) (the live
@@ -287,6 +288,7 @@ namespace GameSparks.Core
                     Put(sd, me, "UserResources", "ActiveIsland", "Treasures", "WorkersBank", "CompletedIsland", "PlayerStatus", "RouletteInfo",
                         "AdsInfo", "InviteInfo", "Friends", "Pets", "Stats", "DailyOffers", "UserQuests", "CreationDate", "Analytics");
                     JObject king = CashKing(me, double.MinValue, double.MaxValue);
+                    if (king != null) me["CashKing"] = king["Id"];
                     if (king != null)
                         sd["CashKing"] = CashKingInfo(king);
                     break;
@@ -476,13 +478,14 @@ namespace GameSparks.Core
                 case "GetCashKing":
                 {
                     JObject king = CashKing(me, Num(request["intValue1"]), Num(request["intValue2"]));
+                    if (king != null) me["CashKing"] = king["Id"];
                     sd["CashKing"] = king != null ? CashKingInfo(king) : new JObject();
                     break;
                 }
                 case "GetStealTargets":
                 {
                     SetStatus(status, json["gameStatus"]);
-                    JObject king = CashKing(me, double.MinValue, double.MaxValue);
+                    JObject king = Find((string)me["CashKing"]);
                     if (king != null)
                     {
                         sd["CashKing"] = CashKingInfo(king);
