@@ -306,9 +306,7 @@ public class RaidTests : GameTest
         Assert.Equal("message_steal_getCashKing", Message(s));
 
         Confirm(s);
-        Until(() => s.Navigation.currentBottomGameScreen == BottomGameScreens.Roulette);
-        // "back.steal" leaves the touches off while spins are left (CheckOutOfSpins calls back only from its popup).
-        App.hudManager.interactionManager.EnableAllTouches();
+        Until(() => s.Navigation.currentBottomGameScreen == BottomGameScreens.Roulette && !s.TouchBlocker.activeSelf);
         easySteal.gameObject.SetActive(false);
         LandOnSteal(s);
         easySteal.onClick.Invoke();
@@ -385,11 +383,9 @@ public class RaidTests : GameTest
             Fx(deck.deckFX, "SpinButtonPress", "CannonShoot", "PowerShotActive", "PowerShotReady");
             GameObject cannonShoot = deck.deckFX.GetFXByName("CannonShoot").particleOnScene;
             if (cannonShoot.GetComponent<RectTransform>() == null) cannonShoot.AddComponent<RectTransform>();
-            if (s.Popups.BottomMessageBox.GetComponent<RectTransform>() == null) s.Popups.BottomMessageBox.gameObject.AddComponent<RectTransform>();
             Fx(s.View.rouletteView.rouletteFX, "SpinWheel", "EarnAttack", "EarnSteal");
             RouletteView view = s.View.rouletteView;
             if (view.IconsSpine == null) view.IconsSpine = MainSceneData.Add<SkeletonGraphic>(view.gameObject, "Icons");
-            if (view.skyAnimator == null) view.skyAnimator = MainSceneData.Add<Animator>(view.gameObject, "Sky");
             if (deck.cannonBallSpine == null) deck.cannonBallSpine = MainSceneData.Add<SkeletonGraphic>(deck.gameObject, "CannonBall");
             if (deck.cannonBone == null) deck.cannonBone = new Spine.Bone();
             WireAttack(s);

@@ -31,8 +31,6 @@ public class ShellTests : GameTest
         nav.transitionAnimator = Ui<Animator>(nav.gameObject, "Transition");
         nav.WorkersAndMapCanvas = MainSceneData.Child(s.Root, "WorkersAndMapCanvas");
         nav.WorkersAndMapCanvas.SetActive(false);
-        s.View.rouletteView.skyAnimator = Ui<Animator>(s.View.rouletteView.gameObject, "Sky");
-        nav.constructionHUDManager.isEnabled = false;
         nav.constructionHUDManager.centerTransform = Ui<RectTransform>(nav.constructionHUDManager.gameObject, "Center");
 
         MainOptionsHUDHandler options = nav.mainOptionsHUDHandler;
