@@ -123,7 +123,7 @@ public class InAppPlugin : MonoBehaviour, IStoreListener
         var validator = new CrossPlatformValidator(GooglePlayTangle.Data(),
             AppleTangle.Data(), Application.identifier);
         
-        string purchasedId = string.Empty;
+        string purchasedId = args.purchasedProduct.definition.id;
         try
         {
             // On Google Play, result has a single product ID.

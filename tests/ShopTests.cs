@@ -44,7 +44,7 @@ public class ShopTests : GameTest
     }
 
     // The billing stand-in declines unless the test pays; a paid purchase meets the receipt validator, which refuses
-    // every receipt, so the purchase never ends (the coroutine waits on the product's id) and grants nothing.
+    // every receipt, so the purchase ends as failed under the product's id and grants nothing, and so does a second.
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
@@ -58,21 +58,24 @@ public class ShopTests : GameTest
         Until(() => Text(card.m_priceText) == "$0.99");
         Assert.Equal("<size=-8>x</size>110", Text(card.m_quantityNoBonusText));
 
-        card.OpenConfirmation();
-        Until(() => m_confirm.gameObject.activeSelf);
-        m_confirm.m_Button.onClick.Invoke();
-        Assert.True(m_store.m_loading.activeSelf);
+        for (int buy = 0; buy < 2; buy++)
+        {
+            card.OpenConfirmation();
+            Until(() => m_confirm.gameObject.activeSelf);
+            m_confirm.m_Button.onClick.Invoke();
+            Assert.True(m_store.m_loading.activeSelf);
 
-        Seconds(3);
-        Assert.Equal(paid, m_store.m_loading.activeSelf);
-        Assert.Equal(10, (int)Record["UserResources"]["Gems"]);
-        Assert.Null(Record["Analytics"]["PurchasesTotal"]);
-        Assert.False(m_confirm.m_resourceEffect.gameObject.activeSelf);
+            Until(() => !m_store.m_loading.activeSelf, 90);
+            Assert.Equal(10, (int)Record["UserResources"]["Gems"]);
+            Assert.Null(Record["Analytics"]["PurchasesTotal"]);
+            Assert.False(m_confirm.m_resourceEffect.gameObject.activeSelf);
 
-        // Closing the confirmation opens the store again on the card's tab.
-        m_confirm.BackButton();
-        Assert.True(m_store.gameObject.activeSelf);
-        Assert.True(m_store.m_gemsGroup.gameObject.activeSelf);
+            // Closing the confirmation opens the store again on the card's tab.
+            m_confirm.BackButton();
+            Assert.True(m_store.gameObject.activeSelf);
+            Assert.True(m_store.m_gemsGroup.gameObject.activeSelf);
+        }
+        Assert.Empty(EngineLoop.Exceptions);
     }
 
     [Fact]
