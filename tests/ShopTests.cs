@@ -118,7 +118,6 @@ public class ShopTests : GameTest
         GameSparksServer.Promotions.Add(PromoJson("offer_keys_spins", true, TwoDays, "1.0.0"));
         GameSparksServer.Promotions.Add(PromoJson("kingboom_offer_gems_3", false, TwoDays, "1.0.0"));
         GameSparksServer.Promotions.Add(PromoJson("kingboom_offer_spinscoins_1", false, TwoDays, "0.9.0"));
-        App.model.ShopModel.promotions = null;
 
         m_store.Open();
         Until(() => m_store.m_bundleParent.childCount == 2);

@@ -147,7 +147,14 @@ namespace UnityEngine
             return result;
         }
 
-        // Unity's serializer leaves serialized list, array and string fields empty rather than null.
+        // Unity's serializer leaves serialized list, array and string fields empty rather than null; a list or array only
+        // of an element type it serializes: primitive, string, enum, an engine object or value type, or [Serializable].
+        static bool SerializedElement(Type t)
+        {
+            return t.IsPrimitive || t == typeof(string) || t.IsEnum || typeof(Object).IsAssignableFrom(t)
+                || (t.IsValueType && t.Assembly == typeof(Object).Assembly) || t.IsDefined(typeof(SerializableAttribute), false);
+        }
+
         internal static void FillEmptySerializedFields(Component c)
         {
             for (Type t = c.GetType(); t != null && !IsEngineBase(t); t = t.BaseType)
@@ -157,8 +164,8 @@ namespace UnityEngine
                     if (f.GetValue(c) != null) continue;
                     Type ft = f.FieldType;
                     if (ft == typeof(string)) f.SetValue(c, "");
-                    else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
-                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(ft));
+                    else if (ft.IsArray && SerializedElement(ft.GetElementType())) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && SerializedElement(ft.GetGenericArguments()[0])) f.SetValue(c, Activator.CreateInstance(ft));
                 }
         }
     }
