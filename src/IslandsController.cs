@@ -1311,7 +1311,7 @@ public partial class IslandsController : InGamePlayNotifiable
                 }
             });
 
-            InventoryManager.instance.UpdateAllLocalResources(userResources, false);
+            InventoryManager.instance.UpdateAllLocalResources(userResources, true);
             InventoryManager.instance.UpdateLocalTreasure(treasures);
             SpawnStar(buildingBase.CurrentActiveBuilding.transform.position);
             app.controller.questController.EventProgress(QuestType.SpendResource, QuestSources.Build, UserResources.Cash.ToString(), (int)price);

@@ -177,6 +177,7 @@ public class IslandTests : GameTest
         Assert.Equal(2, Base(0).CurrentActiveBuildingNumber);
         Assert.Equal(0, Resource("Cash"));
         Assert.Equal(7, Resource("Gems"));
+        Until(() => Text(App.hudManager.upperHUDHandler.gems) == "7");
     }
 
     [Fact]
