@@ -179,7 +179,14 @@ public class BundleItemView : MVCElement
 	public void OpenConfirmation()
 	{
 		InventoryManager.instance.CanBuy(DBData.UserResources.Gems, BundleItem.Price, this.addAction<bool>((payed)=> {
-			
+			if (payed)
+			{
+				app.hudManager.popUpsHandler.storePopup.OpenConfirmation(BundleItem, BuyProduct);
+			}
+			else
+			{
+				app.hudManager.popUpsHandler.storePopup.OpenOutOfGems();
+			}
 		}));
 	}
 
@@ -187,7 +194,12 @@ public class BundleItemView : MVCElement
 	{
 		app.controller.shopController.BuyProduct(ShopData.ItemKind.BUNDLE, BundleItem.Id, (isSuccess) =>
 		{
-			
+			if (isSuccess)
+			{
+				app.hudManager.popUpsHandler.storePopup.m_confirmationPopup.SetupToShowFX(BundleItem);
+				app.hudManager.upperHUDHandler.UpdateMainTexts();
+				app.controller.shopController.CountUpGemsCoins();
+			}
 		});
 	}
 

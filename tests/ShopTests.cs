@@ -110,7 +110,7 @@ public class ShopTests : GameTest
     [Fact]
     public void TheStoreShowsEachUnboughtPromotionAsABundleWithItsPricesAndTimerAndBuysIt()
     {
-        StartShop(gems: 100);
+        StartShop(gems: 40);
         Record["PurchasesInfo"]["ItemsPurchased"]["kingboom_offer_gems_3"] = new JObject { ["CurrentIndex"] = 0, ["AmountPurchased"] = 1 };
         App.model.UserModel.PurchasesInfo = null;
         // GetPromotions keeps only the promotions of this version (VersionManager.StringVersionCheck).
@@ -136,10 +136,22 @@ public class ShopTests : GameTest
         Assert.False(keys.m_items[2].gameObjects[0].activeSelf);
         Assert.StartsWith("2 Days, 00 Hours, 00 Minutes", Text(keys.m_dailyOfferTime));
 
-        keys.BuyProduct();
-        Until(() => (int)Record["UserResources"]["Gems"] == 75);
+        // A gem bundle is confirmed, shows each item it gives and the gems left; the 15 left cannot pay it again.
+        keys.OpenConfirmation();
+        Until(() => Text(m_confirm.m_priceText) == "25");
+        m_confirm.m_Button.onClick.Invoke();
+        Until(() => Text(m_confirm.m_resourceEffect.m_amountText) == "+50");
+        Assert.Equal(15, (int)Record["UserResources"]["Gems"]);
         Assert.Equal(5, (int)Record["UserResources"]["Keys"]);
         Assert.Equal(100, (int)Record["UserResources"]["Spins"]);
+        Until(() => Text(App.hudManager.upperHUDHandler.gems) == "15");
+        Until(() => m_confirm.m_backButton.activeSelf);
+        m_confirm.BackButton();
+
+        keys.OpenConfirmation();
+        Until(() => m_store.m_outOfGemsPopup.activeSelf);
+        Assert.False(m_confirm.gameObject.activeSelf);
+        Assert.Equal(15, (int)Record["UserResources"]["Gems"]);
     }
 
     [Fact]
