@@ -77,6 +77,7 @@ public class StoreHUDHandler : MVCElement
 	private string PPLastDailyNotification = "StoreHUDHandler_LastDailyNotification";
 
 	private List<BundleItemView> m_promotionItems = new List<BundleItemView>();
+	private List<TieredBundleItemView> m_tieredItems = new List<TieredBundleItemView>();
 	/// <summary>
 	/// Close callbacks from other screens are stacked and run last-pushed first when the store
 	/// closes.
@@ -444,6 +445,15 @@ public class StoreHUDHandler : MVCElement
 						// id.
 						FirebaseAnalytics.LogEvent("OfferSpecialOffer_" + promotions[i].OfferID);
 					}
+				}
+
+				// One view per tiered item, made on the first open, showing the bundle of its current tier.
+				for (int i = m_tieredItems.Count; i < tieredItemsObject.keys.Count; i++)
+				{
+					ShopData.TieredItem tieredItem = ShopData.TieredItem.Load(tieredItemsObject.keys[i]);
+					TieredBundleItemView view = Instantiate(IAITieredBundlePrefab, m_bundleParent, false);
+					m_tieredItems.Add(view);
+					app.controller.shopController.GetCurrentTierItem(tieredItem.Id, bundleId => view.Setup(tieredItem, ShopData.BundleItem.Load(bundleId)));
 				}
 			});
 		});

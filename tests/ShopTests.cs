@@ -120,7 +120,7 @@ public class ShopTests : GameTest
         GameSparksServer.Promotions.Add(PromoJson("kingboom_offer_spinscoins_1", false, TwoDays, "0.9.0"));
 
         m_store.Open();
-        Until(() => m_store.m_bundleParent.childCount == 2);
+        Until(() => m_store.m_bundleParent.childCount == 3);
         BundleItemView starter = m_store.m_bundleParent.GetChild(0).GetComponent<BundleItemView>();
         BundleItemView keys = m_store.m_bundleParent.GetChild(1).GetComponent<BundleItemView>();
         Assert.True(m_store.m_dailyOfferRibbon.activeSelf);
@@ -161,28 +161,31 @@ public class ShopTests : GameTest
         App.model.ShopModel.promotions = new List<Promotion> { Promo("offer_keys_spins", true, -1) };
 
         m_store.Open();
-        Until(() => m_store.m_bundleParent.childCount == 1);
+        Until(() => m_store.m_bundleParent.childCount == 2);
         GameObject view = m_store.m_bundleParent.GetChild(0).gameObject;
         Until(() => !view.activeSelf);
     }
 
-    // Each buy of a tiered bundle moves its index on the server (SetItemPurchased), so the next buy takes the next tier.
+    // The store lists each tiered item with the bundle of its current tier. Each buy moves its index on the server
+    // (SetItemPurchased), so the next buy takes the next tier.
     [Fact]
     public void BuyingATieredBundleTwiceBuysTheFirstTierThenTheSecond()
     {
         StartShop(gems: 100);
-        TieredBundleItemView view = UnityEngine.Object.Instantiate(BundlePrefab<TieredBundleItemView>("Tiered"), m_store.m_bundleParent, false);
-        view.Setup(ShopData.TieredItem.Load("tier_spins"), ShopData.BundleItem.Load("offer_keys_spins"));
+        m_store.Open();
+        Until(() => m_store.m_bundleParent.childCount == 1);
+        TieredBundleItemView view = m_store.m_bundleParent.GetChild(0).GetComponent<TieredBundleItemView>();
+        Assert.Equal("25", Text(view.m_priceText));
 
         view.BuyProduct();
         Until(() => Record["PurchasesInfo"]["ItemsPurchased"]["tier_spins"] != null);
-        Assert.Equal(80, (int)Record["UserResources"]["Gems"]);
+        Assert.Equal(75, (int)Record["UserResources"]["Gems"]);
         Assert.Equal(1, (int)Record["PurchasesInfo"]["ItemsPurchased"]["tier_spins"]["CurrentIndex"]);
         Until(() => App.model.UserModel.PurchasesInfo.ItemsPurchased.ContainsKey("tier_spins"));
 
         view.BuyProduct();
-        Until(() => (int)Record["UserResources"]["Gems"] != 80);
-        Assert.Equal(30, (int)Record["UserResources"]["Gems"]);
+        Until(() => (int)Record["UserResources"]["Gems"] != 75);
+        Assert.Equal(25, (int)Record["UserResources"]["Gems"]);
         Assert.Equal(250, (int)Record["UserResources"]["Spins"]);
     }
 
@@ -374,6 +377,7 @@ public class ShopTests : GameTest
         store.IAPPrefab = ItemPrefab("IAPItem");
         store.IAIBundlePrefab = BundlePrefab<BundleItemView>("IAIBundle");
         store.IAPBundlePrefab = BundlePrefab<BundleItemView>("IAPBundle");
+        store.IAITieredBundlePrefab = BundlePrefab<TieredBundleItemView>("IAITieredBundle");
         store.m_itemsSubGroups = new[]
         {
             SubGroup(store.m_itemsGroup, "g_coins"), SubGroup(store.m_itemsGroup, "g_spins"), SubGroup(store.m_gemsGroup, "_gems_")
