@@ -331,7 +331,7 @@ public class MVCMainScene : MVCScene {
 	}
 
 	/// <summary>
-	/// True when slots exceed the maximum or wallet chests exceed free slots; must stay consistent
+	/// True when slots exceed the maximum or the wallet holds old chests; must stay consistent
 	/// with CheckChests.
 	/// </summary>
 	private bool NeedsToCheckChests()
@@ -347,11 +347,7 @@ public class MVCMainScene : MVCScene {
 			}
 		}
 		if (oldChests.Count > 0) {
-			int chestSlotsToUse = GetChestUtils.GetMaxAmountChest () - application.model.TreasuresModel.ChestSlots.Count;
-			if (oldChests.Count > chestSlotsToUse) {
-				return true;
-			}
-			return false;
+			return true;
 		}
 
 		return false;

@@ -267,6 +267,18 @@ public class TreasureTests : GameTest
         Assert.Equal(0, Resource("Keys"));
     }
 
+    [Fact]
+    public void StartupMovesOldChestsThatFitIntoTheFreeSlots()
+    {
+        Start(p => p["Treasures"]["Chests"] = new JArray(1, 0, 1, 0));
+        Until(() => Slots().Length == 2);
+
+        Assert.Equal(new[] { "Wood", "Gold" }, Slots());
+        Assert.Equal(new[] { 0, 0, 0, 0 }, Treasures["Chests"].Values<int>());
+        Screen.OpenTreasureScreen();
+        Assert.True(Get<GameObject>(Screen.chestSlots[1], "m_chestSlot").activeSelf);
+    }
+
     // ---- Job 18: open a chest and receive its cards -----------------------------------------------------------------
 
     /// <summary>The treasure screen's first slot holds chest; its button opens the chest popup on that screen.</summary>
