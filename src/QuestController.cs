@@ -336,10 +336,10 @@ public class QuestController : MVCElement
             UserDB.SetPetQuest(petType, petQuest, false, (userQuests) =>
             {
                 canClaim = true;
-                claimedCB();
 
                 app.model.UserModel.UserQuests = userQuests;
                 app.model.QuestsModel.QuestList.Remove(questToRemove);
+                claimedCB();
 
                 // Starts the reload countdown for the now-empty slot; once ReloadTimer has passed,
                 // a new random quest is shuffled for the pet.

@@ -38,10 +38,12 @@ public class PetTests : GameTest
         Until(() => room.m_levelUpButton.gameObject.activeSelf);
         Assert.Equal("7/5", Text(Get<TextMeshProUGUI>(room, "m_bronzeTokenText")));
 
-        // LevelUpPet sends only the PetType: the tokens are the server's to take by a price the client never sends.
+        // Level 2 takes Price[2] = [5, 0, 0] of the 7 bronze tokens.
         room.LevelUpPet();
         Until(() => Text(Get<TextMeshProUGUI>(room, "m_levelText")) == "2" && Text(pig.m_petLevel) == "2");
         Assert.Equal(2, (int)Record["Pets"]["Pig"]["Level"]);
+        Assert.Equal(2, (int)Record["UserResources"]["PPigBronze"]);
+        Until(() => Text(Get<TextMeshProUGUI>(room, "m_bronzeTokenText")) == "2/10");
         Assert.Equal(2, App.model.UserModel.pets.Find(p => p.PetType == PetType.Pig).Level);
     }
 
@@ -170,7 +172,11 @@ public class PetTests : GameTest
         PetChest chest = (PetChest)Get<List<IChest>>(s.Popups.chestPopUp, "m_chestsToReceive")[0];
         Assert.Equal(PetType.Pig, chest.petType);
         Assert.Equal(1, chest.level); // Pet_Chest_Levels [1,2,3] at level 2
-        Assert.NotEqual("q_spin", (string)Record["UserQuests"]["PetQuestList"]["Pig"]["Id"]);
+        Assert.False(Get<GameObject>(pig, "m_buttonClaim").activeSelf);
+        // The empty mission's 4 h cooldown counts down; no new mission is drawn before it ends.
+        Frames(30);
+        Assert.Equal("", (string)Record["UserQuests"]["PetQuestList"]["Pig"]["Id"]);
+        Assert.StartsWith("3:59:", Text(Get<TextMeshProUGUI>(pig, "m_timerText")));
     }
 
     [Fact]

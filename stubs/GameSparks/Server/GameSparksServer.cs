@@ -23,7 +23,7 @@ namespace GameSparks.Core
     ///
     /// Each event key applies what the request says in the plainest way (set, increment, append,
     /// take off the price sent) and answers the ScriptData keys the client reads, always with a
-    /// scriptData object. Nothing the client does not send is made up: no costs for pets, no rewards
+    /// scriptData object. Nothing the client does not send is made up: pet costs come from the game config, no rewards
     /// for invites or gifts, no stats. SetImmunity and SwitchToSpecialRoulette send neither a
     /// duration nor a roulette type, so they answer the stored PlayerStatus / RouletteInfo as they
     /// are. Where the client asks the server to choose, the answer comes from the other records:
@@ -594,6 +594,11 @@ namespace GameSparks.Core
                     JObject entry = Obj(Obj(me, "Pets"), pet);
                     entry["PetType"] = pet;
                     Inc(entry, "Level", 1);
+                    // The tokens of the game config's Price for the new level, as the client's level-up check counts them.
+                    JToken price = ReadData("config.json")["Pets"][pet]["Price"][(int)Num(entry["Level"])];
+                    string[] tiers = { "Bronze", "Silver", "Gold" };
+                    for (int i = 0; i < tiers.Length; i++)
+                        Inc(resources, "P" + pet + tiers[i], -Num(price[i]));
                     Put(sd, me, "Pets", "UserResources");
                     break;
                 }
@@ -626,7 +631,10 @@ namespace GameSparks.Core
                 case "SetPetQuest":
                 {
                     JObject quests = Obj(me, "UserQuests");
-                    Obj(quests, "PetQuestList")[(string)json["PetType"]] = json["PetQuest"].DeepClone();
+                    JObject petQuest = (JObject)json["PetQuest"].DeepClone();
+                    // ReloadTimer is sent as the cooldown in seconds and read back as the date it ends (ms).
+                    petQuest["ReloadTimer"] = GSJson.Number(now + Num(petQuest["ReloadTimer"]) * 1000);
+                    Obj(quests, "PetQuestList")[(string)json["PetType"]] = petQuest;
                     if (json["AdsSkipped"] != null && (bool)json["AdsSkipped"])
                     {
                         Inc(quests, "AdsAmountWatched", 1);
