@@ -15,6 +15,7 @@ public static class LoadingSceneData
         LoadingScene loading = go.AddComponent<LoadingScene>();
         loading.loadingOverlay = CreateOverlay();
         loading.soundsScriptable = new SFXData { sfxList = new List<SoundEffect>(), musicList = new List<SoundEffect>() };
+        loading.audioMixer = new UnityEngine.Audio.AudioMixer();
         loading.audioSnapshots = new List<string> { "Default", "Menu", "Generic Overlay", "Chest Pop Up", "Open Chest Overlay", "Pet Pop Up", "My Islands", "My Islands Overlay", "Shop Screen", "Shop Screen Overlay", "Battle", "Steal" };
         go.SetActive(true);
         return loading;

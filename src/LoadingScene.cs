@@ -11,6 +11,7 @@ public class LoadingScene : MonoBehaviour
     public LoadingOverlay loadingOverlay;
     public SFXData soundsScriptable;
     public List<string> audioSnapshots;
+    public UnityEngine.Audio.AudioMixer audioMixer;
 
     void Start()
     {
@@ -26,7 +27,7 @@ public class LoadingScene : MonoBehaviour
             go.AddComponent<InventoryManager>();
             SoundManager sound = go.AddComponent<SoundManager>();
             sound.soundsScriptable = soundsScriptable;
-            sound.audioMixer = new UnityEngine.Audio.AudioMixer();
+            sound.audioMixer = audioMixer;
             sound.sfxHolder = go.AddComponent<AudioSource>();
             sound.availableSnapshotsStrings = audioSnapshots;
             go.AddComponent<SaveAndLoadPreferences>();
