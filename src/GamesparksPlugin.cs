@@ -390,6 +390,11 @@ public class GamesparksPlugin : MonoBehaviour
 		request.SetMaxResponseTimeInMillis(timeout);
 		request.Send((response) =>
 		{
+			for(int i = 0; i < m_requestRoutines.Count; i++)
+			{
+				StopCoroutine(m_requestRoutines[i]);
+			}
+			m_requestRoutines.Clear();
 			try
 			{
 				if (response.HasErrors)
@@ -403,11 +408,6 @@ public class GamesparksPlugin : MonoBehaviour
 				} 
 				else if (m_available)
 				{
-					for(int i = 0; i < m_requestRoutines.Count; i++)
-					{
-						StopCoroutine(m_requestRoutines[i]);
-					}
-					m_requestRoutines.Clear();
 					MVCApplication.instance.scenesManager.loadingOverlay.DismissOverlay();
 					successResponse(response);
 				}

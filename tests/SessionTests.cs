@@ -218,6 +218,10 @@ public class SessionTests : GameTest
         Assert.True(GamesparksPlugin.Instance.Available);
         Assert.True(App.hudManager.interactionManager.enabled);
         Assert.True(App.StartCompleted);
+        // The answered request ended its timer: no "connecting" overlay once its 5 s (real time) have passed.
+        System.Threading.Thread.Sleep(5200);
+        Frames(2);
+        Assert.False(Get<GameObject>(Overlay, "m_loadingOverlay").activeSelf);
     }
 
     // ---- 4. The intro ----------------------------------------------------------------------------------------------
