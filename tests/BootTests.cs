@@ -24,11 +24,14 @@ public class BootTests : GameTest
         Assert.Equal(50, (int)Record["UserResources"]["Spins"]);
     }
 
-    [Fact]
-    public void AConfigErrorClosesTheConnectionWithTheServerErrorPopup()
+    // A refused device sign-in or a config error: the connection (up since before the sign-in) closes with the popup.
+    [Theory]
+    [InlineData("DeviceAuthenticationRequest")]
+    [InlineData("GetMetaJson")]
+    public void ARefusedSignInOrAConfigErrorClosesTheConnectionWithTheServerErrorPopup(string failing)
     {
         LoadingSceneData.Load();
-        GameSparksServer.FailNext("GetMetaJson", "UNAVAILABLE");
+        GameSparksServer.FailNext(failing, "UNAVAILABLE");
 
         Frames(60);
 

@@ -1,4 +1,4 @@
-// Stand-in for the GameSparks SDK's Unity component (GameSparksUnity) and its settings (GameSparksSettings): the component only marks the SDK instance as present (GS.Instance); the connection is the in-process GameSparksServer.
+// Stand-in for the GameSparks SDK's Unity component (GameSparksUnity) and its settings (GameSparksSettings): the component marks the SDK instance as present (GS.Instance) and connects; the connection is the in-process GameSparksServer.
 using GameSparks.Core;
 using UnityEngine;
 
@@ -7,6 +7,7 @@ public class GameSparksUnity : MonoBehaviour
     void Awake()
     {
         GS.s_instance = this;
+        GS.Connect();
     }
 
     void OnDestroy()

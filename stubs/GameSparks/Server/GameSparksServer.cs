@@ -171,10 +171,9 @@ namespace GameSparks.Core
 
             UnityEngine.Debug.Log("Server: " + key + (response["error"] != null ? " answers an error " + response["error"] : ""));
 
-            // The connection is up and the player known before the answer arrives.
+            // The player is known before the answer arrives.
             if (type == "DeviceAuthenticationRequest" && response["error"] == null)
             {
-                if (GS.GameSparksAvailable != null) GS.GameSparksAvailable(true);
                 if (GS.GameSparksAuthenticated != null) GS.GameSparksAuthenticated(s_session);
             }
             return response;
