@@ -22,6 +22,9 @@ public class BootTests : GameTest
         Assert.Equal(GamesparksPlugin.Instance.UserID, PlayerId);
         Assert.Equal(PlayerPrefs.GetString("GameSpakrs_GUID"), (string)Record["DeviceId"]);
         Assert.Equal(50, (int)Record["UserResources"]["Spins"]);
+        // Firebase Messaging's token, handed out after the sign-in, is registered on the player's record.
+        Assert.Equal("FCM", (string)Record["PushRegistration"]["deviceOS"]);
+        Assert.NotEmpty((string)Record["PushRegistration"]["pushId"]);
     }
 
     // A refused device sign-in or a config error: the connection (up since before the sign-in) closes with the popup.

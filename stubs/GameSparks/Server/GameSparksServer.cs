@@ -15,7 +15,7 @@ namespace GameSparks.Core
     /// A record holds the ScriptData objects under their protocol names (UserResources, ActiveIsland,
     /// Treasures, WorkersBank, CompletedIsland, PlayerStatus, RouletteInfo, AdsInfo, InviteInfo,
     /// Friends, Pets, Stats, DailyOffers, UserQuests, Analytics, PurchasesInfo, SocialInfo, News,
-    /// Revenges) plus "Id", "DeviceId", "CreationDate" and "NextSpinEarned" (ms).
+    /// Revenges) plus "Id", "DeviceId", "CreationDate", "NextSpinEarned" (ms) and "PushRegistration" ({deviceOS, pushId}).
     /// A device id seen for the first time gets a copy of "NewPlayer" with a new id; within a process
     /// the same device id gives the same player. The authenticated player is the session's player;
     /// a LogEventRequest acts on the record named by its "id" attribute, or on the session's player
@@ -150,6 +150,8 @@ namespace GameSparks.Core
                         response = Error(responseType, "accessToken", "NOTAUTHORIZED");
                         break;
                     case "PushRegistrationRequest":
+                        // The signed-in player's record keeps the device's registration.
+                        Find(s_session)["PushRegistration"] = new JObject { ["deviceOS"] = request["deviceOS"], ["pushId"] = request["pushId"] };
                         response = Response(responseType, new JObject());
                         break;
                     case "LeaderboardDataRequest":
