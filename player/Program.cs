@@ -1,5 +1,6 @@
-// The start: does the engine's part and no more. It loads the Loading scene's contents, runs
-// frames until the main scene is loaded and a few more, and exits 0, or 1 if the boot failed.
+// The start: does the engine's part and no more. It loads the Loading scene's contents, runs frames until the next
+// scene is loaded (the intro on a device's first start, whose contents it loads, or MainScene) and a few more, and
+// exits 0, or 1 if the boot failed.
 using System;
 using UnityEngine;
 
@@ -9,10 +10,12 @@ public static class Program
     {
         EngineLoop.PrefsFile = "PlayerPrefs.json";
         LoadingSceneData.Load();
-        bool loaded = EngineLoop.RunUntil(() => MVCApplication.instance && MVCApplication.instance.scenesManager.currentScene == Scenes.MainScene, 3000);
+        bool loaded = EngineLoop.RunUntil(() => MVCApplication.instance && MVCApplication.instance.scenesManager.currentScene != Scenes.Loading, 3000);
+        Scenes scene = MVCApplication.instance ? MVCApplication.instance.scenesManager.currentScene : Scenes.Loading;
+        if (loaded && scene == Scenes.IntroScene) IntroSceneData.Load();
         EngineLoop.RunFrames(30);
         PlayerPrefs.Save();
-        Console.WriteLine(loaded ? "MainScene loaded after " + EngineLoop.FrameCount + " frames" : "MainScene was not loaded");
+        Console.WriteLine(loaded ? scene + " loaded after " + EngineLoop.FrameCount + " frames" : "No scene was loaded after the Loading scene");
         return loaded && EngineLoop.Exceptions.Count == 0 ? 0 : 1;
     }
 }

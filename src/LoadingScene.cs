@@ -4,7 +4,8 @@ using UnityEngine;
 /// <summary>
 /// The Loading scene's script, where the game starts: it makes the application object with its
 /// persistent managers, signs in to the server, loads the game config, the bundle versions and the languages, then
-/// loads the main scene. A failed step takes the connection's own close path.
+/// loads the intro on the device's first start (no device id stored before the sign-in) and the main scene on later
+/// starts. A failed step takes the connection's own close path.
 /// </summary>
 public class LoadingScene : MonoBehaviour
 {
@@ -38,6 +39,7 @@ public class LoadingScene : MonoBehaviour
             app.AwakeApplication();
         }
 
+        bool firstStart = !PlayerPrefs.HasKey("GameSpakrs_GUID");
         GamesparksPlugin.Instance.Authenticate(success =>
         {
             if (!success)
@@ -54,7 +56,7 @@ public class LoadingScene : MonoBehaviour
                     Localization.Instance.LoadLanguages(() =>
                     {
                         Debug.Log("Language: " + Localization.Instance.GetCurrentLanguage.Name);
-                        app.scenesManager.LoadScene(Scenes.MainScene);
+                        app.scenesManager.LoadScene(firstStart ? Scenes.IntroScene : Scenes.MainScene);
                     });
                 });
             });

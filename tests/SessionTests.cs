@@ -226,24 +226,20 @@ public class SessionTests : GameTest
 
     // ---- 4. The intro ----------------------------------------------------------------------------------------------
 
+    // A device's first start: the Loading scene loads the intro, whose contents (the player's scene data) take the
+    // loading screen down and count one page an animation; its Exit button loads MainScene in its place.
     [Fact]
-    public void LeavingTheIntroLoadsMainSceneInItsPlace()
+    public void AFirstStartShowsTheIntroAndLeavingItLoadsMainSceneInItsPlace()
     {
-        Boot();
-        App.scenesManager.LoadScene(Scenes.IntroScene);
-        Until(() => App.scenesManager.currentScene == Scenes.IntroScene);
-        GameObject intro = new GameObject("Intro");
-        intro.SetActive(false);
-        IntroNavigation navigation = intro.AddComponent<IntroNavigation>();
-        MainSceneData.Set(navigation, "introSpine", MainSceneData.Add<Spine.Unity.SkeletonGraphic>(intro, "IntroSpine"));
-        navigation.nextButton = MainSceneData.Add<Button>(intro, "Next");
-        Overlay.ShowFullScreenLoading(true);
-        intro.SetActive(true);
+        Boot(firstStart: true);
+        Assert.True(Get<GameObject>(Overlay, "m_fullscreenLoading").activeSelf);
+        IntroNavigation navigation = IntroSceneData.Load();
 
         Seconds(1);
         Assert.False(Get<GameObject>(Overlay, "m_fullscreenLoading").activeSelf);
+        Assert.Equal(3, navigation.maxIntroPages);
 
-        navigation.ExitIntro();
+        navigation.transform.Find("Exit").GetComponent<Button>().onClick.Invoke();
         Until(() => App.scenesManager.currentScene == Scenes.MainScene && SceneManager.sceneCount == 1);
         Assert.Equal(Scenes.IntroScene, App.scenesManager.prevScene);
         Assert.Equal(1, SceneManager.sceneCount);

@@ -6,8 +6,9 @@
 // through OnReset the server, billing and notification stand-ins) and the game's own static state that survives it
 // (see ResetStatics). Tests never run in parallel: the engine is static.
 //
-//   Boot()             the real start: player's LoadingSceneData.Load(), frames until MainScene is the current scene
-//                      (the real LoadingScene signs in, loads the game config, bundle versions and languages).
+//   Boot()             the real start of a returning device: player's LoadingSceneData.Load(), frames until MainScene
+//                      is the current scene (the real LoadingScene signs in, loads the game config, bundle versions and
+//                      languages). Boot(firstStart: true): a device's first start, frames until the intro is loaded.
 //   StartMainScene()   Boot(), then builds MainScene's objects (MainSceneData), activates them, runs frames until the
 //                      boot chain is done (StartCompleted, startup queue ended, touch blocker down). Returns the scene.
 //   StartMainScene(s => ...) runs the action on the built scene before it is activated (to add or change objects).
@@ -102,10 +103,11 @@ public abstract class GameTest : IDisposable
         return s;
     }
 
-    protected static void Boot()
+    protected static void Boot(bool firstStart = false)
     {
+        if (!firstStart) PlayerPrefs.SetString("GameSpakrs_GUID", Guid.NewGuid().ToString());
         LoadingSceneData.Load();
-        Until(() => App && App.scenesManager.currentScene == Scenes.MainScene);
+        Until(() => App && App.scenesManager.currentScene == (firstStart ? Scenes.IntroScene : Scenes.MainScene));
     }
 
     /// <summary>
