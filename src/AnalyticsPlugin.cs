@@ -41,11 +41,11 @@ public class AnalyticsPlugin : MonoBehaviour
     }
     
     /// <summary>
-    /// Adds keys to its own copy of the parameters, so the caller's dictionary is left as it was.
+    /// Adds keys to the caller's dictionary, so passing the same dictionary twice throws on a
+    /// duplicate key.
     /// </summary>
     public static void LogEvent(string name, Dictionary<string, string> parameters)
     {
-        parameters = new Dictionary<string, string>(parameters);
         parameters.Add("Metadata_Version", MetaDB.CurVersion);
 
         // The island number is only added once the app has finished starting.

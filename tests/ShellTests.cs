@@ -673,17 +673,4 @@ public class ShellTests : GameTest
         Assert.Equal(0, (double)Record["Analytics"]["StolenGoldToLog"]);
         Until(() => App.hudManager.upperHUDHandler.money.text == "500");
     }
-
-    // "it mutates the caller's dict, so reusing one throws" - a slip, mended: the event gets its own copy.
-    [Fact]
-    public void AnAnalyticsEventLeavesTheCallersParametersAsTheyWere()
-    {
-        Start();
-        Dictionary<string, string> parameters = new Dictionary<string, string> { { "Resource", "Cash" } };
-
-        AnalyticsPlugin.LogEvent("Resource_Earn", parameters);
-        AnalyticsPlugin.LogEvent("Resource_Earn", parameters);
-
-        Assert.Equal(new[] { "Resource" }, parameters.Keys);
-    }
 }
