@@ -648,35 +648,6 @@ namespace GameSparks.Core
                     Obj(Obj(me, "PurchasesInfo"), "ItemsPurchased")[(string)json["ItemId"]] = json["ItemPurchased"].DeepClone();
                     Put(sd, me, "PurchasesInfo");
                     break;
-                case "UpdateFriends":
-                {
-                    // Friends are the players whose Facebook id was sent.
-                    List<string> fbIds = json["fbids"].Values<string>().ToList();
-                    JObject friends = Obj(me, "Friends");
-                    foreach (JObject other in Others(me).Where(p => fbIds.Contains(FacebookId(p))))
-                    {
-                        JObject friend = Obj(friends, (string)other["Id"]);
-                        friend["Id"] = other["Id"];
-                        if (friend["LastTimeSent"] == null) friend["LastTimeSent"] = 0;
-                        if (friend["HasEnergy"] == null) friend["HasEnergy"] = false;
-                        friend["SocialInfo"] = Out(other, "SocialInfo") ?? new JObject();
-                    }
-                    Put(sd, me, "Friends");
-                    break;
-                }
-                case "GetUserIdFromFB":
-                {
-                    List<string> fbIds = request["strList"].Values<string>().ToList();
-                    JArray result = new JArray();
-                    foreach (JObject other in s_players.Where(p => FacebookId(p) != string.Empty && fbIds.Contains(FacebookId(p))))
-                    {
-                        JObject entry = new JObject { ["_id"] = new JObject { ["$oid"] = other["Id"] } };
-                        Put(entry, other, "SocialInfo", "UserResources", "ActiveIsland");
-                        result.Add(entry);
-                    }
-                    sd["result"] = result;
-                    break;
-                }
                 case "GetRevenges":
                     sd["result"] = new JObject { ["Revenges"] = Out(me, "Revenges") ?? new JObject() };
                     break;
@@ -703,19 +674,6 @@ namespace GameSparks.Core
                     }
                     Put(sd, me, "UserResources");
                     break;
-                case "AcceptInvite":
-                {
-                    // Each inviter gets this player as an accepted invite.
-                    List<string> fbIds = json["targets"].Values<string>().ToList();
-                    foreach (JObject other in Others(me).Where(p => FacebookId(p) != string.Empty && fbIds.Contains(FacebookId(p))))
-                    {
-                        JObject invites = Obj(other, "InviteInfo");
-                        Inc(invites, "TotalAcceptedInvites", 1);
-                        Inc(invites, "PendingRewards", 1);
-                        Arr(invites, "FriendsAccepted").Add((string)json["facebookId"]);
-                    }
-                    break;
-                }
                 case "GetNews":
                     sd["result"] = Out(me, "News") ?? new JArray();
                     break;
@@ -770,12 +728,6 @@ namespace GameSparks.Core
             };
             Put(info, king, "SocialInfo");
             return info;
-        }
-
-        static string FacebookId(JObject player)
-        {
-            JObject social = player["SocialInfo"] as JObject;
-            return social != null ? (string)social["FacebookId"] ?? string.Empty : string.Empty;
         }
 
         static JObject CompletedIsland(JObject me, int islandId)
