@@ -117,7 +117,8 @@ public class PetTests : GameTest
     {
         Pet("Pig", 1);
         Quest("Pig", "q_pet_tap");
-        MainSceneData s = StartMainScene(x => Missions(x, "q_pet_tap", "{\"Type\":\"ClickAction\",\"Source\":\"Pet\",\"Subtype\":\"Any\",\"CountType\":\"Progressive\",\"Values\":[5,5,5]}"));
+        AddQuest("q_pet_tap", "{\"Type\":\"ClickAction\",\"Source\":\"Pet\",\"Subtype\":\"Any\",\"CountType\":\"Progressive\",\"Values\":[5,5,5]}");
+        MainSceneData s = StartMainScene(Missions);
         PetView pet = App.view.petView;
         Assert.Equal(BottomGameScreens.Roulette, s.Navigation.currentBottomGameScreen);
 
@@ -309,7 +310,8 @@ public class PetTests : GameTest
     {
         Pet("Pig", 1);
         Quest("Pig", "q_big_win");
-        StartMainScene(x => Missions(x, "q_big_win", "{\"Type\":\"EarnResource\",\"Source\":\"Roulette\",\"Subtype\":\"Cash\",\"CountType\":\"Instant\",\"Values\":[50,50,50],\"Steps\":[2,2,2]}"));
+        AddQuest("q_big_win", "{\"Type\":\"EarnResource\",\"Source\":\"Roulette\",\"Subtype\":\"Cash\",\"CountType\":\"Instant\",\"Values\":[50,50,50],\"Steps\":[2,2,2]}");
+        StartMainScene(Missions);
         QuestController quests = App.controller.questController;
 
         quests.EventProgress(QuestType.EarnResource, QuestSources.Roulette, "Cash", 49);
@@ -351,10 +353,10 @@ public class PetTests : GameTest
 
     static int Progression(string pet) { return (int)Record["UserQuests"]["PetQuestList"][pet]["Progression"]; }
 
-    /// <summary>A mission added to the game config's Pet_Quests (after the boot has loaded it).</summary>
+    /// <summary>A mission added to the Pet_Quests of the game config that the server hands out at the boot.</summary>
     static void AddQuest(string id, string json)
     {
-        App.serverJsonManager.GetJSONObject("Pet_Quests").AddField(id, JSONObject.Create(json));
+        GameSparksServer.Config["Pet_Quests"][id] = JObject.Parse(json);
     }
 
     // ---- The scene's pet objects -----------------------------------------------------------------
@@ -383,12 +385,6 @@ public class PetTests : GameTest
     }
 
     /// <summary>The missions panel with its pet mission item and progress emoji prefabs, and the chest popup.</summary>
-    static void Missions(MainSceneData s, string id, string json)
-    {
-        Missions(s);
-        AddQuest(id, json);
-    }
-
     static void Missions(MainSceneData s)
     {
         Navigation(s);

@@ -101,19 +101,6 @@ public class JSONObject
         list.Add(item);
     }
 
-    // Turns a null JSONObject into an object first.
-    public void AddField(string name, JSONObject value)
-    {
-        if (type == Type.NULL)
-        {
-            type = Type.OBJECT;
-            list = new List<JSONObject>();
-            keys = new List<string>();
-        }
-        keys.Add(name);
-        list.Add(value);
-    }
-
     // Compact JSON.
     public override string ToString()
     {

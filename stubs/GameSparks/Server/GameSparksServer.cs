@@ -61,6 +61,7 @@ namespace GameSparks.Core
             s_random = new Random(0);
             s_failures.Clear();
             s_promotions = null;
+            s_config = null;
         }
 
         static JArray s_promotions;
@@ -69,6 +70,14 @@ namespace GameSparks.Core
         public static JArray Promotions
         {
             get { return s_promotions ?? (s_promotions = (JArray)ReadData("promotions.json")); }
+        }
+
+        static JObject s_config;
+
+        /// <summary>The live game config that GetMetaJson answers, read from data/config.json.</summary>
+        public static JObject Config
+        {
+            get { return s_config ?? (s_config = (JObject)ReadData("config.json")); }
         }
 
         /// <summary>The id of the player the last device authentication gave; null before it or after GS.Reset.</summary>
@@ -244,7 +253,7 @@ namespace GameSparks.Core
             switch (key)
             {
                 case "GetMetaJson":
-                    sd["json"] = ReadData("config.json");
+                    sd["json"] = Config.DeepClone();
                     UnityEngine.Debug.Log("Server: game config with " + ((JObject)sd["json"]).Count + " keys");
                     return Response("LogEventResponse", sd);
                 case "GetLanguages":
