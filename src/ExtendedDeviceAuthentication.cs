@@ -8,7 +8,7 @@ using UnityEngine;
 /// </summary>
 public class ExtendedDeviceAuthentication : DeviceAuthenticationRequest
 {
-    private const string GUID_KEY = "GameSpakrs_GUID";
+    public const string GUID_KEY = "GameSpakrs_GUID";
 
     public void SetGUID()
     {

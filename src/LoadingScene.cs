@@ -39,7 +39,7 @@ public class LoadingScene : MonoBehaviour
             app.AwakeApplication();
         }
 
-        bool firstStart = !PlayerPrefs.HasKey("GameSpakrs_GUID");
+        bool firstStart = !PlayerPrefs.HasKey(ExtendedDeviceAuthentication.GUID_KEY);
         GamesparksPlugin.Instance.Authenticate(success =>
         {
             if (!success)
