@@ -105,7 +105,7 @@ public abstract class GameTest : IDisposable
 
     protected static void Boot(bool firstStart = false)
     {
-        if (!firstStart) PlayerPrefs.SetString("GameSpakrs_GUID", Guid.NewGuid().ToString());
+        if (!firstStart) PlayerPrefs.SetString(ExtendedDeviceAuthentication.GUID_KEY, Guid.NewGuid().ToString());
         LoadingSceneData.Load();
         Until(() => App && App.scenesManager.currentScene == (firstStart ? Scenes.IntroScene : Scenes.MainScene));
     }

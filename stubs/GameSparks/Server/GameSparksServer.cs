@@ -605,7 +605,7 @@ namespace GameSparks.Core
                     entry["PetType"] = pet;
                     Inc(entry, "Level", 1);
                     // The tokens of the game config's Price for the new level, as the client's level-up check counts them.
-                    JToken price = ReadData("config.json")["Pets"][pet]["Price"][(int)Num(entry["Level"])];
+                    JToken price = Config["Pets"][pet]["Price"][(int)Num(entry["Level"])];
                     string[] tiers = { "Bronze", "Silver", "Gold" };
                     for (int i = 0; i < tiers.Length; i++)
                         Inc(resources, "P" + pet + tiers[i], -Num(price[i]));
