@@ -169,10 +169,12 @@ public class QuestController : MVCElement
         UserDB.SetPetQuest(petType, petQuest, adsSkipped, (userQuests) =>
         {
             // The pet's previous quest id is saved to the recent list before the server copy
-            // replaces UserQuests, so the next shuffle avoids it.
+            // replaces UserQuests, so the next shuffle avoids it, and the quest it names leaves
+            // QuestList.
             if (app.model.UserModel.UserQuests.PetQuestList.ContainsKey(petType))
             {
                 SaveLastQuest(app.model.UserModel.UserQuests.PetQuestList[petType].Id);
+                app.model.QuestsModel.QuestList.Remove(app.model.QuestsModel.QuestList.Find(q => q.Id == app.model.UserModel.UserQuests.PetQuestList[petType].Id));
             }
 
             app.model.UserModel.UserQuests = userQuests;

@@ -82,6 +82,8 @@ public class IslandTests : GameTest
         foreach (BuildingBase b in s.Model.IslandsModel.PlayerIsland.BuildingBases) b.gameObject.AddComponent<RectTransform>();
         FeatureUnlockedHUDHandler unlock = s.Popups.featureUnlockPopup;
         unlock.m_contentParent = MainSceneData.Child(unlock.gameObject, "Content").transform;
+        unlock.m_unlockAnimator = unlock.gameObject.AddComponent<Animator>();
+        unlock.m_lockSpine = MainSceneData.Add<SkeletonGraphic>(unlock.gameObject, "Lock");
         CardsUnlockedContent cards = unlock.m_cardsUnlockedPrefab = Resources.Load<CardsUnlockedContent>("Prefabs/CardsUnlocked");
         cards.m_title = MainSceneData.Add<TextMeshProUGUI>(cards.gameObject, "Title");
         cards.m_text = MainSceneData.Add<TextMeshProUGUI>(cards.gameObject, "Text");
@@ -96,12 +98,8 @@ public class IslandTests : GameTest
         pet.m_title = MainSceneData.Add<TextMeshProUGUI>(pet.gameObject, "Title");
         pet.m_image = MainSceneData.Add<Image>(pet.gameObject, "Image");
         pet.m_lockedImage = MainSceneData.Add<Image>(pet.gameObject, "Locked");
-        // The next island's spins: the wheel turns to MoreSpins, its icon and effect play, "+20" shows.
-        RouletteView view = s.View.rouletteView;
-        view.IconsSpine = MainSceneData.Add<SkeletonGraphic>(view.gameObject, "Icons");
-        MainSceneData.AddFx(view.rouletteFX, "EarnSpins");
-        view.earnSpinsImage = MainSceneData.Add<Image>(view.gameObject, "EarnSpins");
-        MainSceneData.Add<TextMeshProUGUI>(view.earnSpinsImage.gameObject, "Text");
+        // The wheel as RouletteTests wires it: the next island's spins turn it to MoreSpins, "+20" shows; a spin press.
+        RouletteTests.Wheel(s);
     }
 
     static List<BuildPopUpItem> Items(int category)
@@ -306,6 +304,29 @@ public class IslandTests : GameTest
         Transform unlocks = App.hudManager.popUpsHandler.featureUnlockPopup.m_contentParent;
         Assert.Equal(Localization.Instance.GetText("unlocked_title_missions"), unlocks.GetComponentInChildren<GenericImageUnlockedContent>(true).m_title.text);
         Assert.True(App.hudManager.popUpsHandler.petQuestsPopup.m_panelButton.activeSelf);
+    }
+
+    // Island 1 unlocks the Duck and the Elephant together (job 24): each mission in progress is the one its pet holds
+    // on the server, and a spin at x2 plays on. Seed 8 draws the Duck a q_double_spins first.
+    [Fact]
+    public void TheTwoPetsOfTheNextIslandKeepOnlyTheMissionsTheServerHolds()
+    {
+        CompleteIsland();
+        Guess(4);
+        Chests.OpenChestAction();
+        Until(() => Chests.extraCardObj.activeSelf, 2000);
+        UnityEngine.Random.InitState(8);
+        Chests.ExtraCardEnded();
+        Until(() => (int)Record["Pets"]["Elephant"]["Level"] == 1);
+        Frames(60);
+        Assert.All(App.model.QuestsModel.QuestList.Where(q => q.QuestState == QuestStates.Progress), q => Assert.Equal(q.Id, (string)Record["UserQuests"]["PetQuestList"][q.GetPetType().ToString()]["Id"]));
+
+        App.hudManager.popUpsHandler.rateUsPopup.Cancel();
+        for (int i = 0; i < 5 && App.hudManager.popUpsHandler.featureUnlockPopup.gameObject.activeSelf; i++) { App.hudManager.popUpsHandler.featureUnlockPopup.Close(); Seconds(1); }
+        App.hudManager.screenNavigationHandler.GoToRouletteHUD();
+        Until(() => !App.model.RouletteModel.rouletteReference.isSpinning && !App.hudManager.interactionManager.touchBlocker.activeSelf);
+        App.hudManager.ToggleMultiplier();
+        SpinPressTurnsTheWheel();
     }
 
     [Fact]
