@@ -563,14 +563,13 @@ public class PetQuestItem : MVCElement
         m_skeletonAnimation.Initialize(false);
         m_skeletonAnimation.Update(0f);
 
+        PetQuest petQuest = app.model.UserModel.UserQuests.PetQuestList[m_petType];
+        IQuest quest = app.model.QuestsModel.QuestList.Find(q => q.Id.Equals(petQuest.Id));
         MVCApplication.instance.controller.questController.ClaimQuest(m_petType,
         () =>
             {
-                PetQuest petQuest = app.model.UserModel.UserQuests.PetQuestList[m_petType];
                 if (petQuest != null)
                 {
-                    IQuest quest = app.model.QuestsModel.QuestList.Find(q => q.Id.Equals(petQuest.Id));
-
                     AnalyticsPlugin.LogEvent("Mission", new Dictionary<string, string>{
                         {"Island_Progression",(IslandUtils.PlayerIslandCompletedPercentage() * 100).ToString()},
                         {"Level",((int)petQuest.Difficulty).ToString()},

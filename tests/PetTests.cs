@@ -168,8 +168,8 @@ public class PetTests : GameTest
         PetQuestItem pig = QuestItem(panel, PetType.Pig);
         Assert.True(Get<GameObject>(pig, "m_buttonClaim").activeSelf);
 
-        pig.ClaimChest();
-        Until(() => s.Popups.chestPopUp.gameObject.activeSelf);
+        string log = LogOf(() => { pig.ClaimChest(); Until(() => s.Popups.chestPopUp.gameObject.activeSelf); });
+        Assert.Matches(@"Flurry event Mission \{[^}]*Objective=spin, ID=q_spin, Status=Claim", log); // the claimed mission
         PetChest chest = (PetChest)Get<List<IChest>>(s.Popups.chestPopUp, "m_chestsToReceive")[0];
         Assert.Equal(PetType.Pig, chest.petType);
         Assert.Equal(1, chest.level); // Pet_Chest_Levels [1,2,3] at level 2

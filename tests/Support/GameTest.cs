@@ -16,9 +16,11 @@
 //   App, Record, PlayerId  the application object, the player's live server record, the player's id.
 //   Get<T>(obj, field) / MainSceneData.Set(obj, field, value)  read / write any field by name (private ones too).
 //   Text(tmp)          the text a TextMeshProUGUI shows.
+//   LogOf(act)         what act (and the frames it runs) wrote to the log, e.g. the analytics stand-ins' events.
 //   SpinPressTurnsTheWheel()  asserts the touch blocker is down and a press of the spin button turns the wheel.
 using System;
 using System.Collections;
+using System.IO;
 using System.Reflection;
 using GameSparks.Api.Messages;
 using GameSparks.Core;
@@ -132,6 +134,16 @@ public abstract class GameTest : IDisposable
     }
 
     protected static string Text(TMPro.TMP_Text text) { return text.text; }
+
+    /// <summary>Runs act and returns what it wrote to the log (standard output) meanwhile.</summary>
+    protected static string LogOf(Action act)
+    {
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try { act(); } finally { Console.SetOut(console); }
+        return log.ToString();
+    }
 
     /// <summary>The player can play on: the touch blocker is down and a press of the spin button turns the wheel.</summary>
     protected static void SpinPressTurnsTheWheel()
