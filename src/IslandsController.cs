@@ -149,6 +149,7 @@ public partial class IslandsController : InGamePlayNotifiable
                     this.ExecuteDelayed(() => app.hudManager.CheckStartupTutorials(), 1.5f);
                 }
                 app.view.rouletteView.GetCashKing();
+                app.view.rouletteView.cashKingSocialHUD.ChangeCashKing();
                 app.model.IslandsModel.ResetCashKingIslands();
                 for (int i = 0; i < app.model.IslandsModel.StealIslands.Count; i++)
                 {

@@ -198,7 +198,8 @@ public class RaidTests : GameTest
         Until(() => list.revengeScroll.gameObject.activeSelf);
     }
 
-    // Job 15: the Steal slice shows three islands; the picked one's money is paid, on the server too, right or wrong.
+    // Job 15: the Steal slice shows three islands; the picked one's money is paid, on the server too, right or wrong;
+    // back on the wheel, its cash king panel shows the king asked after the steal.
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
@@ -212,6 +213,7 @@ public class RaidTests : GameTest
         JObject owner = GameSparksServer.Record(pick.GetComponentInParent<Island>().OwnerId);
         double ownerCash = (double)owner["UserResources"]["Cash"];
         Assert.Equal(ownerCash, pick.money);
+        UnityEngine.Random.InitState(0); // the king asked after the steal is Captain Morgan
         Guess(pick);
 
         Assert.Equal(pickTheKing ? "message_steal_getCashKing" : "message_steal_missCashKing", Message(s));
@@ -224,6 +226,8 @@ public class RaidTests : GameTest
         Assert.Equal(GameStatus.GAMEPLAY_DEFAULT, App.gameStatus);
         Seconds(3);
         Assert.Equal("Roulette", FlowManager.CurrentScreen);
+        CashKingSocialHUD panel = App.view.rouletteView.cashKingSocialHUD;
+        Assert.Equal(pickTheKing ? "CAPTAIN 12K" : "OLD 35K", Text(panel.userName) + " " + Text(panel.userCash));
         SpinPressTurnsTheWheel();
     }
 
