@@ -281,6 +281,26 @@ public class RaidTests : GameTest
         Until(() => s.Navigation.currentBottomGameScreen == BottomGameScreens.Roulette);
     }
 
+    // With no other player's cash in the tier drawn, the server answers the king named last: the steal panel's king,
+    // the king GetCashKing answered and the king island's owner are one player.
+    [Fact]
+    public void WithNoOtherPlayerInTheTierDrawnTheKingNamedLastStaysTheKing()
+    {
+        MainSceneData s = StartRaidScene();
+        App.InGamePlayNotify("roulette.toggle");
+        CashKingHUDHandler hud = LandOnSteal(s);
+        foreach (JObject other in OtherPlayers()) other["UserResources"]["Cash"] = 500; // under every tier
+        Guess(hud.cashKingIslands.Single(i => i.isCashKing));
+
+        GameObject easySteal = Get<Button>(s.Hud.powerUpHud, "m_easySteal").gameObject;
+        easySteal.SetActive(false);
+        Confirm(s);
+        Until(() => easySteal.activeSelf && Text(s.Hud.multipleActionsIndicator.m_amount) == "1");
+        CashKingIsland king = hud.cashKingIslands.Single(i => i.isCashKing);
+        Assert.Equal(king.GetComponentInParent<Island>().OwnerId, SocialManager.instance.currentCashKing.Id);
+        Assert.Equal(Text(king.socialInfoHUD.userName), Text(hud.cashKingSocialHUD.userName));
+    }
+
     // Job 16: each Easy Steal rules out one wrong island (STEAL -> ONEOFF -> TWOOFF) and the islands take a guess again;
     // the next steal starts with all three islands in.
     [Fact]

@@ -27,8 +27,8 @@ namespace GameSparks.Core
     /// for invites or gifts, no stats. SetImmunity and SwitchToSpecialRoulette send neither a
     /// duration nor a roulette type, so they answer the stored PlayerStatus / RouletteInfo as they
     /// are. Where the client asks the server to choose, the answer comes from the other records:
-    /// the cash king is the richest other player (within min..max for GetCashKing), kept on the
-    /// caller's record as CashKing; the steal targets are that cash king and the other players, a
+    /// the cash king is the richest other player (within min..max for GetCashKing, else the king named
+    /// last), kept on the caller's record as CashKing; the steal targets are that cash king and the other players, a
     /// random attack target is one of the other players with a building (seeded random).
     /// GetMetaJson answers data/config.json and
     /// GetLanguages data/languages.json. An unknown event key answers {"eventKey": "INVALID"}.
@@ -487,7 +487,7 @@ namespace GameSparks.Core
                 }
                 case "GetCashKing":
                 {
-                    JObject king = CashKing(me, Num(request["intValue1"]), Num(request["intValue2"]));
+                    JObject king = CashKing(me, Num(request["intValue1"]), Num(request["intValue2"])) ?? Find((string)me["CashKing"]);
                     if (king != null) me["CashKing"] = king["Id"];
                     sd["CashKing"] = king != null ? CashKingInfo(king) : new JObject();
                     break;
