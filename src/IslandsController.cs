@@ -343,7 +343,7 @@ public partial class IslandsController : InGamePlayNotifiable
         app.model.IslandsModel.IslandChestReward = _chestRewards;
     }
 
-    private int GenerateRandomByChance()
+    public int GenerateRandomByChance()
     {
         // The weight list is picked by NumberOfIslands, so CashKingTiersChance must hold an entry
         // at that index or the lookup throws.

@@ -127,39 +127,12 @@ public class SocialManager : MVCElement
             return;
         }
 
-        IslandsModel.CashKingTier tier = app.model.IslandsModel.CashKingTiers[GetCashKingTier()];
+        IslandsModel.CashKingTier tier = app.model.IslandsModel.CashKingTiers[app.controller.IslandController.GenerateRandomByChance()];
         UserDB.GetCashKing(tier.min, tier.max, cashKing =>
         {
             currentCashKing = cashKing;
             cashKingCB(cashKing);
         });
-    }
-
-    /// <summary>
-    /// The same weighted draw as IslandsController.GenerateRandomByChance (private there): each
-    /// tier owns a slice of the weights' sum equal to its weight.
-    /// </summary>
-    private int GetCashKingTier()
-    {
-        List<float> chances = app.model.IslandsModel.CashKingTiersChance[app.model.IslandsModel.NumberOfIslands];
-
-        float sum = 0;
-        for (int i = 0; i < chances.Count; i++)
-        {
-            sum += chances[i];
-        }
-
-        float hit = UnityEngine.Random.Range(0f, sum);
-        float cumulative = 0f;
-        for (int i = 0; i < chances.Count; i++)
-        {
-            cumulative += chances[i];
-            if (hit < cumulative)
-            {
-                return i;
-            }
-        }
-        return 0;
     }
 
     /// <summary>
