@@ -20,6 +20,8 @@ public class AdRequest : RequestCallback
 
     private bool m_autoStart;
 
+    private bool m_started = false;
+
     public bool Loaded = false;
 
     public AdRequest(bool autoStart, Action successCB, Action<int> failCB, Action preloadCB)
@@ -55,6 +57,7 @@ public class AdRequest : RequestCallback
         m_autoStart = true;
         if (m_ad != null)
         {
+            m_started = true;
             m_ad.Start();
         }
     }
@@ -66,6 +69,7 @@ public class AdRequest : RequestCallback
 
         if (m_autoStart)
         {
+            m_started = true;
             m_ad.Start();
         }
         else if (m_preloadedCB != null)
@@ -105,6 +109,11 @@ public class AdRequest : RequestCallback
 	
     public void OnAdFinished(AdResult result)
     {
+        // A request whose own ad was never started ignores ads finished by other requests.
+        if (!m_started)
+        {
+            return;
+        }
         // Only a completed and closed ad counts as success.
         if (result.Status == AdStatus.OK && result.Message == "CLOSE_FINISHED")
         {
