@@ -72,17 +72,22 @@ public class AdsPlugin : MonoBehaviour
     {
         if (autoStart && m_interstitial != null)
         {
+            m_interstitial.OverloadCB(successCB, failCB);
             m_interstitial.ShowAd();
             return;
         }
         if(m_video == null)
         {
-            m_interstitial = new AdRequest(autoStart, successCB, failCB, preloadCB);
+            AdRequest request = new AdRequest(autoStart, successCB, failCB, preloadCB);
+            m_interstitial = request;
             // Clearing the field on finish lets the next call make a fresh request.
-            m_interstitial.OnFinished += delegate
+            request.OnFinished += delegate
             {
-                m_interstitial.OnFinished = null;
-                m_interstitial = null;
+                request.OnFinished = null;
+                if (m_interstitial == request)
+                {
+                    m_interstitial = null;
+                }
             };
             InterstitialRequester.Create().WithCallback(m_interstitial).Request();
         }
