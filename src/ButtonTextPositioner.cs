@@ -58,8 +58,8 @@ public class ButtonTextPositioner : MonoBehaviour
         if (objButton.interactable)
         {
             float height = textRect.rect.height;
-            // Starts from the world position but writes a local position.
-            textRect.localPosition = (textRect.position + (Vector3.down * height) * (distanceFromOriginalPosition/2));
+            // Starts from the original local position and writes a local position.
+            textRect.localPosition = (originalPosition + (Vector3.down * height) * (distanceFromOriginalPosition/2));
         }
     }
 
