@@ -156,7 +156,11 @@ public class CardUtils
                 {
                     // Clones so each awarded card is a separate object from the shared table
                     // entry.
-                    cardList.Add((Card)GetCard(rarity).Clone());
+                    var card = GetCard(rarity);
+                    if (card != null)
+                    {
+                        cardList.Add((Card)card.Clone());
+                    }
                 }
                 cards.Add(rarity, cardList);
             }
@@ -212,8 +216,13 @@ public class CardUtils
     private static Card TryToGetCard(CardRarity cardRarity, string subtype)
     {
         Debug.Log(cardRarity + " : " + subtype);
-        // Throws if the chosen subtype has no cards at this rarity, including the empty string.
-        var cardSubtypeByRarity = Cards[cardRarity][subtype];
+        // Returns null if the chosen subtype has no cards at this rarity, including the empty string.
+        Dictionary<string, List<Card>> cardsByRarity;
+        List<Card> cardSubtypeByRarity;
+        if (!Cards.TryGetValue(cardRarity, out cardsByRarity) || !cardsByRarity.TryGetValue(subtype, out cardSubtypeByRarity))
+        {
+            return null;
+        }
         var totalChance = 0;
 
         Dictionary<string, int> itemsToChoose = new Dictionary<string, int>();
