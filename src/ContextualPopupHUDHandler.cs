@@ -102,15 +102,12 @@ public class ContextualPopupHUDHandler : MVCElement
     public void Setup(IPopup popupData, System.Action closeCB = null)
     {
         FlowManager.SetScreen(FlowManager.screen.ContextualPopup);
-        // A null callback keeps the previous OnClose, so a callback from an earlier popup can run
-        // again.
-        if (closeCB != null)
-        {
-            OnClose = closeCB;
-        }
+        // A null callback clears the previous OnClose, so no callback from an earlier popup runs.
+        OnClose = closeCB;
         app.controller.shopController.CountUpGemsCoins();
 
         CurrentPopup = popupData;
+        CanExecute = true;
 
         gameObject.Activate();
         m_title.text = Localization.Instance.GetText(CurrentPopup.Title);
@@ -171,6 +168,10 @@ public class ContextualPopupHUDHandler : MVCElement
     void SetBundleItem()
     {
         m_pnlShopBundle.Activate();
+        for (int i = 0; i < m_pnlShopBundle.transform.childCount; i++)
+        {
+            Destroy(m_pnlShopBundle.transform.GetChild(i).gameObject);
+        }
         ShopData.BundleItem bundleItem = ShopData.BundleItem.Load((CurrentPopup as BundlePopup).popupPromotion.OfferID);
         var temp = Instantiate((bundleItem.Kind == ShopData.ItemKind.IAP) ? m_itemShopBundleIAP.gameObject : m_itemShopBundleIAI.gameObject);
         temp.transform.SetParent(m_pnlShopBundle.transform);
