@@ -547,7 +547,7 @@ public class RaidTests : GameTest
 
     static JObject Revenge(JObject player, int attacks, int stolen, double lastInteraction)
     {
-        return new JObject { ["Id"] = player["Id"], ["SocialInfo"] = player["SocialInfo"].DeepClone(), ["Exp"] = player["UserResources"]["Exp"], ["Attacks"] = attacks, ["CashStolen"] = stolen, ["LastInteraction"] = lastInteraction };
+        return new JObject { ["Id"] = player["Id"], ["DisplayName"] = player["SocialInfo"]["DisplayName"], ["SocialInfo"] = player["SocialInfo"].DeepClone(), ["Exp"] = player["UserResources"]["Exp"], ["Attacks"] = attacks, ["CashStolen"] = stolen, ["LastInteraction"] = lastInteraction };
     }
 
     static double Cash() { return (double)Record["UserResources"]["Cash"]; }

@@ -466,16 +466,15 @@ namespace DBData
                 {
                     revenge.Id = JMng._JMng.GetStringField("Id", obj);
                 }
-                // FacebookId and then DisplayName overwrite Id when present, so with all three
-                // fields the result is the DisplayName, not the Id. Reordering these blocks
-                // changes which value wins.
+                // FacebookId overwrites Id when present, and DisplayName is stored in SocialInfo.
+                // Reordering these blocks changes which value wins.
                 if (JMng._JMng.HasField("FacebookId", obj))
                 {
                     revenge.Id = JMng._JMng.GetStringField("FacebookId", obj);
                 }
                 if (JMng._JMng.HasField("DisplayName", obj))
                 {
-                    revenge.Id = JMng._JMng.GetStringField("DisplayName", obj);
+                    revenge.SocialInfo.DisplayName = JMng._JMng.GetStringField("DisplayName", obj);
                 }
                 if (JMng._JMng.HasField("Attacks", obj))
                 {
