@@ -450,7 +450,10 @@ public class DeckView : MVCElement
 
         balloonSpine.gameObject.SetActive(!_isActive);
 
-        ShowMultiplier();
+        if (!_isActive)
+            ShowMultiplier();
+        else
+            multiplierSpine.gameObject.Deactivate();
         // Queues the idle for the current multiplier whether the deck was just shown or just
         // hidden.
         AddMultiplierAnimation(0, string.Format("idle_x{0}", app.model.RouletteModel.currentMultiplier), false, 0);
