@@ -18,7 +18,7 @@ public static class ExtensionScriptData
 
     public static string EncodeGS(this string me)
     {
-        string converted = Regex.Replace(me, @"\\u(?<Value>[a-zA-Z0-9]{4})", m => {
+        string converted = Regex.Replace(me, @"\\u(?<Value>[a-fA-F0-9]{4})", m => {
              return ((char)int.Parse(m.Groups["Value"].Value, System.Globalization.NumberStyles.HexNumber)).ToString();
          });
          
