@@ -78,6 +78,11 @@ public class FX
 
         if (particlesCount > 0)
         {
+            if (particleReference)
+            {
+                particleReference.SetActive(true);
+            }
+
             for (int i = 0; i < particlesCount; i++)
             {
                 // Each system's parent is activated because cached clones start deactivated. Every
