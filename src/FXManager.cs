@@ -109,6 +109,7 @@ public class FXManager : MonoBehaviour
         if (!isUI)
         {
             clonedFX.transform.localScale = Vector3.one;
+            clonedFX.transform.position = position;
         }
         else
         {
