@@ -135,10 +135,16 @@ public class FacebookPlugin : MonoBehaviour
         {
             FB.API("/" + id + "?fields=name,gender,locale", HttpMethod.GET, delegate(IGraphResult result)
             {
+                if (!string.IsNullOrEmpty(result.Error))
+                {
+                    if(errorCB != null)
+                        errorCB(20);
+                    return;
+                }
                 UserInfo user = new UserInfo();
                IDictionary<string, object> jsonmap = (IDictionary<string,object>)Json.Deserialize(result.RawResult);
                
-                user.facebookId = AccessToken.CurrentAccessToken.UserId;
+                user.facebookId = id == "me" ? AccessToken.CurrentAccessToken.UserId : id;
                 user.displayName = (string)jsonmap["name"];
 
                 if(jsonmap.ContainsKey("locale"))
@@ -176,6 +182,12 @@ public class FacebookPlugin : MonoBehaviour
         {
             FB.API(userInfo.facebookId +"/friends", HttpMethod.GET, delegate(IGraphResult result)
             {
+                if (!string.IsNullOrEmpty(result.Error))
+                {
+                    if(errorCB != null)
+                        errorCB(20);
+                    return;
+                }
                 IDictionary<string, object> jsonmap = (IDictionary<string,object>)Json.Deserialize(result.RawResult);
                 
                 IList<object> data = (IList<object>)jsonmap["data"];
@@ -200,6 +212,12 @@ public class FacebookPlugin : MonoBehaviour
         {
             FB.API(userInfo.facebookId + "/invitable_friends?limit=5000", HttpMethod.GET, delegate(IGraphResult result)
             {
+                if (!string.IsNullOrEmpty(result.Error))
+                {
+                    if(error != null)
+                        error(20);
+                    return;
+                }
                 IDictionary<string, object> jsonmap = (IDictionary<string,object>)Json.Deserialize(result.RawResult);
                 
                 IList<object> data = (IList<object>)jsonmap["data"];
@@ -328,6 +346,12 @@ public class FacebookPlugin : MonoBehaviour
         {
             FB.API(userInfo.facebookId + "/apprequests", HttpMethod.GET, delegate(IGraphResult result)
             {
+                if (!string.IsNullOrEmpty(result.Error))
+                {
+                    if(error != null)
+                        error(20);
+                    return;
+                }
                 IDictionary<string, object> jsonmap = (IDictionary<string,object>)Json.Deserialize(result.RawResult);
                 
                 IList<object> data = (IList<object>)jsonmap["data"];
