@@ -197,11 +197,12 @@ public class FriendsLeaderboard : MVCElement
 			m_connectedGo.Activate();
 
 			var entries = response.Data;
+			int row = 0;
 			foreach (var entry in entries)
 			{
-				// The server rank sets the row, so rank 1 fills row 0; a gap in the ranks asks the
-				// pool for an index it cannot reach in one step.
-				FriendLeadeboardItem item = GetItemFromPool((int)entry.Rank.Value - 1);
+				// Rows are filled in the order received, so tied or skipped ranks still get their
+				// own row; the server rank is only shown.
+				FriendLeadeboardItem item = GetItemFromPool(row++);
 
 				// Global entries carry only a name and a social-network id, so a partial
 				// SocialInfo is built just for display.
