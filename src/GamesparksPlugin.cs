@@ -401,6 +401,7 @@ public class GamesparksPlugin : MonoBehaviour
 				{
 					if (errorResponse != null)
 					{
+						MVCApplication.instance.scenesManager.loadingOverlay.DismissOverlay();
                         errorResponse(response.Errors.JSON);
 					}
 					else
