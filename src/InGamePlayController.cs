@@ -9,6 +9,8 @@ public partial class InGamePlayController : InGamePlayNotifiable
 
     Coroutine adsRoutine;
 
+    ResourcesAdsInfo watchedRewardResource;
+
     /// <summary>
     /// Entry point for this controller: logs the session start, then begins polling until a
     /// rewarded video is ready to offer.
@@ -143,11 +145,11 @@ public partial class InGamePlayController : InGamePlayNotifiable
 	}
 
     /// <summary>
-    /// Reads the current resource at claim time; if the index moved since the video, a different
-    /// entry is claimed.
+    /// Claims the resource that was offered for the last completed video, even if the index moved
+    /// since then.
     /// </summary>
     void ClaimRewardedVideoResource() {
-        ResourcesAdsInfo _rai = AdsUtils.GetCurrentResource();
+        ResourcesAdsInfo _rai = watchedRewardResource;
 
         UserDB.SetWatchAds(_rai.type, true, _rai.videosPerRefreshWatched, _rai.valuePerVideo, (adsList, resources) => {
             OnRewardedVideoResourceClaimed(_rai, adsList, resources);
@@ -196,6 +198,7 @@ public partial class InGamePlayController : InGamePlayNotifiable
 
                 // Passing true arms the claim button through the "claim.reward.video.resource"
                 // case.
+                watchedRewardResource = _rai;
                 app.InGamePlayNotify("claim.reward.video.resource", null, true);
             }, (code) => {
                 string eventName = string.Empty;
