@@ -353,10 +353,13 @@ public class InviteFriendList : MVCElement
 
 		// When the countdown to the next day ends, invitable friends are fetched again, which
 		// reopens the list if the server has reset the count.
-		m_timer.StartTimer(m_endTime, 1, () =>
+		if (m_endTime != default(DateTime))
 		{
-			CheckInvitableFriends();
-		});
+			m_timer.StartTimer(m_endTime, 1, () =>
+			{
+				CheckInvitableFriends();
+			});
+		}
 	}
 
 	private void LoadingFinished()
