@@ -1208,7 +1208,8 @@ public partial class IslandsController : InGamePlayNotifiable
         ShopController.CheckIfWillWinChests(fullPrice);
 
         GameObject myBuilder = Instantiate(app.inGameObjectReferences.builders, buildingBase.transform.position, Quaternion.identity);
-        BuildingUpgradeAnimation(buildPopUpItem);
+        if (buildPopUpItem)
+            BuildingUpgradeAnimation(buildPopUpItem);
         SoundManager.instance.PlaySoundEffect("Build_Build");
 
         // An upgrade swaps the building for its next stage, scaling the old one down and the new
@@ -1226,6 +1227,9 @@ public partial class IslandsController : InGamePlayNotifiable
             buildingBase.CurrentActiveBuilding = buildingBase.Buildings[buildingBase.CurrentActiveBuildingNumber];
             buildingBase.CurrentActiveBuilding.gameObject.AddComponent<ScaleUpBuilding>();
         }
+
+        if (!buildPopUpItem)
+            BuildingUpgradeAnimationFromIsland(buildingBase);
 
         buildingBase.UpdateCurrentSprite();
         // Cash is taken off locally before the server replies; the server wallet then overwrites
