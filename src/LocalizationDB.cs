@@ -50,6 +50,12 @@ public class LocalizationDB
         WWW http = new WWW(string.Format(url, languageIndex, playerId));
         
         yield return http;
+
+        if (!string.IsNullOrEmpty(http.error))
+        {
+            Debug.LogError("Localization download failed: " + http.error);
+            yield break;
+        }
         
         // Escaped newlines become real newlines before any remaining backslashes are stripped.
         // Reversing these two steps would turn "\n" into a plain "n".
