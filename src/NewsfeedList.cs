@@ -247,9 +247,12 @@ public class NewsfeedList : MVCElement
 
     public void ClearList()
     {
-        // Only the news pool items are hidden here. The feed items stay as they are until they are
-        // reused.
+        // Both the news and the feed pool items are hidden here until they are reused.
         foreach (GameObject go in m_invitePool)
+        {
+            go.SetActive(false);
+        }
+        foreach (GameObject go in m_feedPool)
         {
             go.SetActive(false);
         }
@@ -366,6 +369,7 @@ public class NewsfeedList : MVCElement
         }
 
         m_feedListLoading = false;
+        m_loading.SetActive(false);
         // The timestamp is updated on every load. Only the first load with unseen feed items opens
         // the feed tab.
         if (!CheckLastInteraction(feedNews, true) && isFirstLoad)
