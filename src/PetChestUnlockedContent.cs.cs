@@ -20,7 +20,7 @@ public class PetChestUnlockedContent : FeatureUnlockedPopupContent {
 
 	/// <summary>
 	/// Card numbers come from the chest loot table. The previous count is taken from the row for
-	/// the level below, or 0 at level 0. The current row is clamped to the last row, so a level
+	/// the level below, or 0 at level 0. Both rows are clamped to the last row, so a level
 	/// beyond the table uses the maximum. One card slot is created for every card at the maximum
 	/// level.
 	/// </summary>
@@ -28,7 +28,7 @@ public class PetChestUnlockedContent : FeatureUnlockedPopupContent {
 		GetChestUtils.SetChestSkin(petChest, m_chestSpine);
 		Dictionary<string, float> prevLevelStats = null;
 		if (petChest.level > 0) {
-			prevLevelStats = app.model.TreasuresModel.ChestLoot[petChest.chestType][petChest.level - 1];
+			prevLevelStats = app.model.TreasuresModel.ChestLoot[petChest.chestType][Mathf.Min(app.model.TreasuresModel.ChestLoot[petChest.chestType].Count - 1, petChest.level - 1)];
 		}
 		Dictionary<string, float> curStats = app.model.TreasuresModel.ChestLoot[petChest.chestType][Mathf.Min(app.model.TreasuresModel.ChestLoot[petChest.chestType].Count - 1, petChest.level)];
 
