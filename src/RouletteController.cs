@@ -572,7 +572,7 @@ public class RouletteController : InGamePlayNotifiable
 
 								app.controller.questController.EventProgress(QuestType.EarnResource, 
 									QuestSources.Shield, "Spin", 
-									(int)(shields - _sliceValue));
+									(int)_sliceValue);
 								
 								this.ExecuteDelayed(() =>
 								{
