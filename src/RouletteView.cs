@@ -57,13 +57,14 @@ public class RouletteView : MVCElement
 
 
     /// <summary>
-    /// Only three of the five handlers attached in OnEnable are detached here; the
+    /// Four of the five handlers attached in OnEnable are detached here; the
     /// middle-deceleration one removes itself in RouletteMiddleDecelerating.
     /// </summary>
     private void OnDisable()
     {
         Roulette.OnRouletteStop -= RouletteHasStopped;
         Roulette.OnRouletteStartDeceleration -= RouletteIsDecelerating;
+        Roulette.OnRouletteEndDeceleration -= RouletteEndDecelerating;
         Roulette.OnRouletteWaitForServer -= RouletteWaitingServerResponse;
     }
 
