@@ -71,8 +71,8 @@ public class ShopItemView: MVCElement
             m_quantityNoBonusText.gameObject.Deactivate();
         }
 
-        // Each Setup adds a listener; OnDestroy removes just one, so repeated Setup leaves
-        // duplicates.
+        // Each Setup replaces any earlier listener, so repeated Setup keeps just one.
+        Localization.Instance.OnLanguageSwitchEvent -= OnLanguageSwitch;
         Localization.Instance.OnLanguageSwitchEvent += OnLanguageSwitch;
         OnLanguageSwitch();
     }
