@@ -16,8 +16,8 @@ public class SoundManager : MonoBehaviour
     public List<SoundEffect> soundEffects = new List<SoundEffect>();
     public List<SoundEffect> musicsAndLoopables = new List<SoundEffect>();
     /// <summary>
-    /// Keyed by sound name, so starting the same looping sound twice overwrites the entry and the
-    /// first source can no longer be stopped by name.
+    /// Keyed by sound name; CreateSound stops and pools the earlier source before starting the
+    /// same looping sound again.
     /// </summary>
     private Dictionary<string, AudioSource> activeMusicsAndLoopables = new Dictionary<string, AudioSource>();
     /// <summary>
@@ -175,8 +175,10 @@ public class SoundManager : MonoBehaviour
 
         _audioSource.outputAudioMixerGroup = sound.audioMixerGroup;
 
-        // Randomisation also lowers volume to 0.25–0.35, and sources reused from the pool keep
-        // that pitch and volume afterwards.
+        // Randomisation also lowers volume to 0.25–0.35; other sounds get the holder's pitch and
+        // volume back.
+        _audioSource.pitch = sfxHolder.pitch;
+        _audioSource.volume = sfxHolder.volume;
         if (sound.hasPitchRandomization) {
             _audioSource.pitch = UnityEngine.Random.Range(0.98f, 1.01f);
             _audioSource.volume = UnityEngine.Random.Range(0.25f, 0.35f);
@@ -184,6 +186,7 @@ public class SoundManager : MonoBehaviour
 
         if (sound.isLoop)
         {
+            StopLoopingFX(sound.name);
             activeMusicsAndLoopables[sound.name] = _audioSource;
             _audioSource.loop = true;
         }
@@ -255,9 +258,10 @@ public class SoundManager : MonoBehaviour
     {
         if (!isMusicMute && musicsAndLoopables.Find(x => x.name == newMusic) != null)
         {
-            // musicHolder has to hold a source from an earlier CreateMusic, or the fade-out gets a
-            // null.
-            StartCoroutine(AudioFadeOut(musicHolder));
+            // musicHolder is empty until CreateMusic runs, and after its source returns to the
+            // pool.
+            if (musicHolder != null)
+                StartCoroutine(AudioFadeOut(musicHolder));
 			SetBGMusic(newMusic);
         }
     }
@@ -432,6 +436,8 @@ public class SoundManager : MonoBehaviour
             // elsewhere.
             pool.Push(source);
             activeMusicsAndLoopables.Remove(name);
+            if (source == musicHolder)
+                musicHolder = null;
         }
     }
 
