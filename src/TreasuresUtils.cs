@@ -107,7 +107,7 @@ public static class TreasuresUtils
         }
 
         //the remaining cards are left to common
-        rarities[CardRarity.Common] = (int)totalCards;
+        rarities[CardRarity.Common] += (int)totalCards;
         return rarities;
     }
 
