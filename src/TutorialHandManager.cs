@@ -41,6 +41,7 @@ public partial class TutorialHandManager : MVCElement
 
     void Touchedhand()
     {
+      app.hudManager.interactionManager.OnSwipeEvent -= Swipedhand;
       PostClickActions();
     }
 
@@ -147,9 +148,8 @@ public partial class TutorialHandManager : MVCElement
         _button.onClick.RemoveAllListeners();
         _button.onClick.AddListener(Touchedhand);
         swipeDirection = direction;
-        // The handler is added on every call and removed only after a matching swipe, so calling
-        // this twice before that swipe subscribes it twice and one swipe advances the tutorial
-        // twice.
+        // The handler is removed before it is added, so it is subscribed at most once.
+        app.hudManager.interactionManager.OnSwipeEvent -= Swipedhand;
         app.hudManager.interactionManager.OnSwipeEvent += Swipedhand;
     }
 
@@ -158,8 +158,8 @@ public partial class TutorialHandManager : MVCElement
         // A swipe in any other direction is ignored and leaves the handler subscribed.
         if (swipeDirection == direction)
         {
-            PostClickActions();
             app.hudManager.interactionManager.OnSwipeEvent -= Swipedhand;
+            PostClickActions();
         }
 
     }
