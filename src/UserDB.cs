@@ -730,7 +730,10 @@ public class UserDB {
 	public static void GetCashKing(int min, int max, Action<CashKing> cashKingCB, Action<string> errorCB = null) {
 		GamesparksPlugin.Instance.SendRequest("GetCashKing", min, max, delegate(LogEventResponse response) {
 			if(response.ScriptData != null) {
-				string cashKingJson = response.ScriptData.GetGSData("CashKing").JSON;
+				string cashKingJson = string.Empty;
+				if(response.ScriptData.GetGSData("CashKing") != null) {
+					cashKingJson = response.ScriptData.GetGSData("CashKing").JSON;
+				}
 				cashKingCB.Invoke(CashKing.FromJson(cashKingJson));
 			}
 		}, errorCB);
@@ -1072,7 +1075,7 @@ public class UserDB {
 			Dictionary<UserResources, double> resources = DBUtils.UserResourcesFromGSData(usrResourcesBackData);
 
 			double serverTime = 0;
-			if(response.ScriptData.GetGSData("ServerTime") != null) {
+			if(response.ScriptData != null && response.ScriptData.ContainsKey("ServerTime")) {
 				if(response.ScriptData.GetDouble("ServerTime").HasValue) {
 					serverTime = response.ScriptData.GetDouble("ServerTime").Value;
 				}
