@@ -259,7 +259,8 @@ public class WorkersHUDHandler : MVCElement {
 		bottomHUDs.Activate();
 		idleWorkersHandler.gameObject.Activate();
 		moneyCatSpine.gameObject.Activate();
-		goldScale.gameObject.Deactivate();
+		goldScale.gameObject.Activate();
+		goldImage.transform.parent.gameObject.Activate();
 		idleScrollManager.DestroyScroll();
 		lockerImage.gameObject.Deactivate();
 	}
