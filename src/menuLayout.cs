@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Start runs after Awake, so Awake reads panelHeight and numberButtons while they are still zero.
+/// Awake runs before Start, so Start reads panelHeight and numberButtons after they are set.
 /// </summary>
 public class menuLayout : MonoBehaviour 
 {
@@ -16,7 +16,7 @@ public class menuLayout : MonoBehaviour
 	public float button_heightMin = 120.0f;
 	public float grid_spacingYMin = 15.0f;
 	// Use this for initialization
-	void Start () 
+	void Awake () 
 	{
 		panelRect = this.GetComponent<RectTransform>();
 		panelHeight = panelRect.rect.height;
@@ -24,7 +24,7 @@ public class menuLayout : MonoBehaviour
 		numberButtons = this.transform.childCount;
 	}
 
-	void Awake()
+	void Start()
 	{
 		// Two buttons per row; for example, 5 children give 3 rows.
 		float num = Mathf.Ceil(numberButtons / 2.0f);
