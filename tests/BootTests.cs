@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// The start (jobs.md "Boot sequence" 1, job 41): the Loading scene's script signs in, loads the game config, the
+// The start: the Loading scene's script signs in, loads the game config, the
 // bundle versions and the languages, then loads MainScene.
 public class BootTests : GameTest
 {

@@ -1,4 +1,4 @@
-// Jobs 20-22 (jobs.md F, issue 12): the piggy bank filled by the workers and its claim, hiring a worker on a finished
+// The piggy bank filled by the workers and its claim, hiring a worker on a finished
 // island (with gems for the missing coins), and browsing the idle island map with its one-time tutorial.
 using System;
 using System.Collections.Generic;
@@ -151,7 +151,7 @@ public class IdleTests : GameTest
         Until(() => IslandPanel.amountHUD.activeSelf);
     }
 
-    // ---- Job 20: collect the piggy bank ----------------------------------------------------------------------------
+    // ---- Collect the piggy bank ------------------------------------------------------------------------------------
 
     [Fact]
     public void ClaimingTheFullPiggyBankAddsItsCoins()
@@ -225,7 +225,7 @@ public class IdleTests : GameTest
         Assert.Equal(claimable, Workers.claimButton.interactable);
     }
 
-    // ---- Job 21: hire a worker --------------------------------------------------------------------------------------
+    // ---- Hire a worker ----------------------------------------------------------------------------------------------
 
     [Fact]
     public void HiringAWorkerOnAFinishedIslandShowsItAndItsIncome()
@@ -279,7 +279,7 @@ public class IdleTests : GameTest
         Assert.Equal(5, WorkersShown());
     }
 
-    // ---- Job 22: browse the idle map --------------------------------------------------------------------------------
+    // ---- Browse the idle map ----------------------------------------------------------------------------------------
 
     [Fact]
     public void TheMapOpensFromTheGameAndPagesThroughTheIslandsWithTheTutorialOnce()

@@ -1,4 +1,4 @@
-// Jobs 9-11 (jobs.md C, issue 9): build or upgrade a building from the build popup (the popup's item states, the gem
+// Build or upgrade a building from the build popup (the popup's item states, the gem
 // offer for a shortfall), repair a damaged building at half price, complete an island (the mystery guess, the island
 // chest, the next island).
 using System;
@@ -111,7 +111,7 @@ public class IslandTests : GameTest
     static int ServerLevel(int i) { return (int)Record["ActiveIsland"]["Buildings"][i]; }
     static double Resource(string name) { return (double)Record["UserResources"][name]; }
 
-    // ---- Job 9: build or upgrade a building ----------------------------------------------------------------------
+    // ---- Build or upgrade a building -----------------------------------------------------------------------------
 
     [Fact]
     public void BuyingFromThePopupBuildsTakesTheCoinsAndSpawnsAStar()
@@ -193,7 +193,7 @@ public class IslandTests : GameTest
         Assert.Equal(1000, Resource("Cash"));
     }
 
-    // ---- Job 10: repair a damaged building -----------------------------------------------------------------------
+    // ---- Repair a damaged building -------------------------------------------------------------------------------
 
     [Fact]
     public void RepairingCostsHalfThePriceRoundedDown()
@@ -231,7 +231,7 @@ public class IslandTests : GameTest
         Assert.Equal(shown, App.hudManager.screenNavigationHandler.mainOptionsHUDHandler.genericNotificationIcons[1].activeSelf);
     }
 
-    // ---- Job 11: complete an island ----------------------------------------------------------------------------
+    // ---- Complete an island ------------------------------------------------------------------------------------
 
     static ChestPopupHandler Chests { get { return App.hudManager.popUpsHandler.chestPopUp; } }
     static MysteryGuessHUD Mystery { get { return App.hudManager.mysteryGuessHUD; } }
@@ -306,7 +306,7 @@ public class IslandTests : GameTest
         Assert.True(App.hudManager.popUpsHandler.petQuestsPopup.m_panelButton.activeSelf);
     }
 
-    // Island 1 unlocks the Duck and the Elephant together (job 24): each mission in progress is the one its pet holds
+    // Island 1 unlocks the Duck and the Elephant together: each mission in progress is the one its pet holds
     // on the server, and a spin at x2 plays on. Seed 8 draws the Duck a q_double_spins first.
     [Fact]
     public void TheTwoPetsOfTheNextIslandKeepOnlyTheMissionsTheServerHolds()

@@ -9,11 +9,11 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 23 (the pet room) and 24 (pet missions) of jobs.md. The player record starts from the server's new-player
+// The pet room and pet missions. The player record starts from the server's new-player
 // template (pets Pig..Parrot at level 0, island 0, 10 gems), changed per test before the boot.
 public class PetTests : GameTest
 {
-    // ---- Job 23: the pet room --------------------------------------------------------------------
+    // ---- The pet room ----------------------------------------------------------------------------
 
     [Fact]
     public void ThePetListOpensThePigAndItsLevelUpButtonLevelsItUpOnTheServer()
@@ -130,7 +130,7 @@ public class PetTests : GameTest
         Assert.Equal(1, Progression("Pig"));
     }
 
-    // ---- Job 24: pet missions --------------------------------------------------------------------
+    // ---- Pet missions ----------------------------------------------------------------------------
 
     [Fact]
     public void ASpinAdvancesThePigsMissionOnTheServerAndTheMissionsPanelShowsIt()

@@ -11,7 +11,7 @@ using Xunit;
 
 public class RaidTests : GameTest
 {
-    // Job 12: the Attack slice brings another player's island; a tapped building pays 300000, on the server too.
+    // The Attack slice brings another player's island; a tapped building pays 300000, on the server too.
     [Fact]
     public void AttackSliceHitsABuildingOfAnotherPlayerAndPaysThreeHundredThousand()
     {
@@ -133,7 +133,7 @@ public class RaidTests : GameTest
         Assert.False(string.IsNullOrEmpty(island.OwnerId));
     }
 
-    // Job 13: the revenge list (newest first) swaps the target; the first target's row brings the first island back.
+    // The revenge list (newest first) swaps the target; the first target's row brings the first island back.
     [Fact]
     public void ARevengeRowSwapsTheTargetAndTheFirstTargetRowBringsItBack()
     {
@@ -182,7 +182,7 @@ public class RaidTests : GameTest
         Assert.DoesNotContain(island.BuildingBases, b => b.ButtonPosition.activeSelf);
     }
 
-    // Job 13: without a Facebook login the friends tab opens the associate popup; closing it falls back to revenges.
+    // Without a Facebook login the friends tab opens the associate popup; closing it falls back to revenges.
     [Fact]
     public void TheFriendsTabWithoutFacebookOpensTheAssociatePopup()
     {
@@ -198,7 +198,7 @@ public class RaidTests : GameTest
         Until(() => list.revengeScroll.gameObject.activeSelf);
     }
 
-    // Job 15: the Steal slice shows three islands; the picked one's money is paid, on the server too, right or wrong;
+    // The Steal slice shows three islands; the picked one's money is paid, on the server too, right or wrong;
     // back on the wheel, its cash king panel shows the king asked after the steal.
     [Theory]
     [InlineData(true)]
@@ -301,7 +301,7 @@ public class RaidTests : GameTest
         Assert.Equal(Text(king.socialInfoHUD.userName), Text(hud.cashKingSocialHUD.userName));
     }
 
-    // Job 16: each Easy Steal rules out one wrong island (STEAL -> ONEOFF -> TWOOFF) and the islands take a guess again;
+    // Each Easy Steal rules out one wrong island (STEAL -> ONEOFF -> TWOOFF) and the islands take a guess again;
     // the next steal starts with all three islands in.
     [Fact]
     public void EachEasyStealRulesOutOneWrongIsland()
@@ -352,7 +352,7 @@ public class RaidTests : GameTest
         Assert.False(islands.Single(i => !i.islandButton.gameObject.activeSelf).isCashKing);
     }
 
-    // Job 14: a power shot (ConsumeResourcesSetStatus) makes the next hit two hits: a level-0 building falls, 600000.
+    // A power shot (ConsumeResourcesSetStatus) makes the next hit two hits: a level-0 building falls, 600000.
     [Fact]
     public void APowerShotHitsTwiceAndPaysDouble()
     {

@@ -1,4 +1,4 @@
-// Jobs 5-8 of jobs.md (the roulette): spin and reward, the stake multiplier, the spin refill and the out-of-spins
+// The roulette: spin and reward, the stake multiplier, the spin refill and the out-of-spins
 // popup, the wheel upgrade; and the rules they rest on (the weighted pick, the refill waves).
 using System;
 using System.Collections.Generic;
@@ -128,7 +128,7 @@ public class RouletteTests : GameTest
 
     static JToken Held(string name) { return Record["UserResources"][name]; }
 
-    // ---- Job 5: spin the wheel and apply the slice's reward --------------------------------------------
+    // ---- Spin the wheel and apply the slice's reward ---------------------------------------------------
 
     [Fact]
     public void AGoldSliceGrantsItsValueTimesTheStake()
@@ -186,7 +186,7 @@ public class RouletteTests : GameTest
 
     // "Multiplier 2 picks the level-2 raid. Any other value, 3 included, falls to the base raid." The stake is
     // spent on the server, the raid status is stored with the target request, and the wheel stops once the
-    // raid's islands are built (what the raid does next is jobs 12 and 15).
+    // raid's islands are built (what the raid does next is in RaidTests).
     [Theory]
     [InlineData("Attack", 2, GameStatus.GAMEPLAY_ATTACK2, "AttackIsland")]
     [InlineData("Steal", 3, GameStatus.GAMEPLAY_STEAL, "StealIsland")]
@@ -228,7 +228,7 @@ public class RouletteTests : GameTest
         Assert.Equal(1100, (double)Held("Cash"));
     }
 
-    // ---- Job 6: choose the stake multiplier -----------------------------------------------------------------
+    // ---- Choose the stake multiplier ------------------------------------------------------------------------
 
     [Fact]
     public void TheStakeStepsUpToTheMaximumAndWrapsToOne()
@@ -263,7 +263,7 @@ public class RouletteTests : GameTest
         Assert.Equal("OutOfSpins", FlowManager.CurrentScreen);
     }
 
-    // ---- Job 7: spins refill over time, and the out-of-spins popup -----------------------------------------
+    // ---- Spins refill over time, and the out-of-spins popup ------------------------------------------------
 
     static double Ms(DateTime date) { return (date - new DateTime(1970, 1, 1)).TotalMilliseconds; }
 
@@ -351,7 +351,7 @@ public class RouletteTests : GameTest
         Assert.Equal("62:05", Text(App.view.rouletteView.rouletteSpinTimer));
     }
 
-    // ---- Job 8: upgrade a wheel slice ---------------------------------------------------------------------
+    // ---- Upgrade a wheel slice ----------------------------------------------------------------------------
 
     [Fact]
     public void TheUpgradeCardRaisesTheNextSliceAndTheWheelShowsItsNewValue()

@@ -1,4 +1,4 @@
-// The rules of the game's static services and small components (issues 4 and 5) that the jobs rest on and that the
+// The rules of the game's static services and small components that the jobs rest on and that the
 // job tests do not already pin, each through the game's own callers where there are some. Pinned elsewhere: the
 // wheel's pick and RouletteUtils (RouletteTests), chests, GetChestUtils, IslandsIdleUtils, the key timer and
 // GetWorkerPrice (TreasureTests, IdleTests), VersionManager.StringVersionCheck (ShopTests' promotions),

@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 1-4 (jobs.md A): the main-scene session start, the server connection, live server pushes, the intro.
+// The main-scene session start, the server connection, live server pushes, the intro.
 public class SessionTests : GameTest
 {
     static JObject NewPlayer(string part) { return (JObject)GameSparksServer.NewPlayerTemplate[part]; }

@@ -1,4 +1,4 @@
-// Jobs 35-40 of jobs.md (issue 16): moving between screens, settings, rate us, tutorials and "feature unlocked"
+// Moving between screens, settings, rate us, tutorials and "feature unlocked"
 // popups, local notifications, analytics; and the rules they rest on.
 using System;
 using System.Collections.Generic;
@@ -118,7 +118,7 @@ public class ShellTests : GameTest
         Assert.True(wheel.isSpinning);
     }
 
-    // ---- Job 35: move between screens ------------------------------------------------------------------------
+    // ---- Move between screens --------------------------------------------------------------------------------
 
     [Fact]
     public void ALeftSwipeGoesToTheBuildingScreenAndTheBackKeyBackToTheWheel()
@@ -239,7 +239,7 @@ public class ShellTests : GameTest
         Assert.Equal(BottomGameScreens.Roulette, Nav.currentBottomGameScreen);
     }
 
-    // ---- Job 36: settings --------------------------------------------------------------------------------------
+    // ---- Settings ----------------------------------------------------------------------------------------------
 
     [Fact]
     public void SettingsShowTheIdAndVersionAndTheTogglesMuteMusicAndSoundForGood()
@@ -327,7 +327,7 @@ public class ShellTests : GameTest
         Assert.Equal((string)Record["DeviceId"], PlayerPrefs.GetString("GameSpakrs_GUID"));
     }
 
-    // ---- Job 37: rate us -----------------------------------------------------------------------------------------
+    // ---- Rate us -------------------------------------------------------------------------------------------------
 
     /// <summary>
     /// Island 0 completed and its chest popup closed, so island 1 is reached: the island-complete chain (upgrade
@@ -408,7 +408,7 @@ public class ShellTests : GameTest
         Assert.False(RateUs.gameObject.activeSelf);
     }
 
-    // ---- Job 38: tutorials and "feature unlocked" popups ----------------------------------------------------------
+    // ---- Tutorials and "feature unlocked" popups ------------------------------------------------------------------
 
     // "ShowPopup shows the head of the queue, and Close removes it and shows the next"; when it is empty the chain goes on.
     [Fact]
@@ -608,7 +608,7 @@ public class ShellTests : GameTest
         Assert.Single(Record["PlayerStatus"]["InGamePlayTutorials"].Values<int>(), 1);
     }
 
-    // ---- Job 39: local notifications ------------------------------------------------------------------------------
+    // ---- Local notifications --------------------------------------------------------------------------------------
 
     static NotificationParams Scheduled(int id) { return NotificationManager.Scheduled.SingleOrDefault(n => n.Id == id); }
 
@@ -657,7 +657,7 @@ public class ShellTests : GameTest
         }
     }
 
-    // ---- Job 40: analytics --------------------------------------------------------------------------------------
+    // ---- Analytics ----------------------------------------------------------------------------------------------
 
     // A steal push: the client reads the coins stolen that the server holds to log, counts them on the island's
     // analytics and clears them (SetAnalytics {SetFields, IncFields}).

@@ -11,7 +11,7 @@ using UnityEngine.UI;
 using Xunit;
 using static MainSceneData;
 
-// Jobs 25-28 (jobs.md "H. Monetization"): the shop (gems and money), promotional and tiered bundles with the startup
+// The shop (gems and money), promotional and tiered bundles with the startup
 // promo popup, covering a shortfall with gems, and the rewarded video (the bunny).
 public class ShopTests : GameTest
 {

@@ -11,7 +11,7 @@ using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using Xunit;
 
-// Jobs 29-34 of jobs.md (social). The sign-in service (Facebook) is never logged in here: each job runs up to its
+// Social. The sign-in service (Facebook) is never logged in here: each job runs up to its
 // answer and takes the game's own branch for it; what needs no login (the server's part) runs in full. Other players
 // come from data/players.json: Captain Morgan (83 stars), Lady Ann (40), Old Barnaby (120).
 public class SocialTests : GameTest
@@ -22,7 +22,7 @@ public class SocialTests : GameTest
 
     static string Name { get { return (string)Record["SocialInfo"]["DisplayName"]; } }
 
-    // ---- Job 29: connect Facebook, log out ------------------------------------------------------------------------
+    // ---- Connect Facebook, log out --------------------------------------------------------------------------------
 
     [Fact]
     public void ConnectingFacebookWithoutALoginIsRefusedByTheServerAndClosesThePopupWithNoReward()
@@ -66,7 +66,7 @@ public class SocialTests : GameTest
         Until(() => App.scenesManager.currentScene == Scenes.Loading && SceneManager.sceneCount == 1);
     }
 
-    // Jobs 30 and 32 need a Facebook login: without one, their buttons open the Facebook popup instead.
+    // Friend spin gifts and the leaderboards need a Facebook login: without one, their buttons open the Facebook popup instead.
     [Fact]
     public void WithoutALoginTheFriendsAndLeaderboardButtonsOpenTheFacebookPopup()
     {
@@ -89,7 +89,7 @@ public class SocialTests : GameTest
         Assert.Equal("Roulette", FlowManager.CurrentScreen);
     }
 
-    // ---- Job 30: friend spin gifts --------------------------------------------------------------------------------
+    // ---- Friend spin gifts ----------------------------------------------------------------------------------------
 
     [Fact]
     public void AFriendsGiftIsCollectedAsTheServersSpinTotalAndASpinIsSentBack()
@@ -148,7 +148,7 @@ public class SocialTests : GameTest
         Assert.Empty((JObject)Record["Friends"]);
     }
 
-    // ---- Job 31: invite friends -----------------------------------------------------------------------------------
+    // ---- Invite friends -------------------------------------------------------------------------------------------
 
     // "With 32 sent and 50 listed, the first 8 are selected." The random-select box selects only as many friends
     // as the day's goal still needs.
@@ -228,7 +228,7 @@ public class SocialTests : GameTest
         Assert.Empty(Get<List<SocialInfo>>(s.Popups.newsfeedPopup, "m_facebookInvites"));
     }
 
-    // ---- Job 32: leaderboards -------------------------------------------------------------------------------------
+    // ---- Leaderboards ---------------------------------------------------------------------------------------------
 
     // The friends tab (no Facebook friends without a login) ranks the player alone; the global tab ranks the
     // server's players by stars ("stars" leaderboard), reusing the rows.
@@ -255,7 +255,7 @@ public class SocialTests : GameTest
         Assert.False(Get<GameObject>(board, "m_loading").activeSelf);
     }
 
-    // ---- Job 33: profile and stats --------------------------------------------------------------------------------
+    // ---- Profile and stats ----------------------------------------------------------------------------------------
 
     [Fact]
     public void TheProfileShowsTheNameIdResourcesAndOneRowPerStatAndTheSameButtonClosesIt()
@@ -285,7 +285,7 @@ public class SocialTests : GameTest
         Assert.True(s.Navigation.pnlMain.gameObject.activeSelf);
     }
 
-    // ---- Job 34: the news feed ------------------------------------------------------------------------------------
+    // ---- The news feed --------------------------------------------------------------------------------------------
 
     // "90 minutes gives 1 H ago and 59 minutes gives 59 min ago." Unseen news opens the feed at the start, which
     // waits for it to close.

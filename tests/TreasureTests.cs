@@ -1,4 +1,4 @@
-// Jobs 17-19 (jobs.md E, issue 11): chests earned by spending coins and stored, swapped, broken or migrated; a chest
+// Chests earned by spending coins and stored, swapped, broken or migrated; a chest
 // opened with keys (or gems for the missing keys) dealing its cards; keys crafted over time and collected.
 using System;
 using System.Collections.Generic;
@@ -142,7 +142,7 @@ public class TreasureTests : GameTest
     /// <summary>Waits until the popup shows its chest in the centre with the choices up.</summary>
     static void UntilChestShown() { Until(() => Popup.openNowButton.gameObject.activeInHierarchy); }
 
-    // ---- Job 17: earn chests by spending coins ----------------------------------------------------------------------
+    // ---- Earn chests by spending coins ------------------------------------------------------------------------------
 
     [Fact]
     public void SpendingCoinsEarnsChestsFromTheDropCycleAndShowsThem()
@@ -279,7 +279,7 @@ public class TreasureTests : GameTest
         Assert.True(Get<GameObject>(Screen.chestSlots[1], "m_chestSlot").activeSelf);
     }
 
-    // ---- Job 18: open a chest and receive its cards -----------------------------------------------------------------
+    // ---- Open a chest and receive its cards -------------------------------------------------------------------------
 
     /// <summary>The treasure screen's first slot holds chest; its button opens the chest popup on that screen.</summary>
     static void ShowStoredChest(string chest, int keys, int gems = 10)
@@ -390,7 +390,7 @@ public class TreasureTests : GameTest
         }
     }
 
-    // ---- Job 19: craft and collect keys -----------------------------------------------------------------------------
+    // ---- Craft and collect keys -------------------------------------------------------------------------------------
 
     [Fact]
     public void CollectingTheCraftedKeysPutsThemInTheWallet()

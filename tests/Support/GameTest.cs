@@ -118,7 +118,7 @@ public abstract class GameTest : IDisposable
     /// </summary>
     protected static MainSceneData StartMainScene(Action<MainSceneData> extend = null)
     {
-        // A returning player who has seen the news feed, so the news popup does not wait at the start (job 34).
+        // A returning player who has seen the news feed, so the news popup does not wait at the start.
         PlayerPrefs.SetString("NewsLastInteraction", DateTime.UtcNow.ToString());
         Boot();
         MainSceneData scene = MainSceneData.Build();
