@@ -87,9 +87,7 @@ public class AdRequest : RequestCallback
 
         if (m_failCB != null)
         {
-            // Failure codes are 32 for no ad available, 30 for a request error and 31 for an ad
-            // that did not finish.
-            m_failCB(32);
+            m_failCB(ErrorCode.FYBER_AD_NOT_AVAILABLE);
         }
         Dispose(this);
     }
@@ -102,7 +100,7 @@ public class AdRequest : RequestCallback
 
         if (m_failCB != null)
         {
-            m_failCB(30);
+            m_failCB(ErrorCode.FYBER_UNKNOWN_ERROR);
         }
         Dispose(this);
     }
@@ -124,7 +122,7 @@ public class AdRequest : RequestCallback
         }
         else if (m_failCB != null)
         {
-            m_failCB(31);
+            m_failCB(ErrorCode.FYBER_AD_NOT_FINISHED);
         }
         Dispose(this);
     }

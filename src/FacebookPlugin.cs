@@ -61,7 +61,7 @@ public class FacebookPlugin : MonoBehaviour
             else
             {
                 FB.LogOut();
-                error(21);
+                error(ErrorCode.FACEBOOK_NOT_LOGGED);
             }
         });
     }
@@ -138,7 +138,7 @@ public class FacebookPlugin : MonoBehaviour
                 if (!string.IsNullOrEmpty(result.Error))
                 {
                     if(errorCB != null)
-                        errorCB(20);
+                        errorCB(ErrorCode.UNKNOWN_FB_ERROR);
                     return;
                 }
                 UserInfo user = new UserInfo();
@@ -185,7 +185,7 @@ public class FacebookPlugin : MonoBehaviour
                 if (!string.IsNullOrEmpty(result.Error))
                 {
                     if(errorCB != null)
-                        errorCB(20);
+                        errorCB(ErrorCode.UNKNOWN_FB_ERROR);
                     return;
                 }
                 IDictionary<string, object> jsonmap = (IDictionary<string,object>)Json.Deserialize(result.RawResult);
@@ -215,7 +215,7 @@ public class FacebookPlugin : MonoBehaviour
                 if (!string.IsNullOrEmpty(result.Error))
                 {
                     if(error != null)
-                        error(20);
+                        error(ErrorCode.UNKNOWN_FB_ERROR);
                     return;
                 }
                 IDictionary<string, object> jsonmap = (IDictionary<string,object>)Json.Deserialize(result.RawResult);
@@ -269,7 +269,7 @@ public class FacebookPlugin : MonoBehaviour
                     }
                     else if(errorCB != null)
                     {
-    				    errorCB(20); //cancel
+    				    errorCB(ErrorCode.UNKNOWN_FB_ERROR); //cancel
                     }
                 }); 
         }, errorCB);
@@ -349,7 +349,7 @@ public class FacebookPlugin : MonoBehaviour
                 if (!string.IsNullOrEmpty(result.Error))
                 {
                     if(error != null)
-                        error(20);
+                        error(ErrorCode.UNKNOWN_FB_ERROR);
                     return;
                 }
                 IDictionary<string, object> jsonmap = (IDictionary<string,object>)Json.Deserialize(result.RawResult);
@@ -385,7 +385,7 @@ public class FacebookPlugin : MonoBehaviour
                 }
                 else if(error != null)
                 {
-                    error(20);
+                    error(ErrorCode.UNKNOWN_FB_ERROR);
                 }
             });
         });
