@@ -170,13 +170,13 @@ public static class AdsUtils
     /// <summary>
     /// Gets the index associated with the next not watched video ad
     /// </summary>
-    /// <param name="currentIndex"> action to be peformed after the calculation is done</param>
-    public static void GetIndexUpdate(Action<int> currentIndex)
+    /// <param name="indexCB"> action to be peformed after the calculation is done</param>
+    public static void GetIndexUpdate(Action<int> indexCB)
     {
         // Outside default gameplay no ad is offered and the callback gets -1 immediately.
         if (MVCApplication.instance.gameStatus != GameStatus.GAMEPLAY_DEFAULT)
         {
-            currentIndex(-1);
+            indexCB(-1);
             return;
         }
 
@@ -252,7 +252,7 @@ public static class AdsUtils
                }
 
                // Always called, with -1 when nothing qualifies.
-               currentIndex(index);
+               indexCB(index);
            })
            ,
        true, true);

@@ -450,7 +450,7 @@ public class AttackSocialList : MVCElement
         friendsScoll.gameObject.Deactivate();
     }
 
-    private void SetTutorialButtonAction(AttackSocialHUDHandler aSh)
+    private void SetTutorialButtonAction(AttackSocialHUDHandler attackSocialHUD)
     {
         SoundManager.instance.PlaySoundEffect("Play_ButtonPressGeneric");
         TutorialManager manager = GameObject.FindObjectOfType<TutorialManager>();
@@ -458,7 +458,7 @@ public class AttackSocialList : MVCElement
         // hand is pressed.
         manager.SetHandAction(() =>
         {
-            SetTutorialButtonAttackAction(aSh.socialInfo);
+            SetTutorialButtonAttackAction(attackSocialHUD.socialInfo);
         });
     }
 

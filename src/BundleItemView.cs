@@ -100,7 +100,7 @@ public class BundleItemView : MVCElement
 			InAppPlugin.Instance.GetProducts(products =>
 			{
 				decimal actualPrice = 0m;
-				double discountPrice = 0;
+				double fullPrice = 0;
 
 				for (int i = 0; i < products.Length; ++i)
 				{
@@ -112,11 +112,11 @@ public class BundleItemView : MVCElement
 
 						// Full price is price / (1 - discount), rounded to 2 places: 4.99 at 0.5
 						// discount shows 9.98. A discount of 1 divides by zero.
-						discountPrice = Math.Round(Decimal.ToDouble(products[i].metadata.localizedPrice) / (1.0 - BundleItem.Discount), 2);
+						fullPrice = Math.Round(Decimal.ToDouble(products[i].metadata.localizedPrice) / (1.0 - BundleItem.Discount), 2);
 
 						string moneySymbol = CurrencyCode.GetSymbol(products[i].metadata.isoCurrencyCode);
 
-						m_fullPriceText.text = moneySymbol + discountPrice;
+						m_fullPriceText.text = moneySymbol + fullPrice;
 						break;
 					}
 				}
@@ -126,8 +126,8 @@ public class BundleItemView : MVCElement
 		{
 			m_priceText.text = NumberFormatter.ToFormattedString(BundleItem.Price);
 
-			double discountPrice = Math.Round(BundleItem.Price / (1.0 - BundleItem.Discount), 2);
-			m_fullPriceText.text = NumberFormatter.ToFormattedString(discountPrice);
+			double fullPrice = Math.Round(BundleItem.Price / (1.0 - BundleItem.Discount), 2);
+			m_fullPriceText.text = NumberFormatter.ToFormattedString(fullPrice);
 		}
 
 		// Called directly so the texts are set now, not only on the next language change.
@@ -178,8 +178,8 @@ public class BundleItemView : MVCElement
 
 	public void OpenConfirmation()
 	{
-		InventoryManager.instance.CanBuy(DBData.UserResources.Gems, BundleItem.Price, this.addAction<bool>((payed)=> {
-			if (payed)
+		InventoryManager.instance.CanBuy(DBData.UserResources.Gems, BundleItem.Price, this.addAction<bool>((canBuy)=> {
+			if (canBuy)
 			{
 				app.hudManager.popUpsHandler.storePopup.OpenConfirmation(BundleItem, BuyProduct);
 			}

@@ -55,7 +55,7 @@ public partial class ChestPopupHandler : MVCElement
 
     private Action OnClose;
     private screen currentScreen;
-    int kerds;
+    int cardsLeftToDeal;
     bool freeChest;
     bool gotExtraCard = false;
     bool hasAlreadyOpened = false;
@@ -828,9 +828,9 @@ public partial class ChestPopupHandler : MVCElement
             app.hudManager.treasureHUDHandler.ResetAnimationSound();
         }
         var extraCard = CardUtils.GetExtraCard(GetCurrentChest());
-        // Raises the count by one so that the ShowCard call below passes its kerds > 0 check and
+        // Raises the count by one so that the ShowCard call below passes its cardsLeftToDeal > 0 check and
         // deals the extra card.
-        kerds++;
+        cardsLeftToDeal++;
         // Overwrites whatever list was stored for this rarity with a list holding only the extra
         // card.
         cardsToReceive[extraCard.rarity] = new List<Card>(){ extraCard };
@@ -869,9 +869,9 @@ public partial class ChestPopupHandler : MVCElement
     #region  Card Local Movements
     private void ShowCard(Card card, Action showCB)
     {
-        // kerds counts the cards still to deal. When it reaches zero, no card is shown and the
+        // cardsLeftToDeal counts the cards still to deal. When it reaches zero, no card is shown and the
         // extra card offer is made instead, which is how the dealing loop ends.
-        if (kerds > 0) {
+        if (cardsLeftToDeal > 0) {
             app.InGamePlayNotify("win.card", null, card);
             StartCoroutine(cardView.AssembleCard(card, () => {
                 if (isChestFirstOpen) {
@@ -888,7 +888,7 @@ public partial class ChestPopupHandler : MVCElement
                     chestSpine.AnimationState.AddAnimation(0, "idle_open", true, 0f);
                     StartCoroutine(Co_MoveCardToCenter(0.3f, card));
                 }
-                kerds--;
+                cardsLeftToDeal--;
                 showCB();
             }));
         }
@@ -965,9 +965,9 @@ public partial class ChestPopupHandler : MVCElement
 
             // The rotation eases from -180 to 0 degrees around Y, so the card starts face-down and
             // ends face-up.
-            float _yPos = GetChestUtils.OutBackCubic(_oneSecondTimer, startRotation, endRotation - startRotation, 1f);
+            float _yRotation = GetChestUtils.OutBackCubic(_oneSecondTimer, startRotation, endRotation - startRotation, 1f);
 
-            cardView.transform.localEulerAngles = new Vector3(0, _yPos, 0);
+            cardView.transform.localEulerAngles = new Vector3(0, _yRotation, 0);
 
             
         }
@@ -982,7 +982,7 @@ public partial class ChestPopupHandler : MVCElement
 
     public void SetTotalCardsToReceive(int totalCards)
     {
-        kerds = totalCards;
+        cardsLeftToDeal = totalCards;
     }
 
     void EnableDismissTouch()

@@ -173,11 +173,11 @@ public class ContextualPopupHUDHandler : MVCElement
             Destroy(m_pnlShopBundle.transform.GetChild(i).gameObject);
         }
         ShopData.BundleItem bundleItem = ShopData.BundleItem.Load((CurrentPopup as BundlePopup).popupPromotion.OfferID);
-        var temp = Instantiate((bundleItem.Kind == ShopData.ItemKind.IAP) ? m_itemShopBundleIAP.gameObject : m_itemShopBundleIAI.gameObject);
-        temp.transform.SetParent(m_pnlShopBundle.transform);
-        temp.transform.localScale = Vector3.one;
-        temp.transform.localPosition = Vector3.zero;
-        temp.GetComponent<BundleOfferView>().Setup(bundleItem);
+        var bundleView = Instantiate((bundleItem.Kind == ShopData.ItemKind.IAP) ? m_itemShopBundleIAP.gameObject : m_itemShopBundleIAI.gameObject);
+        bundleView.transform.SetParent(m_pnlShopBundle.transform);
+        bundleView.transform.localScale = Vector3.one;
+        bundleView.transform.localPosition = Vector3.zero;
+        bundleView.GetComponent<BundleOfferView>().Setup(bundleItem);
     }
 
     void SetFullPrice(System.Action priceCB)

@@ -193,7 +193,7 @@ public class DeckView : MVCElement
     /// exactly on the target angle.
     /// </summary>
     IEnumerator Co_SetCannonRotationForDamagingBuilding(float newRotation){
-        float _initalPosition = cannonBone.Rotation;
+        float _initialRotation = cannonBone.Rotation;
         float _oneSecondTimer = 0f;
         SoundManager.instance.PlaySoundEffect(AudioNames.Attack_CannonRotate.ToString());
         while (_oneSecondTimer < 1.0f)
@@ -203,7 +203,7 @@ public class DeckView : MVCElement
             {
                 _oneSecondTimer = 1.0f;
             }
-            cannonBone.Rotation = Mathf.Lerp(_initalPosition, newRotation, _oneSecondTimer);
+            cannonBone.Rotation = Mathf.Lerp(_initialRotation, newRotation, _oneSecondTimer);
             yield return new WaitForEndOfFrame();
         }
         ShootToDamage();
@@ -258,7 +258,7 @@ public class DeckView : MVCElement
 
     IEnumerator Co_SetCannonRotationForHittingShield(float newRotation)
     {
-        float _initalPosition = cannonBone.Rotation;
+        float _initialRotation = cannonBone.Rotation;
         float _oneSecondTimer = 0f;
         while (_oneSecondTimer < 1.0f)
         {
@@ -267,7 +267,7 @@ public class DeckView : MVCElement
             {
                 _oneSecondTimer = 1.0f;
             }
-            cannonBone.Rotation = Mathf.Lerp(_initalPosition, newRotation, _oneSecondTimer);
+            cannonBone.Rotation = Mathf.Lerp(_initialRotation, newRotation, _oneSecondTimer);
             yield return new WaitForEndOfFrame();
         }
 
@@ -351,7 +351,7 @@ public class DeckView : MVCElement
     }
 
     IEnumerator Co_MoveCannonToCenter(){
-        float _initalPosition = cannonBone.Rotation;
+        float _initialRotation = cannonBone.Rotation;
         float _oneSecondTimer = 0f;
         while (_oneSecondTimer < 1.0f)
         {
@@ -360,7 +360,7 @@ public class DeckView : MVCElement
             {
                 _oneSecondTimer = 1.0f;
             }
-            cannonBone.Rotation = Mathf.Lerp(_initalPosition, 0, _oneSecondTimer);
+            cannonBone.Rotation = Mathf.Lerp(_initialRotation, 0, _oneSecondTimer);
             yield return new WaitForEndOfFrame();
         }
     }

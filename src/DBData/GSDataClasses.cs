@@ -15,11 +15,11 @@ namespace DBData
         {
             // The epoch is built with DateTimeKind.Unspecified, so the input's Kind is never
             // checked. Local and UTC times give results that differ by the UTC offset.
-            DateTime d1 = new DateTime();
-            d1 = new DateTime(1970, 1, 1, 0, 0, 0);
+            DateTime epoch = new DateTime();
+            epoch = new DateTime(1970, 1, 1, 0, 0, 0);
             // TotalSeconds * 1000 keeps fractional milliseconds, for example 1.5 s past the epoch
             // gives 1500.
-            double difference = (dateTime - d1).TotalSeconds * 1000;
+            double difference = (dateTime - epoch).TotalSeconds * 1000;
             return difference;
         }
 
@@ -29,8 +29,8 @@ namespace DBData
         /// </summary>
         public static DateTime DateTimeFromMilliseconds(double milliseconds)
         {
-            DateTime d1 = new DateTime(1970, 1, 1, 0, 0, 0);
-            DateTime dateTime = d1.AddMilliseconds(milliseconds);
+            DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0);
+            DateTime dateTime = epoch.AddMilliseconds(milliseconds);
             return dateTime;
         }
 
