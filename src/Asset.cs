@@ -15,14 +15,12 @@ public class Asset
     public static T Load<T>(string path) where T : UnityEngine.Object
     {
         // Returns null when nothing of type T exists at the path.
-        var config = Resources.Load<T>(path);
-        return (config);
+        return Resources.Load<T>(path);
     }
 
     public static T[] LoadAll<T>(string path) where T : UnityEngine.Object
     {
-        T[] objects = Resources.LoadAll<T>(path);
-        return objects;
+        return Resources.LoadAll<T>(path);
     }
 
     public static void LoadAsync<T>(string path, Action<T> objCB) where T : UnityEngine.Object

@@ -188,8 +188,7 @@ public class AttackSocialList : MVCElement
     /// </summary>
     public void SetupAttackList(List<AttackFriend> attackFriends)
     {
-        int friendsCount = attackFriends.Count;
-        InstantiateFriendsAttackHUD(friendsCount);
+        InstantiateFriendsAttackHUD(attackFriends.Count);
 
         for (int i = 0; i < friendsHUDList.Count; i++)
         {

@@ -37,14 +37,12 @@ public class BouncyObject : MonoBehaviour
 
     float GetRandomJump()
     {
-        float value = UnityEngine.Random.Range(2.5f, 3.5f);
-        return value;
+        return UnityEngine.Random.Range(2.5f, 3.5f);
     }
 
     float GetRandomDelay()
     {
-        float value = UnityEngine.Random.Range(0.1f, 0.8f);
-        return value;
+        return UnityEngine.Random.Range(0.1f, 0.8f);
     }
 
     public void GetOriginalValues()

@@ -144,7 +144,7 @@ public class BundleItemView : MVCElement
 
 		TimeSpan timeRemaining = endtime - DateTime.UtcNow;
 
-		(m_dailyOfferTime as TMP_Text).text = 
+		m_dailyOfferTime.text = 
 			string.Format(
 					"{0:D1} Days, {1:D2} Hours, {2:D2} Minutes, {3:D2} Seconds",
 					timeRemaining.Days,
@@ -160,7 +160,7 @@ public class BundleItemView : MVCElement
 			// over long countdowns.
 			timeRemaining -= new TimeSpan(0, 0, 0, 0, (int)(elapsed * 1000));
 
-			(m_dailyOfferTime as TMP_Text).text =
+			m_dailyOfferTime.text =
 			string.Format(
 				"{0:D1} Days, {1:D2} Hours, {2:D2} Minutes, {3:D2} Seconds",
 				timeRemaining.Days,

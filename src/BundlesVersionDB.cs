@@ -16,9 +16,7 @@ public class BundlesVersionDB : MonoBehaviour
                     return;
                 }
                 
-                string json = response.ScriptData.GetGSData("json").JSON;
-
-                jsonCB(json);
+                jsonCB(response.ScriptData.GetGSData("json").JSON);
             },
             errorCB
         );

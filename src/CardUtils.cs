@@ -300,9 +300,7 @@ public class CardUtils
 
     public static Card GetExtraCard(IChest chest)
     {
-        var cardType = GetCardRarityFromchest(chest);
-
-        return GetCard(cardType);
+        return GetCard(GetCardRarityFromchest(chest));
     }
 
     public static Card GetSingleCard(CardRarity cardRarity, string cardName)

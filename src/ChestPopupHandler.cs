@@ -266,8 +266,7 @@ public partial class ChestPopupHandler : MVCElement
         SetHeaderActive(true);
         miniCardsHolder.Activate();
         miniCardstext.Activate();
-        var chestKey = "treasure_" + GetCurrentChest().chestType + "ChestText";
-        chestDescription.text = Localization.Instance.GetText(chestKey);
+        chestDescription.text = Localization.Instance.GetText("treasure_" + GetCurrentChest().chestType + "ChestText");
         GetChestUtils.SortMiniCards(miniCardsHolder.transform, GetCurrentChest(), cardsAmount);
     }
 
@@ -360,8 +359,7 @@ public partial class ChestPopupHandler : MVCElement
         }
         
         //Move chest down
-        var endVector = new Vector3(bottomOfScreen.position.x, bottomOfScreen.position.y - 5f, bottomOfScreen.position.z);
-        iTween.MoveTo(chestSpine.gameObject, iTween.Hash("position", endVector, "time", .4f, "easeType", iTween.EaseType.easeInSine));
+        iTween.MoveTo(chestSpine.gameObject, iTween.Hash("position", new Vector3(bottomOfScreen.position.x, bottomOfScreen.position.y - 5f, bottomOfScreen.position.z), "time", .4f, "easeType", iTween.EaseType.easeInSine));
         
         panelAnimator.SetTrigger("openChest");
 
@@ -651,8 +649,7 @@ public partial class ChestPopupHandler : MVCElement
         _fxGO.transform.localPosition = Vector3.zero;
         _fxGO.transform.localScale = Vector3.one;
 
-        var _fxGeneric = TreasuresUtils.ConsumeCardGenericFX();
-        var _fxGenericGO = Instantiate(_fxGeneric, cardAux.transform);
+        var _fxGenericGO = Instantiate(TreasuresUtils.ConsumeCardGenericFX(), cardAux.transform);
         _fxGenericGO.transform.localPosition = new Vector3(0, 0, -35f);
         _fxGenericGO.transform.localScale = Vector3.one;
         

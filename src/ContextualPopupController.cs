@@ -65,10 +65,9 @@ public class ContextualPopupController : MVCElement
 		app.controller.shopController.GetUserPurchases(purchasesInfo =>
 		{
 			DateTime now = DateTime.UtcNow;
-			IPopup found = app.model.ContextualPopupModel.PopupList.Find(p =>
+			popupCB(app.model.ContextualPopupModel.PopupList.Find(p =>
 				p.PopupType == popupType && p.StartTime <= now && now < p.EndTime &&
-				!(p is BundlePopup && purchasesInfo.ItemsPurchased.ContainsKey((p as BundlePopup).OfferID)));
-			popupCB(found);
+				!(p is BundlePopup && purchasesInfo.ItemsPurchased.ContainsKey((p as BundlePopup).OfferID))));
 		});
 	}
 }

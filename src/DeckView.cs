@@ -423,8 +423,7 @@ public class DeckView : MVCElement
 
     void MoveDeckTocCamera()
     {
-        Vector3 _amount = Camera.main.transform.position - Vector3.forward * 20f;
-        iTween.MoveBy(deckSpine.gameObject, iTween.Hash("amount", _amount, "time", 2f, "easeType", iTween.EaseType.easeInOutExpo));
+        iTween.MoveBy(deckSpine.gameObject, iTween.Hash("amount", Camera.main.transform.position - Vector3.forward * 20f, "time", 2f, "easeType", iTween.EaseType.easeInOutExpo));
     }
 
     /// <summary>

@@ -11,18 +11,14 @@ public static class ExtensionScriptData
             return (T)System.Enum.ToObject(typeof(T), me.GetInt(name).Value);
         }
 
-        string str = me.GetString(name);
-        
-        return (T)System.Enum.Parse(typeof(T), str);
+        return (T)System.Enum.Parse(typeof(T), me.GetString(name));
     }
 
     public static string EncodeGS(this string me)
     {
-        string converted = Regex.Replace(me, @"\\u(?<Value>[a-fA-F0-9]{4})", m => {
+        return Regex.Replace(me, @"\\u(?<Value>[a-fA-F0-9]{4})", m => {
              return ((char)int.Parse(m.Groups["Value"].Value, System.Globalization.NumberStyles.HexNumber)).ToString();
          });
-         
-        return converted;
     }
     
     public static string LocalizationKey (this UserResources resource)
@@ -35,8 +31,7 @@ public static class ExtensionScriptData
         string tokenName = "P"+me+type;
         try
         {
-            UserResources resource = (UserResources) System.Enum.Parse(typeof(UserResources), tokenName);
-            return resource;
+            return (UserResources) System.Enum.Parse(typeof(UserResources), tokenName);
         }
         catch
         {

@@ -151,8 +151,7 @@ public class FXManager : MonoBehaviour
 
     public void KillParentParticles(FX particleSystem)
     {
-        ParticleSystem p = particleSystem.particleReference.GetComponent<ParticleSystem>();
-        KillAllParticles(p);
+        KillAllParticles(particleSystem.particleReference.GetComponent<ParticleSystem>());
     }
 
     void KillAllParticles(ParticleSystem particleSystem)

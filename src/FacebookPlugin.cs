@@ -76,9 +76,7 @@ public class FacebookPlugin : MonoBehaviour
         {
             if (FB.IsLoggedIn == false || !AccessToken.CurrentAccessToken.Permissions.Contains("user_friends"))
             {
-                List<string> permissions = new List<string>() {"user_friends", "public_profile"};
-                   
-                FB.LogInWithReadPermissions(permissions, delegate(ILoginResult result)
+                FB.LogInWithReadPermissions(new List<string>() {"user_friends", "public_profile"}, delegate(ILoginResult result)
                 {
                     if (string.IsNullOrEmpty(result.Error) && result.Cancelled != true)
                     {

@@ -30,11 +30,11 @@ namespace DBData
                 JSONObject j = JSONObject.Create(json);
             
                 if(JMng._JMng.HasField("DaysPlayed", j))
-                    ret.DaysPlayed = (int)JMng._JMng.GetIntField("DaysPlayed", j);
+                    ret.DaysPlayed = JMng._JMng.GetIntField("DaysPlayed", j);
                 if(JMng._JMng.HasField("DaysPlayedConsecutive", j))
-                    ret.DaysPlayedConsecutive = (int)JMng._JMng.GetIntField("DaysPlayedConsecutive", j);
+                    ret.DaysPlayedConsecutive = JMng._JMng.GetIntField("DaysPlayedConsecutive", j);
                 if(JMng._JMng.HasField("Session", j))
-                    ret.Session = (int)JMng._JMng.GetIntField("Session", j);
+                    ret.Session = JMng._JMng.GetIntField("Session", j);
                 if(JMng._JMng.HasField("StolenGoldToLog", j))
                     ret.StolenGoldToLog = JMng._JMng.GetDoubleField("StolenGoldToLog", j);
                 if(JMng._JMng.HasField("PurchasesTotal", j))

@@ -19,8 +19,7 @@ namespace DBData
             epoch = new DateTime(1970, 1, 1, 0, 0, 0);
             // TotalSeconds * 1000 keeps fractional milliseconds, for example 1.5 s past the epoch
             // gives 1500.
-            double difference = (dateTime - epoch).TotalSeconds * 1000;
-            return difference;
+            return (dateTime - epoch).TotalSeconds * 1000;
         }
 
         /// <summary>
@@ -30,8 +29,7 @@ namespace DBData
         public static DateTime DateTimeFromMilliseconds(double milliseconds)
         {
             DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0);
-            DateTime dateTime = epoch.AddMilliseconds(milliseconds);
-            return dateTime;
+            return epoch.AddMilliseconds(milliseconds);
         }
 
         public static Dictionary<UserResources, double> UserResourcesFromGSData(GSData data)
@@ -736,11 +734,10 @@ namespace DBData
 
         public static SocialInfo FromBot()
         {
-            SocialInfo socialInfo = new SocialInfo
+            return new SocialInfo
             {
                 DisplayName = "Guest" + UnityEngine.Random.Range(0, 31220983)
             };
-            return socialInfo;
         }
     }
 
@@ -901,8 +898,7 @@ namespace DBData
                 {
                     if (Enum.IsDefined(typeof(PetType), key))
                     {
-                        var quest = petQuestList[key];
-                        var petQuest = PetQuest.FromJson(quest.ToString());
+                        var petQuest = PetQuest.FromJson(petQuestList[key].ToString());
                         // Add throws on a duplicate key. This cannot happen with distinct JSON
                         // keys, but it would if two keys parsed to the same pet.
                         userQuest.PetQuestList.Add((PetType)Enum.Parse(typeof(PetType), key), petQuest);
@@ -1059,13 +1055,11 @@ namespace DBData
         /// </summary>
         public static ItemPurchased FromBundle(ShopData.BundleItem bundleItem)
         {
-            var itemPurchased = new ItemPurchased
+            return new ItemPurchased
             {
                 CurrentIndex = 0,
                 AmountPurchased = 1,
             };
-
-            return itemPurchased;
         }
     }
 
