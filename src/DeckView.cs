@@ -218,7 +218,7 @@ public class DeckView : MVCElement
     /// The 1.76 second wait lines up the launch with the end of the barrel rotation.
     /// </summary>
     IEnumerator Co_MoveCannonBallForDamagingBuilding(Vector3 finalPosition){
-        yield return new WaitForSeconds(1.76f);
+        yield return new WaitForSeconds(Constants.AttackAnimations.waitTimeToShootCannonBall);
 
         PlayCannonShootFX ();
         cannonBallSpine.gameObject.Activate();
@@ -287,7 +287,7 @@ public class DeckView : MVCElement
     /// </summary>
     IEnumerator Co_MoveCannonBallForHittingShield(Vector3 finalPosition)
     {
-        yield return new WaitForSeconds(1.76f);
+        yield return new WaitForSeconds(Constants.AttackAnimations.waitTimeToShootCannonBall);
         float _oneSecondTimer = 0f;
         Vector3 _currentPosition = new Vector3(cannonBallSpine.transform.position.x, cannonBallSpine.transform.position.y, cannonBallSpine.transform.position.z);
         Vector3 _finalPosition = new Vector3(finalPosition.x, (finalPosition.y + 20.0f), finalPosition.z) + GetCannonBallHeightDiference();
