@@ -26,7 +26,7 @@ public class NewsfeedList : MVCElement
     private System.Action newsClosed;
 
     private bool m_feedListLoading;
-    private List<GameObject> m_invitePool = new List<GameObject>();
+    private List<GameObject> m_newsPool = new List<GameObject>();
     private List<GameObject> m_feedPool = new List<GameObject>();
     private List<GameObject> m_newsList = new List<GameObject>();
     private List<FeedHUDHandler> m_feedList = new List<FeedHUDHandler>();
@@ -248,7 +248,7 @@ public class NewsfeedList : MVCElement
     public void ClearList()
     {
         // Both the news and the feed pool items are hidden here until they are reused.
-        foreach (GameObject go in m_invitePool)
+        foreach (GameObject go in m_newsPool)
         {
             go.SetActive(false);
         }
@@ -303,16 +303,16 @@ public class NewsfeedList : MVCElement
         {
             GameObject _listItem;
 
-            if (i >= m_invitePool.Count)
+            if (i >= m_newsPool.Count)
             {
                 _listItem = Instantiate(m_listItemPrefab, m_newsScroll.content.transform, false);
                 _listItem.GetComponent<RectTransform>().ResetScale();
                 _listItem.GetComponent<RectTransform>().ResetPosition();
-                m_invitePool.Add(_listItem);
+                m_newsPool.Add(_listItem);
             }
             else
             {
-                _listItem = m_invitePool[i];
+                _listItem = m_newsPool[i];
             }
 
             m_newsList.Add(_listItem);

@@ -290,10 +290,10 @@ public class PetQuestItem : MVCElement
 
             if(mConditions.ConditionPrefab != null)
             {
-                GameObject temp = null;
-                temp = Instantiate(mConditions.ConditionPrefab);
-                temp.transform.SetParent(m_condition_container.transform, false);
-                m_condition_object = temp;
+                GameObject conditionObject = null;
+                conditionObject = Instantiate(mConditions.ConditionPrefab);
+                conditionObject.transform.SetParent(m_condition_container.transform, false);
+                m_condition_object = conditionObject;
             }
         }
 
@@ -304,10 +304,10 @@ public class PetQuestItem : MVCElement
                                                                         obj.ObjectiveType == quest.Objective);
             if (mObjectives.ObjectivePrefab != null )
             {
-                GameObject temp = null;
-                temp = Instantiate(mObjectives.ObjectivePrefab);
-                temp.transform.SetParent(m_objective_container.transform, false);
-                m_objective_object = temp;
+                GameObject objectiveObject = null;
+                objectiveObject = Instantiate(mObjectives.ObjectivePrefab);
+                objectiveObject.transform.SetParent(m_objective_container.transform, false);
+                m_objective_object = objectiveObject;
                 m_objective_container.Activate();
             }
         }

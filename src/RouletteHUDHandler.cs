@@ -68,12 +68,11 @@ public class RouletteHUDHandler : NavigableHUD
     }
 
     /// <summary>
-    /// Called by name from iTween with the tweened value, which is a scale despite the parameter
-    /// name.
+    /// Called by name from iTween with the tweened value, which is a scale.
     /// </summary>
-    private void ScaleGuiElement(Vector3 position)
+    private void ScaleGuiElement(Vector3 scale)
     {
-        objectRect.localScale = position;
+        objectRect.localScale = scale;
     }
 
     private void RouletteGo(Vector3 position)

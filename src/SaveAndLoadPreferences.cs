@@ -25,9 +25,9 @@ public class SaveAndLoadPreferences : MVCElement {
     }
 
     /// <summary>
-    /// Despite its name, this reads back the key written by the overload above.
+    /// Reads back the key written by SetPlayerPrefValue.
     /// </summary>
-    public string SetPlayerPrefValue()
+    public string GetPlayerPrefValue()
     {
         return PlayerPrefs.GetString("PlayerPref_Constant");
     }
