@@ -31,8 +31,7 @@ public class MetaDB
 			}
 			else
 			{
-				string json = response.ScriptData.GetGSData("json").JSON;
-				jsonCB.Invoke(json);	
+				jsonCB.Invoke(response.ScriptData.GetGSData("json").JSON);	
 			}
 			}, errorCB);
     }

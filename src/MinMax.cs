@@ -13,8 +13,7 @@ public struct MinMax
         {
             // The int overload of Random.Range excludes max, so min=2,max=5 yields 2, 3 or 4; min
             // equal to max returns min.
-            var value = UnityEngine.Random.Range(min, max);
-            return (value);
+            return UnityEngine.Random.Range(min, max);
         }
     }
 }

@@ -83,9 +83,7 @@ public class MysteryGuessHUD : MVCElement {
 	}
 
 	public void SetInitialChestSpineSkin() {
-		Chest chestType = (Chest) app.model.IslandsModel.IslandChestReward[app.model.IslandsModel.PlayerIsland.IslandNumber];
-
-		SetChestSkin(chestType);
+		SetChestSkin((Chest) app.model.IslandsModel.IslandChestReward[app.model.IslandsModel.PlayerIsland.IslandNumber]);
 	}
 
 	public void EvolveChestSkin() {
@@ -104,9 +102,7 @@ public class MysteryGuessHUD : MVCElement {
 	}
 
 	void PlayEvolveFX() {
-		string evolveChestPath = "FX/Cards/Resources/Fx_ChestEvolve";
-		var fxObject = Asset.Load<GameObject>(evolveChestPath);
-		ExtensionMethods.Activate(MonoBehaviour.Instantiate(fxObject, chestSpine.transform));
+		ExtensionMethods.Activate(MonoBehaviour.Instantiate(Asset.Load<GameObject>("FX/Cards/Resources/Fx_ChestEvolve"), chestSpine.transform));
 	}
 
 	private void PopulateMysteryHUD() {

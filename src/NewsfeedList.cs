@@ -355,8 +355,7 @@ public class NewsfeedList : MVCElement
                 _listItem = m_feedPool[i];
             }
 
-            var feedHud = _listItem.GetComponent<FeedHUDHandler>();
-            m_feedList.Add(feedHud);
+            m_feedList.Add(_listItem.GetComponent<FeedHUDHandler>());
 
             _listItem.GetComponent<FeedHUDHandler>().SetupData(feedNews[i]);
 

@@ -57,9 +57,7 @@ public class PetCard : Card
     public override bool CanBePicked ()
     {
         // Throws if the user owns no pet of the current type, since Find then returns null.
-        int _petLevel = MVCApplication.instance.model.UserModel.pets.Find (p => PetType == p.PetType).Level;
-
-        return _petLevel >= requiredPetLevel;
+        return MVCApplication.instance.model.UserModel.pets.Find (p => PetType == p.PetType).Level >= requiredPetLevel;
 
     }
 

@@ -404,13 +404,11 @@ public class PetHUDHandler : MVCElement
 
             FillData(()=> 
             {
-                var unlockedCards = CardUtils.GetUnlockedPetCard(m_activePet.PetType, m_activePet.Level);
-                app.hudManager.popUpsHandler.featureUnlockPopup.SetupToShowPetCards(m_activePet, unlockedCards);
+                app.hudManager.popUpsHandler.featureUnlockPopup.SetupToShowPetCards(m_activePet, CardUtils.GetUnlockedPetCard(m_activePet.PetType, m_activePet.Level));
 
                 if (app.controller.petController.UnlockedChestLevel(m_activePet.PetType))
                 {
-                    var petChestLevel = app.controller.petController.GetPetChestLevel(m_activePet.PetType);
-                    app.hudManager.popUpsHandler.featureUnlockPopup.SetupPetChestUnlocked(new PetChest(m_activePet.PetType, petChestLevel));
+                    app.hudManager.popUpsHandler.featureUnlockPopup.SetupPetChestUnlocked(new PetChest(m_activePet.PetType, app.controller.petController.GetPetChestLevel(m_activePet.PetType)));
                 }
                 
                 // Cleared before the popup shows, so later animations follow the normal selected
@@ -562,8 +560,7 @@ public class PetHUDHandler : MVCElement
                     if (app.hudManager.screenNavigationHandler.currentBottomGameScreen == BottomGameScreens.Roulette ||
                     app.hudManager.screenNavigationHandler.currentBottomGameScreen == BottomGameScreens.Construction)
                     {
-                        var petTutorialPrefab = Asset.Load<PetLevelTutorialManager>("Tutorial/pnlPetLevelTutorial");
-                        var petTutorial = Instantiate(petTutorialPrefab, app.hudManager.tutorialContainer.transform, false);
+                        var petTutorial = Instantiate(Asset.Load<PetLevelTutorialManager>("Tutorial/pnlPetLevelTutorial"), app.hudManager.tutorialContainer.transform, false);
                         petTutorial.StartPetLevelTutorial();
                     }
                     else

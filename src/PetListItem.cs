@@ -135,7 +135,6 @@ public class PetListItem : MVCElement
         // Opening is allowed unless the island unlock hint is showing; unlocked pets hide it.
         if(!m_unlockInfo.isActiveAndEnabled)
         {
-            var app = MVCApplication.instance;
             app.hudManager.popUpsHandler.petPopup.OpenPanel(m_pet);
         }
     }

@@ -547,11 +547,10 @@ public class PetQuestItem : MVCElement
         m_skeletonAnimation.Initialize(false);
         m_skeletonAnimation.AnimationState.Update(0f);
         MVCApplication.instance.controller.questController.ShuffleNewPetQuest(m_petType, adsSkipped,()=> {
-            float delayTime = m_animator.GetCurrentAnimatorStateInfo(0).length;
             MVCApplication.instance.controller.questController.ExecuteDelayed(() =>
             {
                 FillQuestData(m_petType, true, adsSkipped);
-            }, delayTime);
+            }, m_animator.GetCurrentAnimatorStateInfo(0).length);
             
         });
     }

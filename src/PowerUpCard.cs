@@ -41,8 +41,7 @@ public class PowerUpCard : Card
     /// <returns><c>true</c>, if be picked was caned, <c>false</c> otherwise.</returns>
     public override bool CanBePicked ()
     {
-        MVCApplication _app = MVCApplication.instance;
-        return _app.model.IslandsModel.PlayerIsland.IslandNumber >= requiredIsland;
+        return MVCApplication.instance.model.IslandsModel.PlayerIsland.IslandNumber >= requiredIsland;
     }
 
     public override UserResources GetResource ()

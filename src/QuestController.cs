@@ -71,9 +71,7 @@ public class QuestController : MVCElement
         // Unknown or empty keys fall back to the empty quest, which keeps its default state.
         if (!string.IsNullOrEmpty(questKey) && app.model.QuestsModel.AllQuests.ContainsKey(questKey))
         {
-            var questJson = app.model.QuestsModel.AllQuests[questKey];
-
-            quest = QuestFromJSONObject(questJson);
+            quest = QuestFromJSONObject(app.model.QuestsModel.AllQuests[questKey]);
             quest.Id = questKey;
             quest.QuestState = QuestStates.Progress;
         }

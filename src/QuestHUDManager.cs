@@ -288,8 +288,7 @@ public class QuestHUDManager : MVCElement
     {
         if (isFirstTime && MVCApplication.instance.model.IslandsModel.PlayerIsland.IslandNumber >= 1)
         {
-            var missionsTutorialPrefab = Asset.Load<MissionsTutorialManager>("Tutorial/pnlMissionsTutorial");
-            MissionsTutorialManager tutorialObj = Instantiate(missionsTutorialPrefab, MVCApplication.instance.hudManager.tutorialContainer.transform, false);
+            MissionsTutorialManager tutorialObj = Instantiate(Asset.Load<MissionsTutorialManager>("Tutorial/pnlMissionsTutorial"), MVCApplication.instance.hudManager.tutorialContainer.transform, false);
             tutorialObj.StartMissionsTutorial();
         }
         else if (tutorialCB != null)

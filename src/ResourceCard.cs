@@ -18,10 +18,8 @@ public class ResourceCard : Card
 
     public override bool CanBePicked()
     {
-        var gs = MVCApplication.instance;
-
         // A player exactly on the required island can draw the card.
-        return gs.model.IslandsModel.PlayerIsland.IslandNumber >= requiredIsland;
+        return MVCApplication.instance.model.IslandsModel.PlayerIsland.IslandNumber >= requiredIsland;
     }
 
     public override DBData.UserResources GetResource()

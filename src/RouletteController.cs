@@ -203,7 +203,7 @@ public class RouletteController : InGamePlayNotifiable
 					analytics.Add("Source","Time");
 					AnalyticsPlugin.LogEvent(RESOURCE_EARN_EVENT, analytics);
 					
-					UpdateSpinsValue((int)spins);
+					UpdateSpinsValue(spins);
 					RouletteUtils.SetLocalNotification();
 
 					// The earned-spins popup is skipped when the count is zero.
@@ -216,9 +216,7 @@ public class RouletteController : InGamePlayNotifiable
 				break;
 
 			case "Out.Spins":
-				Action onClose = (Action) data[0];
-
-				OutOfSpins(onClose);
+				OutOfSpins((Action) data[0]);
 				break;
 
 			case "move.roulette.out":
@@ -860,8 +858,7 @@ public class RouletteController : InGamePlayNotifiable
 		// With no target given, the icon plays on the slice the wheel stopped on.
 		if (!targetSlice)
 		{
-			SliceComponent _resultedSlice = app.model.RouletteModel.rouletteReference.currentSliceComponent;
-			app.view.rouletteView.PlaySpinIconAnimation(animationName, _resultedSlice, complete);
+			app.view.rouletteView.PlaySpinIconAnimation(animationName, app.model.RouletteModel.rouletteReference.currentSliceComponent, complete);
 		}
 		else
 		{

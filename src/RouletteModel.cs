@@ -160,7 +160,6 @@ public class RouletteModel : MVCElement, ResetableModel
 	public SliceComponent GetNextSliceToUpgrade()
 	{
 		// wheelUpgradeOrder gives which gold slice number is upgraded at each level.
-		int nextGoldSliceName = wheelUpgradeOrder[rouletteUpgradeLevel];
-		return rouletteReference.GetSliceByName("Gold" + nextGoldSliceName);
+		return rouletteReference.GetSliceByName("Gold" + wheelUpgradeOrder[rouletteUpgradeLevel]);
 	}
 }

@@ -180,8 +180,7 @@ public class RouletteView : MVCElement
             app.InGamePlayNotify(MVCNotifications.Roulette.RouletteDecelerating, rouletteModel.rouletteReference.currentSliceComponent);
             rouletteModel.isRouletteAcelerating = true;
 
-            FX _fx = rouletteFX.GetFXByName("SpinWheel");
-            rouletteFX.KillParentParticles(_fx);
+            rouletteFX.KillParentParticles(rouletteFX.GetFXByName("SpinWheel"));
         }
     }
 
@@ -456,8 +455,7 @@ public class RouletteView : MVCElement
             rouletteSpinTimer.gameObject.Activate();
 
             TimeSpan time = TimeSpan.FromSeconds(value);
-            string str = string.Format("{0:D2}:{1:D2}", (int)time.TotalMinutes, time.Seconds);
-            rouletteSpinTimer.text = str;
+            rouletteSpinTimer.text = string.Format("{0:D2}:{1:D2}", (int)time.TotalMinutes, time.Seconds);
             rouletteSpinToEarnOnTimer.text = "+" + app.model.RouletteModel.rouletteWinsPerSlice;
         }
         else if (app.model.RouletteModel.SpinsLeft == app.model.RouletteModel.rouletteMaxSpins)
@@ -493,8 +491,7 @@ public class RouletteView : MVCElement
     {
         if (app.gameStatus <= GameStatus.MapMode)
         {
-            DBData.CashKing _cashKing = SocialManager.instance.GetDummyCashKing();
-            FillCashKingSocialInfo(_cashKing);
+            FillCashKingSocialInfo(SocialManager.instance.GetDummyCashKing());
         }
     }
 
@@ -520,10 +517,9 @@ public class RouletteView : MVCElement
     /// </summary>
     private void MoveSpinEarnIcon(Vector3 targetPosition)
     {
-        Vector3 _finalPos = targetPosition;
         iTween.MoveTo(earnSpinsImage.gameObject, 
             iTween.Hash(
-                "position", _finalPos,
+                "position", targetPosition,
                 "islocal", true,
                 "time", 0.5f,
                 "easeType", iTween.EaseType.easeInSine,
@@ -543,8 +539,7 @@ public class RouletteView : MVCElement
     /// </summary>
     public void SetRouletteSpritePerWorld(Action callback = null)
     {
-        int currentWorld = app.model.IslandsModel.PlayerIsland.IslandNumber;
-        StartCoroutine(AssetsManager.instance.GetAllSpritesFromBundle("world" + currentWorld, (_rouletteSprites) =>
+        StartCoroutine(AssetsManager.instance.GetAllSpritesFromBundle("world" + app.model.IslandsModel.PlayerIsland.IslandNumber, (_rouletteSprites) =>
         {
             List<Sprite> _sliceList = new List<Sprite>();
             for (int i = 0; i < _rouletteSprites.Length; i++)

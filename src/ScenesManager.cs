@@ -51,8 +51,7 @@ public class ScenesManager : MVCElement {
 	private Scenes GetCurrentSceneEnum(string SceneName) {
 		
 		// Scene names must match a Scenes member exactly, otherwise Enum.Parse throws.
-		Scenes s = (Scenes) Enum.Parse(typeof(Scenes), SceneName);
-		return s;
+		return (Scenes) Enum.Parse(typeof(Scenes), SceneName);
 	}
 
 	/// <summary>
@@ -61,8 +60,7 @@ public class ScenesManager : MVCElement {
 	/// <param name="sceneToUnload">Scene to unload</param>
 	public void UnloadScene(Scenes sceneToUnload)
 	{
-		var sceneName = Enum.GetName (typeof(Scenes), sceneToUnload);
-		SceneManager.UnloadSceneAsync(sceneName);
+		SceneManager.UnloadSceneAsync(Enum.GetName (typeof(Scenes), sceneToUnload));
 	}
 
 	public void RemoveLoading ()
@@ -75,9 +73,8 @@ public class ScenesManager : MVCElement {
 		this.loadingOverlay.m_loadingText.Deactivate ();
 		this.loadingOverlay.m_subLoadingText.Activate ();
 
-		string _nextScene = Enum.GetName (typeof(Scenes), nextScene);
 		// Additive load keeps the old scene until the new one finishes.
-		AsyncOperation async = SceneManager.LoadSceneAsync(_nextScene, LoadSceneMode.Additive);
+		AsyncOperation async = SceneManager.LoadSceneAsync(Enum.GetName (typeof(Scenes), nextScene), LoadSceneMode.Additive);
 		while (!async.isDone) {
 			yield return null;
 		}
