@@ -98,7 +98,7 @@ public class NewsfeedList : MVCElement
         // The popup opens when there is unseen feed, a pending invite, any news, or the spins
         // notification flag (index 3) is set. It never opens while the pet quests popup is showing
         // for the first time.
-        if (!CheckLastInteraction(m_loadedFeed, false) || m_facebookInvites.Count > 0 || m_loadedNews.Count > 0 || app.model.InGameplayModel.canNotify[3])
+        if (!CheckLastInteraction(m_loadedFeed, false) || m_facebookInvites.Count > 0 || m_loadedNews.Count > 0 || app.model.InGameplayModel.canNotify[(int)EGameplayNotifications.FriendGifts])
         {
             if (!app.hudManager.popUpsHandler.petQuestsPopup.isFirstTime)
                 return true;
@@ -201,7 +201,7 @@ public class NewsfeedList : MVCElement
         FlowManager.SetScreen(FlowManager.screen.Newsfeed);
 
         m_inviteCard.Setup(m_facebookInvites);
-        if(app.model.InGameplayModel.canNotify[3])
+        if(app.model.InGameplayModel.canNotify[(int)EGameplayNotifications.FriendGifts])
         {
             m_spinsCard.SetActive(true);
         }

@@ -78,9 +78,9 @@ public class OutOfSpinsContextualHUD : MVCElement
         {
             m_facebookInvite.Activate();
 
-            // 40 is the invite limit. Once it is reached the button is disabled and the text says
-            // invites are done for today.
-            if (app.model.UserModel.InviteInfo.AmountInvited < 40)
+            // InviteFriendList.rewardAmount is the invite limit. Once it is reached the button is
+            // disabled and the text says invites are done for today.
+            if (app.model.UserModel.InviteInfo.AmountInvited < InviteFriendList.rewardAmount)
             {
                 m_facebookInvite.GetComponent<Button>().interactable = true;
                 m_inviteButtonText.text = Localization.Instance.GetText("store_inviteFriends");

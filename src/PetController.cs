@@ -259,7 +259,7 @@ public class PetController : InGamePlayNotifiable
         {
             if (pets.Count > 0)
             {
-                app.model.InGameplayModel.canNotify[5] = true;
+                app.model.InGameplayModel.canNotify[(int)EGameplayNotifications.Pets] = true;
                 app.hudManager.screenNavigationHandler.mainOptionsHUDHandler.TryToShowGenericNotificationIcon();
 
                 if (!app.NeedStartup() && !isPreloading) {
@@ -268,7 +268,7 @@ public class PetController : InGamePlayNotifiable
             }
             else
             {
-                app.model.InGameplayModel.canNotify[5] = false;
+                app.model.InGameplayModel.canNotify[(int)EGameplayNotifications.Pets] = false;
             }
             app.hudManager.screenNavigationHandler.mainOptionsHUDHandler.TryToShowGenericNotificationIcon();
 

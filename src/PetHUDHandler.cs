@@ -507,7 +507,7 @@ public class PetHUDHandler : MVCElement
     public void StartupCheckLevelUpTutorial(Action<bool> needsCB)
     {
         // In order to do the popup tutorials, the player have to be out of the first tutorial
-        if (app.model.UserModel.PlayerStatus.InGamePlayTutorials.Contains(DBData.InGamePlayTutorial.Missions) && app.model.InGameplayModel.canNotify[5] && isFirstTime)
+        if (app.model.UserModel.PlayerStatus.InGamePlayTutorials.Contains(DBData.InGamePlayTutorial.Missions) && app.model.InGameplayModel.canNotify[(int)EGameplayNotifications.Pets] && isFirstTime)
         {
             app.controller.petController.GetUpgradablePets(unlockablePets =>
             {
@@ -542,7 +542,7 @@ public class PetHUDHandler : MVCElement
     public void CheckAndSetupLevelUpTutorial(Action tutorialCB = null)
     {
         // In order to do the popup tutorials, the player have to be out of the first tutorial
-        if (app.model.UserModel.PlayerStatus.InGamePlayTutorials.Contains(DBData.InGamePlayTutorial.Missions) && app.model.InGameplayModel.canNotify[5] && isFirstTime)
+        if (app.model.UserModel.PlayerStatus.InGamePlayTutorials.Contains(DBData.InGamePlayTutorial.Missions) && app.model.InGameplayModel.canNotify[(int)EGameplayNotifications.Pets] && isFirstTime)
         {
             // Cleared before the async check so a repeat call cannot start a second tutorial; set
             // again below when the Pig is not upgradable.

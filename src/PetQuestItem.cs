@@ -412,11 +412,11 @@ public class PetQuestItem : MVCElement
     private void VideoFailed(int code)
     {
         MVCApplication.instance.hudManager.popUpsHandler.petQuestsPopup.SetupAllButtons();
-        if (code == 32 || code == 30)
+        if (code == ErrorCode.FYBER_AD_NOT_AVAILABLE || code == ErrorCode.FYBER_UNKNOWN_ERROR)
         {
             ShowGemsButton();
         }
-        else if (code == 31)
+        else if (code == ErrorCode.FYBER_AD_NOT_FINISHED)
         {
             MVCApplication.instance.view.rewardVideoView.ShowError(code);
             ShowSkipButton();

@@ -146,9 +146,9 @@ public class RewardVideoView : MVCElement
     public void ShowError(int code){
         popUp.gameObject.Activate ();
         popUp.SetTrigger ("ShowError");
-        if (code == 31) {
+        if (code == ErrorCode.FYBER_AD_NOT_FINISHED) {
             errorText.text = Localization.Instance.GetText ("ads_adNotFinish");
-        } else if (code == 32) {
+        } else if (code == ErrorCode.FYBER_AD_NOT_AVAILABLE) {
             errorText.text = Localization.Instance.GetText ("ads_noAdsAvailable");
         } else {
             errorText.text = Localization.Instance.GetText ("ads_unknownError");
