@@ -414,18 +414,18 @@ public class ShopController : MVCElement
         }
     }
 
-    public void GetCurrentTierItem(string id, Action<string> indexCB)
+    public void GetCurrentTierItem(string id, Action<string> tierItemIdCB)
     {
         ShopData.TieredItem tierItem = ShopData.TieredItem.Load(id);
         GetUserPurchases(purchases =>
         {
             if (purchases.ItemsPurchased.ContainsKey(id))
             {
-                indexCB(tierItem.Items[purchases.ItemsPurchased[id].CurrentIndex]);
+                tierItemIdCB(tierItem.Items[purchases.ItemsPurchased[id].CurrentIndex]);
             }
             else
             {
-                indexCB(tierItem.Items[0]);
+                tierItemIdCB(tierItem.Items[0]);
             }
         });
     }

@@ -54,9 +54,9 @@ public class ShopItemHUD : ShopItemView
     {
         // Affordability check is asynchronous; the store popup is hidden only when the item can be
         // bought.
-        InventoryManager.instance.CanBuy(ShopItem.PriceResource, ShopItem.Price, this.addAction<bool>((canBuyCB) =>
+        InventoryManager.instance.CanBuy(ShopItem.PriceResource, ShopItem.Price, this.addAction<bool>((canBuy) =>
             {
-                if (canBuyCB)
+                if (canBuy)
                 {
                     app.hudManager.popUpsHandler.storePopup.gameObject.Deactivate();
                     app.hudManager.popUpsHandler.storePopup.OpenConfirmation(ShopItem, BuyProduct, m_oncloseConfirmation);

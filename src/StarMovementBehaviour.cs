@@ -42,13 +42,13 @@ public class StarMovementBehaviour : MVCElement
 	
     IEnumerator Co_MoveToIslandCeiling()
     {
-        const string FLOOR_TAG = "IslandCeiling";
+        const string CEILING_TAG = "IslandCeiling";
         // An active object with this tag must exist, or reading its position throws.
-        var islandFloor = GameObject.FindWithTag(FLOOR_TAG);
+        var islandCeiling = GameObject.FindWithTag(CEILING_TAG);
 
         float oneSecondTimer = 0f;
         Vector3 currentPosition = new Vector3(transform.position.x, transform.position.y, transform.position.z);
-        Vector3 finalPosition = islandFloor.transform.position;
+        Vector3 finalPosition = islandCeiling.transform.position;
 
         float xPos = transform.position.x;
 
@@ -61,10 +61,10 @@ public class StarMovementBehaviour : MVCElement
             // OutCubic gives 1-(1-t)^3, so the star starts fast and slows: at t=0.5 it has covered
             // 87.5% of the height.
             float yPos = OutCubic(oneSecondTimer, currentPosition.y, finalPosition.y - currentPosition.y, 1.0f);
-            float newXPos = Mathf.Lerp(xPos, islandFloor.transform.position.x, oneSecondTimer);
+            float newXPos = Mathf.Lerp(xPos, islandCeiling.transform.position.x, oneSecondTimer);
 
             // This leg snaps z to the ceiling object; the later legs keep the star's own z.
-            transform.position = new Vector3(newXPos, yPos, islandFloor.transform.position.z);
+            transform.position = new Vector3(newXPos, yPos, islandCeiling.transform.position.z);
             yield return null;
         }
 
@@ -101,8 +101,8 @@ public class StarMovementBehaviour : MVCElement
 
     IEnumerator Co_MoveToStarHud()
     {
-        const string FLOOR_TAG = "starHud";
-        var islandFloor = GameObject.FindWithTag(FLOOR_TAG);
+        const string STAR_HUD_TAG = "starHud";
+        var starHud = GameObject.FindWithTag(STAR_HUD_TAG);
 
         float oneSecondTimer = 0f;
         Vector3 currentPosition = new Vector3(transform.position.x, transform.position.y, transform.position.z);
@@ -121,7 +121,7 @@ public class StarMovementBehaviour : MVCElement
 
             // The horizontal target is the "starHud"-tagged object, while the vertical target is
             // endPosition.
-            xPos = Mathf.Lerp(currentPosition.x, islandFloor.transform.position.x, oneSecondTimer);
+            xPos = Mathf.Lerp(currentPosition.x, starHud.transform.position.x, oneSecondTimer);
 
             transform.position = new Vector3(xPos, yPos, transform.position.z);
             yield return null;
@@ -139,20 +139,17 @@ public class StarMovementBehaviour : MVCElement
     /// </summary>
     private float OutCubic(float t, float b, float c, float d)
     {
-        float val = t / d;
-        t = val;
+        t = t / d;
 
-        float num1 = val * t;
-        float num2 = num1 * t;
-        return b + c * (num2 + -3.0f * num1 + 3.0f * t);
+        float tSquared = t * t;
+        float tCubed = tSquared * t;
+        return b + c * (tCubed + -3.0f * tSquared + 3.0f * t);
     }
 
     private float InCubic(float t, float b, float c, float d)
     {
-        float val = t / d;
-        t = val;
-        float num1 = val * t * t;
-        return b + c * num1;
+        t = t / d;
+        return b + c * (t * t * t);
     }
 
     private float FastEasing(float t, float b, float c, float d)

@@ -76,16 +76,16 @@ public partial class TreasuresController : InGamePlayNotifiable
                 break;
             case "open.chest.later":
                 //data[0] == IChest
-                IChest isChest = (IChest)data[0];
+                IChest chestForLater = (IChest)data[0];
                 // The count compared here is the stored number of chests of this type; going above
                 // the maximum is logged as a discard.
-                if (app.model.TreasuresModel.ChestsWallet[(int)isChest.chestType] > GetChestUtils.GetMaxAmountChest()) {
-                    FirebaseAnalytics.LogEvent("Find_Chest_" + isChest.chestType, new[]{ 
+                if (app.model.TreasuresModel.ChestsWallet[(int)chestForLater.chestType] > GetChestUtils.GetMaxAmountChest()) {
+                    FirebaseAnalytics.LogEvent("Find_Chest_" + chestForLater.chestType, new[]{ 
                         new Parameter("Action", "Discard")
                     });
                 }else
                 {
-                    FirebaseAnalytics.LogEvent("Find_Chest_" + isChest.chestType, new[]{ 
+                    FirebaseAnalytics.LogEvent("Find_Chest_" + chestForLater.chestType, new[]{ 
                         new Parameter("Action", "Store")
                     });
                 }
@@ -328,33 +328,33 @@ public partial class TreasuresController : InGamePlayNotifiable
         // Adds this spend to the running total; the chest threshold grows with the island number,
         // e.g. a base of 1000 and 200 per island on island 3 gives 1600.
         app.model.TreasuresModel.MoneySpent += (double)data[0];
-        double index = app.model.TreasuresModel.ChestIndexValue + app.model.TreasuresModel.IndexIncreasePerIsland * app.model.IslandsModel.PlayerIsland.IslandNumber;
-        if (app.model.TreasuresModel.MoneySpent >= index)
+        double moneySpentThreshold = app.model.TreasuresModel.ChestIndexValue + app.model.TreasuresModel.IndexIncreasePerIsland * app.model.IslandsModel.PlayerIsland.IslandNumber;
+        if (app.model.TreasuresModel.MoneySpent >= moneySpentThreshold)
         {
             // The number of chests won is the total spend divided by the threshold, rounded down;
             // 3500 spent against 1600 earns 2 chests and keeps 300 for the next cycle.
-            int aux = Mathf.FloorToInt((float)app.model.TreasuresModel.MoneySpent / (float)index);
-            double auxMoneyKept = app.model.TreasuresModel.MoneySpent - aux * index;
+            int chestsWonCount = Mathf.FloorToInt((float)app.model.TreasuresModel.MoneySpent / (float)moneySpentThreshold);
+            double moneyKept = app.model.TreasuresModel.MoneySpent - chestsWonCount * moneySpentThreshold;
 
             List<IChest> _chestsWon = new List<IChest>();
-            int auxCurrCycle = app.model.TreasuresModel.CurrentChestIndex;
+            int cycleIndex = app.model.TreasuresModel.CurrentChestIndex;
 
-            for (int i = 0; i < aux; i++)
+            for (int i = 0; i < chestsWonCount; i++)
             {
                 // The cursor moves forward before each chest is picked, so the first chest comes
                 // from the entry after the stored index, and it wraps to 0 at the end of the drop
                 // cycle.
-                auxCurrCycle++;
-                if (auxCurrCycle >= app.model.TreasuresModel.ChestDropCycle.Count)
-                    auxCurrCycle = 0;
-                RegularChest newChest = new RegularChest(app.model.TreasuresModel.ChestDropCycle[auxCurrCycle]);
+                cycleIndex++;
+                if (cycleIndex >= app.model.TreasuresModel.ChestDropCycle.Count)
+                    cycleIndex = 0;
+                RegularChest newChest = new RegularChest(app.model.TreasuresModel.ChestDropCycle[cycleIndex]);
                 _chestsWon.Add(newChest);
             }
 
             // The leftover spend, the new chests and the final cycle position are saved together;
             // the model is reloaded only in the callback, while the popup below opens at once with
             // the local list.
-            UserDB.UpdateRegularChests(auxMoneyKept, _chestsWon, auxCurrCycle, (treasures =>
+            UserDB.UpdateRegularChests(moneyKept, _chestsWon, cycleIndex, (treasures =>
             {
                 app.model.TreasuresModel.LoadModel(treasures);
                 for (int i = 0; i < _chestsWon.Count; i++)
@@ -387,12 +387,12 @@ public partial class TreasuresController : InGamePlayNotifiable
     {
         // Every drop-cycle entry is cast straight to Chest without range checks, and a chest type
         // without a Chest_Loot_ field gets no loot table.
-        List<int> aux = JSONManager.GetIntList("Chest_DropCycle");
+        List<int> dropCycle = JSONManager.GetIntList("Chest_DropCycle");
         app.model.TreasuresModel.ChestDropCycle = new List<Chest>();
-        int n = aux.Count;
+        int n = dropCycle.Count;
         for(int i=0; i<n;i++)
         {
-            app.model.TreasuresModel.ChestDropCycle.Add((Chest)aux[i]);
+            app.model.TreasuresModel.ChestDropCycle.Add((Chest)dropCycle[i]);
         }
         app.model.TreasuresModel.MaxKeysToClaimBase = JSONManager.GetIntField("Key_MaxToClaim_Base");
         app.model.TreasuresModel.SecondsToCraftKey = JSONManager.GetDoubleField("Key_SecondsToCraft");

@@ -117,25 +117,25 @@ public class UIMovementAnimator : MonoBehaviour
 
         float dist;
         Vector2 pos = Vector2.zero;
-        float canvasHGT = canvas.GetComponent<RectTransform>().rect.width;
-        Vector3 worldPos = Camera.main.WorldToScreenPoint(objRect.position);
+        float canvasWidth = canvas.GetComponent<RectTransform>().rect.width;
+        Vector3 screenPos = Camera.main.WorldToScreenPoint(objRect.position);
 
         switch (direction)
         {
             case Direction.Right:
                 dist = objRect.rect.width;
-                pos = new Vector2(worldPos.x + dist, objRect.localPosition.y);
+                pos = new Vector2(screenPos.x + dist, objRect.localPosition.y);
                 break;
             case Direction.Left:
                 dist = objRect.rect.width;
-                pos = new Vector2(-worldPos.x - dist, objRect.localPosition.y);
+                pos = new Vector2(-screenPos.x - dist, objRect.localPosition.y);
                 break;
             case Direction.Up:
-                dist = canvasHGT + (objRect.rect.height * 1.2f);
+                dist = canvasWidth + (objRect.rect.height * 1.2f);
                 pos = new Vector2(objRect.localPosition.x, dist);
                 break;
             case Direction.Down:
-                dist = canvasHGT + (objRect.rect.height * 1.2f);
+                dist = canvasWidth + (objRect.rect.height * 1.2f);
                 pos = new Vector2(objRect.localPosition.x, -dist);
                 break;
         }
@@ -152,17 +152,17 @@ public class UIMovementAnimator : MonoBehaviour
         RectTransform objRect = GetComponent<RectTransform>();
 
         float _timer = 0;
-        float _elapsedTime = animationDuration;
-        float acceleration = movementEasing.Evaluate(_timer / _elapsedTime);
+        float _duration = animationDuration;
+        float acceleration = movementEasing.Evaluate(_timer / _duration);
 
         positionToComeBack = objRect.localPosition;
         objRect.localPosition = GetOutOfScreenPosition();
 
         isAnimating = true;
-        while (_timer < _elapsedTime)
+        while (_timer < _duration)
         {
             _timer += Time.deltaTime;
-            acceleration = movementEasing.Evaluate(_timer / _elapsedTime);
+            acceleration = movementEasing.Evaluate(_timer / _duration);
 
             objRect.localPosition = Vector2.Lerp(objRect.localPosition, positionToComeBack, acceleration);
 
@@ -185,16 +185,16 @@ public class UIMovementAnimator : MonoBehaviour
         RectTransform objRect = GetComponent<RectTransform>();
 
         float _timer = 0;
-        float _elapsedTime = animationDuration;
-        float acceleration = movementEasing.Evaluate(_timer / _elapsedTime);
+        float _duration = animationDuration;
+        float acceleration = movementEasing.Evaluate(_timer / _duration);
 
         positionToComeBack = GetOutOfScreenPosition();
 
         isAnimating = true;
-        while (_timer < _elapsedTime)
+        while (_timer < _duration)
         {
             _timer += Time.deltaTime;
-            acceleration = movementEasing.Evaluate(_timer / _elapsedTime);
+            acceleration = movementEasing.Evaluate(_timer / _duration);
 
             objRect.localPosition = Vector2.Lerp(objRect.localPosition, positionToComeBack, acceleration);
 

@@ -423,7 +423,7 @@ public class UserDB {
 			}, errorCB);
 	}
 
-	public static void DiscardRegularChest(Chest chestType, Action<Treasures> resourceCB, Action<string> errorCB = null) {
+	public static void DiscardRegularChest(Chest chestType, Action<Treasures> treasuresCB, Action<string> errorCB = null) {
 		GSRequestData data = new GSRequestData();
 		data.AddString("Chest", chestType.ToString());
 		GamesparksPlugin.Instance.SendJsonTODB("DiscardRegularChest", data, delegate(LogEventResponse response) {
@@ -432,7 +432,7 @@ public class UserDB {
 				treasuresJson = response.ScriptData.GetGSData("Treasures").JSON;
 			}
 			Treasures resourcesObtained = Treasures.FromJson(treasuresJson);
-			resourceCB.Invoke(resourcesObtained);
+			treasuresCB.Invoke(resourcesObtained);
 		}, errorCB);
 	}
 

@@ -33,9 +33,9 @@ public class BundlePopup : IPopup
         {
             InventoryManager.instance.CanBuy(DBData.UserResources.Gems, bundle.Price,
                 MVCApplication.instance.addAction<bool>(
-                    delegate (bool canBuyCB)
+                    delegate (bool canBuy)
                         {
-                            if (canBuyCB)
+                            if (canBuy)
                             {
                                 MVCApplication.instance.hudManager.popUpsHandler.storePopup.OpenConfirmation(
                                     bundle, delegate()
