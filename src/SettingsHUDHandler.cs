@@ -125,8 +125,7 @@ public class SettingsHUDHandler : MVCElement
             Localization lc = Localization.Instance;
             SoundManager.instance.PlaySoundEffect("Play_ButtonPressGeneric");
             // Matches on display name, so two languages sharing a name resolve to the first.
-            int id = lc.GetAvailableLanguages.Find( l => { return l.Name.Equals(languageTxt); } )._id;
-            lc.SwitchLanguage( id ); 
+            lc.SwitchLanguage( lc.GetAvailableLanguages.Find( l => { return l.Name.Equals(languageTxt); } )._id ); 
         }
 
         public void Logout()

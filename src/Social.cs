@@ -193,8 +193,7 @@ public class Social
                                     }
                                     // Missing SocialInfo or ActiveIsland are parsed from empty
                                     // strings, and missing resources stay empty.
-                                    AttackFriend attackFriend = new AttackFriend(id, resources, ActiveIsland.FromJson(islandJson), DBData.SocialInfo.FromJson(json));
-                                    attackFriends.Add(attackFriend);
+                                    attackFriends.Add(new AttackFriend(id, resources, ActiveIsland.FromJson(islandJson), DBData.SocialInfo.FromJson(json)));
                                 }
                                 // On a response error or a missing result, friendsCB is never
                                 // called. The same happens on request failure.
@@ -292,8 +291,7 @@ public class Social
 				{
 					resourcesData = response.ScriptData.GetGSData("UserResources");
 				}
-				Dictionary<UserResources, double> resources = DBData.DBUtils.UserResourcesFromGSData(resourcesData);
-				resourcesCB.Run(resources);
+				resourcesCB.Run(DBData.DBUtils.UserResourcesFromGSData(resourcesData));
 			},
 			error=>{});
 	}

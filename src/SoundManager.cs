@@ -98,8 +98,7 @@ public class SoundManager : MonoBehaviour
             {
                 // FindSnapshot yields null for an unknown name, and that null is still added to
                 // the list.
-                var snapshot = audioMixer.FindSnapshot(availableSnapshotsStrings[i]);
-                availableSnapshots.Add(snapshot);
+                availableSnapshots.Add(audioMixer.FindSnapshot(availableSnapshotsStrings[i]));
             }
         }
 
@@ -273,8 +272,7 @@ public class SoundManager : MonoBehaviour
             audioSource.volume = 0;
             // Starts at a random point in the clip, so the music does not always begin from the
             // top.
-            float _time = UnityEngine.Random.Range(0f, audioSource.clip.length);
-            audioSource.time = _time;
+            audioSource.time = UnityEngine.Random.Range(0f, audioSource.clip.length);
 
             if (audioSource != null)
             {

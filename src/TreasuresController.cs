@@ -263,8 +263,8 @@ public partial class TreasuresController : InGamePlayNotifiable
         if (!condition || app.model.UserModel.SingleTimeChests.Contains(singleChestKey))
             return false;
         
-        string strCardRarity = (string)app.serverJsonManager.GetDicionaryOfJSONObject("Single_Time_Chest")[singleChestKey.ToString()].GetField("cardType").str;
-        string cardName = (string)app.serverJsonManager.GetDicionaryOfJSONObject("Single_Time_Chest")[singleChestKey.ToString()].GetField("cardKey").str;
+        string strCardRarity = app.serverJsonManager.GetDicionaryOfJSONObject("Single_Time_Chest")[singleChestKey.ToString()].GetField("cardType").str;
+        string cardName = app.serverJsonManager.GetDicionaryOfJSONObject("Single_Time_Chest")[singleChestKey.ToString()].GetField("cardKey").str;
         
         // The card swap and the saved flag happen only when the configured rarity names a real
         // CardRarity, yet the method still returns true when it does not.
@@ -347,8 +347,7 @@ public partial class TreasuresController : InGamePlayNotifiable
                 cycleIndex++;
                 if (cycleIndex >= app.model.TreasuresModel.ChestDropCycle.Count)
                     cycleIndex = 0;
-                RegularChest newChest = new RegularChest(app.model.TreasuresModel.ChestDropCycle[cycleIndex]);
-                _chestsWon.Add(newChest);
+                _chestsWon.Add(new RegularChest(app.model.TreasuresModel.ChestDropCycle[cycleIndex]));
             }
 
             // The leftover spend, the new chests and the final cycle position are saved together;

@@ -36,8 +36,7 @@ public static class TreasuresUtils
     {
         int _keysGained = app.model.TreasuresModel.KeysAvailable;
 
-        var newTime = app.model.TreasuresModel.SecondsToKey - (app.model.TreasuresModel.SecondsToCraftKey * _keysGained);
-        app.model.TreasuresModel.SecondsToKey = newTime;
+        app.model.TreasuresModel.SecondsToKey = app.model.TreasuresModel.SecondsToKey - (app.model.TreasuresModel.SecondsToCraftKey * _keysGained);
 
         if (app.model.TreasuresModel.SecondsToKey > app.model.TreasuresModel.TotalSecondsLimit) {
             app.model.TreasuresModel.SecondsToKey = 0;
@@ -73,7 +72,7 @@ public static class TreasuresUtils
 
         for (int i = value; i < tries; i++)
         {
-            randomNumber = Random.Range(0, (int)100);
+            randomNumber = Random.Range(0, 100);
             if (randomNumber <= (chance * 100))
             {
                 value = value + 1;
@@ -143,18 +142,12 @@ public static class TreasuresUtils
 
     public static GameObject ConsumeCardFX(Card card)
     {
-        var _FXPath = "FX/Cards/Resources/FX_Card_" + card.GetEffectName();
-        GameObject selectedCardFX = Asset.Load<GameObject>(_FXPath);
-
-        return selectedCardFX;
+        return Asset.Load<GameObject>("FX/Cards/Resources/FX_Card_" + card.GetEffectName());
     }
 
     public static GameObject ConsumeCardGenericFX()
     {
-        var _FXPath = "FX/Cards/Resources/Fx_CardConsume";
-        GameObject selectedCardFX = Asset.Load<GameObject>(_FXPath);
-
-        return selectedCardFX;
+        return Asset.Load<GameObject>("FX/Cards/Resources/Fx_CardConsume");
     }
 
     public static void TurnOffCardBackgroundFX(Card card)

@@ -24,8 +24,7 @@ public partial class TutorialHandManager : MVCElement
         if (MainScene.tutorialManager)
         {
            
-            TutorialManager Tutorial = MainScene.tutorialManager.GetComponent<TutorialManager>();
-            tutorialManager = Tutorial;
+            tutorialManager = MainScene.tutorialManager.GetComponent<TutorialManager>();
            
         }
     }

@@ -101,8 +101,7 @@ public class UpperHUDHandler : MVCElement {
 	}
 
 	public void ToggleAllHUDActive() {
-		bool isActive = gameObject.activeInHierarchy;
-		gameObject.SetActive(!isActive);
+		gameObject.SetActive(!gameObject.activeInHierarchy);
 	}
 
 	/// <summary>
@@ -151,8 +150,7 @@ public class UpperHUDHandler : MVCElement {
 	/// </summary>
 	public void UpdateSliceUpgradeButtonValue( Action updateCB = null ) {
 		InventoryManager.instance.GetResource( DBData.UserResources.CRouletteUpgrade, ( double value ) => {
-			var strValue = value.ToString();
-			sliceUpgradeButton.SetButtonText( strValue );
+			sliceUpgradeButton.SetButtonText( value.ToString() );
 
 			if (app.hudManager.screenNavigationHandler.currentGameplayScreenSection == GameplayScreenSection.Lower &&
 				app.hudManager.screenNavigationHandler.currentBottomGameScreen == BottomGameScreens.Roulette) {
@@ -198,8 +196,7 @@ public class UpperHUDHandler : MVCElement {
 		if(isLosing){
 			// The loss effect is named by the slot just emptied, e.g. 2 remaining plays
 			// LoseShield3.
-			var fxName = "LoseShield"+(showingShields+1).ToString();
-			app.hudManager.sceneFXManager.PlayFXOnScene(fxName);
+			app.hudManager.sceneFXManager.PlayFXOnScene("LoseShield"+(showingShields+1).ToString());
 		}
 	}
 

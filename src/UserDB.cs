@@ -174,8 +174,7 @@ public class UserDB {
 			if(response.ScriptData.GetGSData("result") != null) {
 				usrResourcesData = response.ScriptData.GetGSData("result");
 			}
-			Dictionary<UserResources, double> resources = DBUtils.UserResourcesFromGSData(usrResourcesData);
-			resourceCB.Invoke(resources);
+			resourceCB.Invoke(DBUtils.UserResourcesFromGSData(usrResourcesData));
 		}, errorCB);
 	}
 
@@ -266,8 +265,7 @@ public class UserDB {
 			if (response.ScriptData.GetGSData ("UserResources") != null) {
 				usrResourcesData = response.ScriptData.GetGSData ("UserResources");
 			}
-			Dictionary<UserResources, double> resources = DBUtils.UserResourcesFromGSData (usrResourcesData);
-			resourcesCB.Invoke (resources);
+			resourcesCB.Invoke (DBUtils.UserResourcesFromGSData (usrResourcesData));
 		}, errorCB);
 	}
 
@@ -282,8 +280,7 @@ public class UserDB {
 			if(response.ScriptData.GetGSData("UserResources") != null) {
 				usrResourcesData = response.ScriptData.GetGSData("UserResources");
 			}
-			Dictionary<UserResources, double> resources = DBUtils.UserResourcesFromGSData(usrResourcesData);
-			resourceCB.Invoke(resources);
+			resourceCB.Invoke(DBUtils.UserResourcesFromGSData(usrResourcesData));
 		}, errorCB);
 	}
 
@@ -393,8 +390,7 @@ public class UserDB {
 				if(response.ScriptData.GetGSData("result") != null) {
 					usrResourcesBackData = response.ScriptData.GetGSData("result");
 				}
-				Dictionary<UserResources, double> resources_obtained = DBUtils.UserResourcesFromGSData(usrResourcesBackData);
-				resourceCB.Invoke(resources_obtained);
+				resourceCB.Invoke(DBUtils.UserResourcesFromGSData(usrResourcesBackData));
 			}, errorCB);
 	}
 
@@ -431,8 +427,7 @@ public class UserDB {
 			if(response.ScriptData.GetGSData("Treasures") != null) {
 				treasuresJson = response.ScriptData.GetGSData("Treasures").JSON;
 			}
-			Treasures resourcesObtained = Treasures.FromJson(treasuresJson);
-			treasuresCB.Invoke(resourcesObtained);
+			treasuresCB.Invoke(Treasures.FromJson(treasuresJson));
 		}, errorCB);
 	}
 
@@ -528,8 +523,7 @@ public class UserDB {
 					analyticsJson = response.ScriptData.GetGSData("Analytics").JSON;
 				}
 
-				DBData.Analytics analytics = DBData.Analytics.FromJson(analyticsJson);
-				purchaseCB.Invoke(usrResources, islands, treasures, analytics);
+				purchaseCB.Invoke(usrResources, islands, treasures, DBData.Analytics.FromJson(analyticsJson));
 			}, errorCB);
 	}
 
@@ -548,9 +542,8 @@ public class UserDB {
 			if(response.ScriptData != null && response.ScriptData.ContainsKey("ActiveIsland") && response.ScriptData.GetGSData("ActiveIsland") != null) {
 				activeIslandJson = response.ScriptData.GetGSData("ActiveIsland").JSON;
 			}
-			ActiveIsland activeIsland = ActiveIsland.FromJson(activeIslandJson);
 
-			activeIslandCB.Invoke(activeIsland);
+			activeIslandCB.Invoke(ActiveIsland.FromJson(activeIslandJson));
 		}, errorCB);
 	}
 
@@ -872,9 +865,8 @@ public class UserDB {
 			if(response.ScriptData.GetGSData("UserResources") != null) {
 				usrResourcesData = response.ScriptData.GetGSData("UserResources");
 			}
-			Dictionary<UserResources, double> resources = DBUtils.UserResourcesFromGSData(usrResourcesData);
 
-			adsInfoCB.Invoke(adsInfo, resources);
+			adsInfoCB.Invoke(adsInfo, DBUtils.UserResourcesFromGSData(usrResourcesData));
 		}, null);
 	}
 
@@ -914,9 +906,8 @@ public class UserDB {
 			if(response.ScriptData != null && response.ScriptData.ContainsKey("InviteInfo") && response.ScriptData.GetGSData("InviteInfo") != null) {
 				inviteInfoJson = response.ScriptData.GetGSData("InviteInfo").JSON;
 			}
-			InviteInfo inviteInfo = InviteInfo.FromJson(inviteInfoJson);
 
-			rewardsCB.Run(resources, inviteInfo);
+			rewardsCB.Run(resources, InviteInfo.FromJson(inviteInfoJson));
 		}, null);
 	}
 
@@ -1016,9 +1007,8 @@ public class UserDB {
 			if(response.ScriptData.GetGSData("UserResources") != null) {
 				usrResourcesData = response.ScriptData.GetGSData("UserResources");
 			}
-			Dictionary<UserResources, double> resources = DBUtils.UserResourcesFromGSData(usrResourcesData);
 
-			levelUpCB.Invoke(pets, resources);
+			levelUpCB.Invoke(pets, DBUtils.UserResourcesFromGSData(usrResourcesData));
 
 		}, errorCB);
 	}
@@ -1033,9 +1023,8 @@ public class UserDB {
 			if(response.ScriptData != null && response.ScriptData.ContainsKey("PlayerStatus") && response.ScriptData.GetGSData("PlayerStatus") != null ) {
 				playerStatusJson = response.ScriptData.GetGSData("PlayerStatus").JSON;
 			}
-			PlayerStatus playerStatus = PlayerStatus.FromJson(playerStatusJson);
 
-			selectPetCB.Invoke(playerStatus);
+			selectPetCB.Invoke(PlayerStatus.FromJson(playerStatusJson));
 
 		}, errorCB);
 	}

@@ -315,8 +315,7 @@ public class WorkersHUDHandler : MVCElement {
 	{
 		if (!IsIdleLocked())
 		{
-			float maxValue = app.model.IslandsIdleModel.GetTotalPiggyBankLimit();
-			piggyValueSlider.maxValue = maxValue;
+			piggyValueSlider.maxValue = app.model.IslandsIdleModel.GetTotalPiggyBankLimit();
 		}
 		else
 		{
@@ -362,9 +361,7 @@ public class WorkersHUDHandler : MVCElement {
 		float limit = (float)app.model.IslandsIdleModel.GetTotalPiggyBankLimit();
 		
 		// InverseLerp clamps to 0..1, so an amount over the limit still counts as full.
-		float fraction = Mathf.InverseLerp(0, limit, currentValue);
-
-		return fraction;
+		return Mathf.InverseLerp(0, limit, currentValue);
 	}
 
 	private void SetupIdleTutorial()
