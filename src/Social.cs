@@ -113,7 +113,7 @@ public class Social
                 },
                 error=>{
                     if(errorCB != null)
-                        errorCB.Run(10);
+                        errorCB.Run(ErrorCode.UNKNOWN_DB_ERROR);
                 });   
             }
             else

@@ -463,9 +463,9 @@ public class StoreHUDHandler : MVCElement
 	{
 		FacebookPlugin.Instance.CheckLogin(() =>
 		{
-			// The invite card shows only below 40 invited friends; at 40 or more the daily rewards
-			// ribbon is hidden as well.
-			if (app.model.UserModel.InviteInfo.AmountInvited < 40)
+			// The invite card shows only below the rewardAmount goal of invited friends; at or above
+			// it the daily rewards ribbon is hidden as well.
+			if (app.model.UserModel.InviteInfo.AmountInvited < InviteFriendList.rewardAmount)
 			{
 				m_inviteFacebook.Activate();
 			}

@@ -520,12 +520,12 @@ public partial class TreasuresController : InGamePlayNotifiable
         if (app.model.TreasuresModel.KeysAvailable >= 1)
         {
             app.hudManager.screenNavigationHandler.mainOptionsHUDHandler.ShowKeyButton();
-            // Notification slot 2 follows whether at least one key can be claimed.
-            app.model.InGameplayModel.canNotify[2] = true;
+            // The Keys notification slot follows whether at least one key can be claimed.
+            app.model.InGameplayModel.canNotify[(int)EGameplayNotifications.Keys] = true;
         }
         else
         {
-            app.model.InGameplayModel.canNotify[2] = false;
+            app.model.InGameplayModel.canNotify[(int)EGameplayNotifications.Keys] = false;
         }
         app.hudManager.screenNavigationHandler.mainOptionsHUDHandler.TryToShowGenericNotificationIcon();
     }

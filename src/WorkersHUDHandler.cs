@@ -373,7 +373,8 @@ public class WorkersHUDHandler : MVCElement {
 
 	private bool IsIdleLocked()
 	{
-		// Idle stays locked only while the player is below island 2 and nothing produces gold.
-		return app.model.IslandsModel.PlayerIsland.IslandNumber < 2 && IslandsIdleUtils.GetTotalGoldGeneratedPerSecond() <= 0;
+		// Idle stays locked only while the player is below the IdleWorkers island and nothing
+		// produces gold.
+		return app.model.IslandsModel.PlayerIsland.IslandNumber < Constants.UnlockIslandRequirement.IdleWorkers && IslandsIdleUtils.GetTotalGoldGeneratedPerSecond() <= 0;
 	}
 }
