@@ -169,8 +169,8 @@ public class GamesparksPlugin : MonoBehaviour
 				}
 				else if (kind.Contains("steal"))
 				{
-                    int tempValue = Mathf.FloorToInt((float)data.GetNumber("amount"));
-					text = string.Format(Localization.Instance.GetText("message_steal_gotStolen"), data.GetString("name"), NumberFormatter.ToFormattedString(tempValue, false));
+                    int stolenAmount = Mathf.FloorToInt((float)data.GetNumber("amount"));
+					text = string.Format(Localization.Instance.GetText("message_steal_gotStolen"), data.GetString("name"), NumberFormatter.ToFormattedString(stolenAmount, false));
 				}
 
 				MVCApplication.instance.hudManager.popUpsHandler.BottomMessageBox.SetToShow(text);

@@ -69,7 +69,7 @@ public class IdleScrollManager : MVCElement {
 	/// </summary>
 	IEnumerator PopulateScroll(Action populateCB) {
 		yield return StartCoroutine(AssetsManager.instance.GetAllSpritesFromBundle("idleislands", delegate (Sprite[] idleList) {
-            List<Sprite> spritesLOffands = new List<Sprite>(idleList);
+            List<Sprite> islandSprites = new List<Sprite>(idleList);
 			int islandNo = app.serverJsonManager.GetIntField("TotalIslands");
             scrollItems = new List<Image>();
 
@@ -77,7 +77,7 @@ public class IdleScrollManager : MVCElement {
 				if (i != currentUnlockedIslandNumber) {
 					GameObject idleIslandGo = Instantiate(idleScrollItemPrefab) as GameObject;
 					Image idleImage = idleIslandGo.GetComponent<Image>();
-					idleImage.sprite = spritesLOffands.Find(x => x.name == "island" + i + "CompleteIdle");
+					idleImage.sprite = islandSprites.Find(x => x.name == "island" + i + "CompleteIdle");
 					idleImage.transform.SetParent(horizontalScroll._screensContainer);
 					ResetItemTransform(idleImage.transform);
 					scrollItems.Add(idleImage);

@@ -97,9 +97,9 @@ public partial class InGamePlayController : InGamePlayNotifiable
 
                 // The bunny offer only shows while the lower section is on the Roulette screen;
                 // anywhere else the wait restarts instead of showing it.
-                bool analyticsCanAvailable = app.hudManager.screenNavigationHandler.currentGameplayScreenSection == GameplayScreenSection.Lower && app.hudManager.screenNavigationHandler.currentBottomGameScreen == BottomGameScreens.Roulette;
+                bool isOnRouletteScreen = app.hudManager.screenNavigationHandler.currentGameplayScreenSection == GameplayScreenSection.Lower && app.hudManager.screenNavigationHandler.currentBottomGameScreen == BottomGameScreens.Roulette;
 
-                if (analyticsCanAvailable && AdsUtils.IsAdAvailable()) {
+                if (isOnRouletteScreen && AdsUtils.IsAdAvailable()) {
                     app.view.rewardVideoView.SetResourceToWinImage(AdsUtils.GetCurrentResource().type);
                     app.view.rewardVideoView.MoveBunnyDown();
                 }

@@ -46,12 +46,12 @@ public static class IslandUtils
         int cashKingIndex = UnityEngine.Random.Range(0, 3);
         // FindIndex returns -1 when no entry is flagged as cash king. The indexing below then
         // throws, so stealIslands must contain exactly one IsCashKing entry.
-        int wrongCashKingIndex = stealIslands.FindIndex(x => x.IsCashKing == true);
+        int cashKingEntryIndex = stealIslands.FindIndex(x => x.IsCashKing == true);
         Stack<DBData.StealIsland> WrongStealIslands = new Stack<DBData.StealIsland>();
-        Island topIsland = ConvertStealIslandToIsland(stealIslands[wrongCashKingIndex]);
+        Island topIsland = ConvertStealIslandToIsland(stealIslands[cashKingEntryIndex]);
         for (int i = 0; i < stealIslands.Count; i++)
         {
-            if (i != wrongCashKingIndex)
+            if (i != cashKingEntryIndex)
             {
                 Island auxIsland = ConvertStealIslandToIsland(stealIslands[i]);
                 WrongStealIslands.Push(stealIslands[i]);
@@ -68,7 +68,7 @@ public static class IslandUtils
 		{
             // The callbacks run after asset loading, which is after the loop has moved on. Each
             // closure needs its own copy of the slot index, not the shared i.
-            int temp = i; 
+            int slotIndex = i; 
             if (i == cashKingIndex)
             {
                 app.model.GameplayModel.CashKingIsland = topIsland;
@@ -76,14 +76,14 @@ public static class IslandUtils
                 CopyIsland(  app.model.IslandsModel.StealIslands[cashKingIndex].gameObject,
                              app.model.GameplayModel.CashKingIsland,
                              app.model.GameplayModel.CashKingIsland.IslandNumber,
-                             stealIslands[wrongCashKingIndex].Island.Buildings,
-                             stealIslands[wrongCashKingIndex].Island.Damaged,
+                             stealIslands[cashKingEntryIndex].Island.Buildings,
+                             stealIslands[cashKingEntryIndex].Island.Damaged,
                       () =>
                       {
-                          CashKingIsland cashKingIsland = app.model.IslandsModel.StealIslands[temp].GetComponentInChildren<CashKingIsland>();
+                          CashKingIsland cashKingIsland = app.model.IslandsModel.StealIslands[slotIndex].GetComponentInChildren<CashKingIsland>();
                           cashKingIsland.isCashKing = true;
-                          cashKingIsland.money = stealIslands[wrongCashKingIndex].Cash;
-                          cashKingIsland.UpdateHUD(stealIslands[wrongCashKingIndex].SocialInfo);
+                          cashKingIsland.money = stealIslands[cashKingEntryIndex].Cash;
+                          cashKingIsland.UpdateHUD(stealIslands[cashKingEntryIndex].SocialInfo);
                           // Each slot counts itself once when loaded. The caller's callback fires
                           // only after every slot has finished, in whatever order they complete.
                           loadedCount++;
@@ -108,7 +108,7 @@ public static class IslandUtils
                            wrongStealIslands.Island.Damaged,
                         () =>
                         {
-                            CashKingIsland cashKingIsland = app.model.IslandsModel.StealIslands[temp].GetComponentInChildren<CashKingIsland>();
+                            CashKingIsland cashKingIsland = app.model.IslandsModel.StealIslands[slotIndex].GetComponentInChildren<CashKingIsland>();
                             cashKingIsland.isCashKing = false;
                             cashKingIsland.money = wrongStealIslands.Cash;
                             cashKingIsland.UpdateHUD(wrongStealIslands.SocialInfo);
@@ -145,11 +145,11 @@ public static class IslandUtils
                    damagedIslands,
                     () =>
                     {
-                        CashKingIsland cashKingIsland = app.model.IslandsModel.StealIslands[temp].GetComponentInChildren<CashKingIsland>();
+                        CashKingIsland cashKingIsland = app.model.IslandsModel.StealIslands[slotIndex].GetComponentInChildren<CashKingIsland>();
                         cashKingIsland.isCashKing = false;
                         // A bot island shows 40% to 60% of the cash king's cash. For example,
                         // 100000 becomes between 40000 and 60000.
-                        cashKingIsland.money = Convert.ToInt32(stealIslands[wrongCashKingIndex].Cash * UnityEngine.Random.Range(0.4f, 0.6f));
+                        cashKingIsland.money = Convert.ToInt32(stealIslands[cashKingEntryIndex].Cash * UnityEngine.Random.Range(0.4f, 0.6f));
                         cashKingIsland.UpdateHUD(DBData.SocialInfo.FromBot());
                         loadedCount++;
                         if (loadedCount >= totalIslandsToLoad)
@@ -171,8 +171,8 @@ public static class IslandUtils
         int islandCounter = 0;
         for(int i = 0; i < app.model.IslandsModel.StealIslands.Count; i++)
         {
-            int temp = i;
-            AssetsManager.instance.AssignIsland(islandNumbers[temp], _islandPrefab =>
+            int slotIndex = i;
+            AssetsManager.instance.AssignIsland(islandNumbers[slotIndex], _islandPrefab =>
                {
                    Island topIsland = _islandPrefab.GetComponent<Island>();
                    topIsland.OwnerId = string.Empty;
@@ -180,13 +180,13 @@ public static class IslandUtils
                    SetRandomBuildingsNumber(ref topIsland);
                    SetRandomBuildingsDamaged(ref topIsland);
 
-                   CopyIsland(app.model.IslandsModel.StealIslands[temp].gameObject,
+                   CopyIsland(app.model.IslandsModel.StealIslands[slotIndex].gameObject,
                               topIsland,
                               topIsland.IslandNumber,
                               null,
                        () =>
                        {
-                           CashKingIsland cashKingIsland = app.model.IslandsModel.StealIslands[temp].GetComponentInChildren<CashKingIsland>();
+                           CashKingIsland cashKingIsland = app.model.IslandsModel.StealIslands[slotIndex].GetComponentInChildren<CashKingIsland>();
                            cashKingIsland.isCashKing = false;
                            cashKingIsland.money = UnityEngine.Random.Range(300000, 400000);
                            cashKingIsland.UpdateHUD(DBData.SocialInfo.FromBot());

@@ -463,7 +463,7 @@ public class IslandsIdleController : InGamePlayNotifiable
         // per second gives a 0.25 second interval.
         float _ratePerSecond = Convert.ToSingle(IslandsIdleUtils.GetTotalGoldGeneratedPerSecond());
         // Captured by the timer callback and overwritten on every tick.
-        float _intCoin = 0;
+        float _coinsEarned = 0;
 
         // Clears the full-bank notice because the bank is expected to refill after this change.
         app.model.InGameplayModel.canNotify [0] = false;
@@ -475,8 +475,8 @@ public class IslandsIdleController : InGamePlayNotifiable
 
                 // Coins earned over the elapsed time, floored before being added. Example: 4 per
                 // second over 0.3 seconds gives 1.2, which adds 1.
-                _intCoin = _ratePerSecond * elapsedTime;
-                app.model.IslandsIdleModel.PiggyBankAmountUpdateHUD += Mathf.FloorToInt(_intCoin);
+                _coinsEarned = _ratePerSecond * elapsedTime;
+                app.model.IslandsIdleModel.PiggyBankAmountUpdateHUD += Mathf.FloorToInt(_coinsEarned);
 
                 if(app.model.IslandsIdleModel.PiggyBankAmount > app.model.IslandsIdleModel.WalletSizes[app.model.IslandsModel.PlayerIsland.IslandNumber]) {
                     app.model.IslandsIdleModel.PiggyBankAmountUpdateHUD = app.model.IslandsIdleModel.WalletSizes[app.model.IslandsModel.PlayerIsland.IslandNumber];
