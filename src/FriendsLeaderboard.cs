@@ -157,8 +157,7 @@ public class FriendsLeaderboard : MVCElement
 					// The player is added to a copy of the friends list so the shared list is not
 					// changed, then ranked along with them.
 					var tempFriends = new List<AttackFriend>(friends);
-					var self = new AttackFriend(string.Empty, resources, null, socialInfo);
-					tempFriends.Add(self);
+					tempFriends.Add(new AttackFriend(string.Empty, resources, null, socialInfo));
 
 					// Sorted by stars, highest first; equal scores keep no guaranteed order
 					// because List.Sort is not stable.

@@ -43,9 +43,9 @@ public class AttackNews : INews
             if(JMng._JMng.HasField("SenderSocialInfo", j))
                 ret.SenderSocialInfo = SocialInfo.FromJson(JMng._JMng.GetJSONString("SenderSocialInfo", j));
             if(JMng._JMng.HasField("Date", j))
-                ret.Date = DBUtils.DateTimeFromMilliseconds((Double)JMng._JMng.GetDoubleField("Date", j));
+                ret.Date = DBUtils.DateTimeFromMilliseconds(JMng._JMng.GetDoubleField("Date", j));
             if(JMng._JMng.HasField("BuildingId", j))
-                ret.BuildingId = (int)JMng._JMng.GetIntField("BuildingId", j);
+                ret.BuildingId = JMng._JMng.GetIntField("BuildingId", j);
             if(JMng._JMng.HasField("Defense", j))
                 ret.Defense = JMng._JMng.GetBoolField("Defense", j);
         }

@@ -75,7 +75,7 @@ public class IdleScrollManager : MVCElement {
 
 			for (int i = 0; i < islandNo; i++) {
 				if (i != currentUnlockedIslandNumber) {
-					GameObject idleIslandGo = Instantiate(idleScrollItemPrefab) as GameObject;
+					GameObject idleIslandGo = Instantiate(idleScrollItemPrefab);
 					Image idleImage = idleIslandGo.GetComponent<Image>();
 					idleImage.sprite = islandSprites.Find(x => x.name == "island" + i + "CompleteIdle");
 					idleImage.transform.SetParent(horizontalScroll._screensContainer);

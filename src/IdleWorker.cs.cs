@@ -44,8 +44,7 @@ public class IdleWorker : MVCElement
 
     public void SetWorkerSleeping()
     {
-        string idle = idleAnimation.ToString();
-        workerSpine.AnimationState.SetAnimation(0, idle, true);
+        workerSpine.AnimationState.SetAnimation(0, idleAnimation.ToString(), true);
         coinFxObj.gameObject.Deactivate();
     }
 

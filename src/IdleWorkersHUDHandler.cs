@@ -113,13 +113,11 @@ public class IdleWorkersHUDHandler : MVCElement {
 	}
 
 	public void SetIslandNameText(int islandNumber) {
-		string islandNameKey = "islandNames_" + islandNumber;
-		SetIslandNameText(islandNameKey);
+		SetIslandNameText("islandNames_" + islandNumber);
 	}
 
 	public void SetIslandNameText(string _islandNameKey) {
-		string islandName = Localization.Instance.GetText(_islandNameKey);
-		islandNameText.text = islandName;
+		islandNameText.text = Localization.Instance.GetText(_islandNameKey);
 	}
 
 	/// <summary>

@@ -386,8 +386,7 @@ public class InventoryManager : MVCElement
         } else {
             var remainingSeconds = (DBData.DBUtils.DateTimeFromMilliseconds(app.model.UserModel.PlayerStatus.Immunity) - System.DateTime.UtcNow).TotalSeconds;
             if (remainingSeconds > app.serverJsonManager.GetIntField("StealImmunityNotifyMinTime")) {
-                var seconds = app.serverJsonManager.GetIntField("StealImmunityNotifyTime");
-                LocalNotificationPlugin.SetupNotification(id, seconds, title, text);
+                LocalNotificationPlugin.SetupNotification(id, app.serverJsonManager.GetIntField("StealImmunityNotifyTime"), title, text);
             }
         }
     }

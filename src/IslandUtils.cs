@@ -22,9 +22,7 @@ public static class IslandUtils
 
     public static GameObject GetRandomIsland()
     {
-        GameObject islandGO = GameObject.Instantiate(app.inGameObjectReferences.island, Vector3.zero, Quaternion.identity);
-
-        return islandGO;
+        return GameObject.Instantiate(app.inGameObjectReferences.island, Vector3.zero, Quaternion.identity);
     }
 
     public static void GenerateIslandToAttack(Island island, Action callback)
@@ -444,7 +442,7 @@ public static class IslandUtils
 
     public static Island ConvertStealIslandToIsland(DBData.StealIsland stealIsland)
     {
-        Island island = new Island
+        return new Island
         {
             OwnerId = stealIsland.Id,
             Shields = 0,
@@ -453,11 +451,10 @@ public static class IslandUtils
             IsCompleted = false,
             StartPostion = Vector3.zero
         };
-        return island;
     }
     public static Island NewIsland()
     {
-        Island island = new Island
+        return new Island
         {
             OwnerId = string.Empty,
             Shields = 0,
@@ -466,7 +463,6 @@ public static class IslandUtils
             IsCompleted = false,
             StartPostion = Vector3.zero
         };
-        return island;
     }
 
     public static void CopyIslandData(Island emptyIsland, Island filledIsland)
@@ -684,8 +680,7 @@ public static class IslandUtils
 
     public static void GenerateSmokeFX(Building building, GameObject buildingPrefab = null)
     {
-        string assetName = "FX/Island/DamageSmoke";
-        GameObject buildDamage = Asset.Load<GameObject>(assetName);
+        GameObject buildDamage = Asset.Load<GameObject>("FX/Island/DamageSmoke");
         // Smoke is spawned under the building's first child, so every building needs at least one
         // child.
         Transform spawnPos = building.transform.GetChild(0);

@@ -164,7 +164,7 @@ public partial class IslandsController : InGamePlayNotifiable
                 app.hudManager.interactionManager.EnableTouchBlocker();
                 app.hudManager.powerUpHud.DeactivateButton(UserResources.CEasySteal);
                 CashKingIsland cashKingIsland = (CashKingIsland)data[0];
-                app.hudManager.screenNavigationHandler.cashKingHUDHandler.SelectCashKingGuess((CashKingIsland)data[0]);
+                app.hudManager.screenNavigationHandler.cashKingHUDHandler.SelectCashKingGuess(cashKingIsland);
 
                 Island island = cashKingIsland.GetComponentInParent<Island>();
                 GameStatus status = GameStatus.GAMEPLAY_DEFAULT;
@@ -207,7 +207,7 @@ public partial class IslandsController : InGamePlayNotifiable
                 app.hudManager.interactionManager.EnableTouchBlocker();
 
                 CashKingIsland cashKingIslandDummy = (CashKingIsland)data[0];
-                app.hudManager.screenNavigationHandler.cashKingHUDHandler.SelectCashKingGuess((CashKingIsland)data[0]);
+                app.hudManager.screenNavigationHandler.cashKingHUDHandler.SelectCashKingGuess(cashKingIslandDummy);
                 // Dummy islands have no owner on the server, so the money is credited locally
                 // instead.
                 InventoryManager.instance.AddResource(UserResources.Cash, cashKingIslandDummy.money);
@@ -395,8 +395,7 @@ public partial class IslandsController : InGamePlayNotifiable
             app.model.IslandsModel.CashKingTiers.Add(tier);
         }
 
-        List<List<float>> _randomChances = _jsonObject.GetListOfFloatList("CashKingTierChance");
-        app.model.IslandsModel.CashKingTiersChance = _randomChances;
+        app.model.IslandsModel.CashKingTiersChance = _jsonObject.GetListOfFloatList("CashKingTierChance");
     }
 
     private void BuildingCompleteAction(object island, object buildingBase, double amountSpent)
@@ -561,7 +560,7 @@ public partial class IslandsController : InGamePlayNotifiable
         }
         // Hit effects always play at the first-stage building of the base, whatever level it was
         // at.
-        Vector3 attackPosition = app.model.IslandsModel.app.model.IslandsModel.BuildingBaseToBeHit.Buildings[0].transform.position;
+        Vector3 attackPosition = app.model.IslandsModel.BuildingBaseToBeHit.Buildings[0].transform.position;
         app.hudManager.screenNavigationHandler.attackHUDHandler.PlayAttackHitFX(attackPosition);
         AddShakeToIsland(app.model.IslandsModel.AttackIsland);
     }

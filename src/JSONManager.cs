@@ -111,7 +111,7 @@ public class JSONManager
 
 	public List<List<List<double>>> GetListOfListOfListOfDouble(string fieldName, JSONObject obj = null)
 	{
-		return GetField(fieldName, obj).list.ConvertAll((JSONObject l) => l.list.ConvertAll((JSONObject m) => m.list.ConvertAll((JSONObject o) => (double)o.n)));
+		return GetField(fieldName, obj).list.ConvertAll((JSONObject l) => l.list.ConvertAll((JSONObject m) => m.list.ConvertAll((JSONObject o) => o.n)));
 	}
 
 	public Dictionary<string, JSONObject> GetDicionaryOfJSONObject(string fieldName, JSONObject obj = null)

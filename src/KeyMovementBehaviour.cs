@@ -21,7 +21,7 @@ public class KeyMovementBehaviour : MVCElement
 	/// </summary>
 	public Coroutine StartCoroutine()
 	{
-		GameObject ceilingObj = (GameObject) app.hudManager.treasureHUDHandler.keyClaimButton.parent.gameObject;
+		GameObject ceilingObj = app.hudManager.treasureHUDHandler.keyClaimButton.parent.gameObject;
 
 		transform.SetParent(ceilingObj.transform);
 

@@ -25,8 +25,7 @@ public class LocalizationDB
                     List<GSData> dataList = response.ScriptData.GetGSDataList("result");
                     foreach (GSData data in dataList)
                     {
-                        string json = data.JSON;
-                        list.Add(DBData.Language.FromJson(json));
+                        list.Add(DBData.Language.FromJson(data.JSON));
                     }
                 }
             languageCB.Invoke(list);

@@ -57,10 +57,7 @@ public class MVCMainScene : MVCScene {
 
 					SocialManager.instance.PreloadCashKing (user.CashKing);
 
-					// Despite the name this is the current day of the month taken from server
-					// time.
-					int maxDaysInMonth = application.model.IslandsIdleModel.CurrentDate.Day;
-					AdsUtils.PopulateCachedAdsInfo (user.AdsInfo, maxDaysInMonth);
+					AdsUtils.PopulateCachedAdsInfo (user.AdsInfo, application.model.IslandsIdleModel.CurrentDate.Day);
 					// Offset between device UTC and server time; positive when the device clock is
 					// ahead.
 					application.model.RouletteModel.ServerTimeDifference = DateTime.UtcNow - application.model.IslandsIdleModel.CurrentDate;
