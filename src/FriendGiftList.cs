@@ -40,7 +40,7 @@ public class FriendGiftList : MVCElement
 		{
 			// The flag is cleared first and set again only if some friend has a gift waiting, so
 			// it ends true exactly when one does.
-			app.model.InGameplayModel.canNotify[3] = false;
+			app.model.InGameplayModel.canNotify[(int)EGameplayNotifications.FriendGifts] = false;
 			m_notificationIcon.Deactivate();
 
 			m_loading.SetActive(false);
@@ -66,7 +66,7 @@ public class FriendGiftList : MVCElement
 
 					if (item.HasEnergy)
 					{
-						app.model.InGameplayModel.canNotify[3] = true;
+						app.model.InGameplayModel.canNotify[(int)EGameplayNotifications.FriendGifts] = true;
 
 						// Rows with a gift to collect are moved to the top; among several, the
 						// last one handled ends up first.
@@ -88,7 +88,7 @@ public class FriendGiftList : MVCElement
 	public void CheckNotification()
 	{
 		{
-			app.model.InGameplayModel.canNotify[3] = false;
+			app.model.InGameplayModel.canNotify[(int)EGameplayNotifications.FriendGifts] = false;
 			m_notificationIcon.Deactivate();
 
 			// Runs through every row rather than stopping at the first match; the result is the
@@ -98,7 +98,7 @@ public class FriendGiftList : MVCElement
 				if (friendsHUDList[i].hasEnergy)
 				{
 					{
-						app.model.InGameplayModel.canNotify[3] = true;
+						app.model.InGameplayModel.canNotify[(int)EGameplayNotifications.FriendGifts] = true;
 
 						m_notificationIcon.Activate();
 					}
@@ -121,7 +121,7 @@ public class FriendGiftList : MVCElement
 
 	public void CollectSendAll()
 	{
-		app.model.InGameplayModel.canNotify[3] = false;
+		app.model.InGameplayModel.canNotify[(int)EGameplayNotifications.FriendGifts] = false;
 		m_notificationIcon.Deactivate();
 
 		SoundManager.instance.PlaySoundEffect("Play_ButtonPressGeneric");

@@ -134,9 +134,9 @@ public class HUDManager : MVCElement
         {
             app.hudManager.popUpsHandler.petPopup.CheckAndSetupLevelUpTutorial(() => {
 
-                    // When canNotify[5] is set, the missions tutorial is skipped. Both paths then
+                    // When the Pets flag is set, the missions tutorial is skipped. Both paths then
                     // advance startup if isStartup is set, and call checkCB.
-                    if (!app.model.InGameplayModel.canNotify[5]) {
+                    if (!app.model.InGameplayModel.canNotify[(int)EGameplayNotifications.Pets]) {
                         app.hudManager.popUpsHandler.petQuestsPopup.CheckAndSetupMissionsTutorial(() =>
                         {
                             if (isStartup)

@@ -23,7 +23,7 @@ public class IdleWorkersHUDHandler : MVCElement {
 	/// </summary>
 	public void OpenIdleWorkerPanel(int islandNumber, int workersOnIsland = -1) {
 
-		if ( app.model.IslandsModel.PlayerIsland.IslandNumber < 2 && IslandsIdleUtils.GetTotalGoldGeneratedPerSecond() <= 0 ) {
+		if ( app.model.IslandsModel.PlayerIsland.IslandNumber < Constants.UnlockIslandRequirement.IdleWorkers && IslandsIdleUtils.GetTotalGoldGeneratedPerSecond() <= 0 ) {
 			workersOnIsland = -1;
 		}
 

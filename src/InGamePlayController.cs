@@ -203,14 +203,14 @@ public partial class InGamePlayController : InGamePlayNotifiable
             }, (code) => {
                 string eventName = string.Empty;
                 string status = string.Empty;
-                // Only codes 31 and 32 get named events; every other code is logged as an unknown
-                // error.
+                // Only the not-finished and not-available codes get named events; every other code
+                // is logged as an unknown error.
                 switch (code) {
-                    case 31:
+                    case ErrorCode.FYBER_AD_NOT_FINISHED:
                         eventName = "Ads_VideoWatchedNotFinished";
                         status = "NotCompleted";
                         break;
-                    case 32:
+                    case ErrorCode.FYBER_AD_NOT_AVAILABLE:
                         eventName = "Ads_VideoNotAvailable";
                         status = "NotAvailable";
                         break;

@@ -317,8 +317,7 @@ public class InviteFriendList : MVCElement
 	private bool CheckInvitationReward()
 	{
 		m_inviteAmountText.text = sent + "/" + rewardAmount;
-		// The bar is divided by 40 directly, so it matches rewardAmount only while that stays 40.
-		m_inviteSlider.value = (float)sent / 40;
+		m_inviteSlider.value = (float)sent / rewardAmount;
 
 		var checkRewards = sent >= rewardAmount;
 
@@ -437,7 +436,7 @@ public class InviteFriendList : MVCElement
 		// selected shows 35, written in blue because it differs from the sent count.
 		var preview = sent + c;
 
-		m_previewInviteSlider.value = (float)preview / 40;
+		m_previewInviteSlider.value = (float)preview / rewardAmount;
 		m_inviteAmountText.text = preview != sent ? "<color=blue>" + preview + "</color>/" + rewardAmount : preview + "/" + rewardAmount;
 	}
 }

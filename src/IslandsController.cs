@@ -43,8 +43,8 @@ public partial class IslandsController : InGamePlayNotifiable
                 IslandUtils.app = app;
                 ConfigJSONReady(app.serverJsonManager);
                 LocalJsonDataReady();
-                // Six notification flags, all cleared at start; CheckIfHaveEnoughFunds owns index
-                // 1.
+                // Six notification flags, all cleared at start; CheckIfHaveEnoughFunds owns the
+                // BuildFunds slot.
                 app.model.InGameplayModel.canNotify = new List<bool> { false, false, false, false, false, false };
                 break;
 
@@ -955,13 +955,13 @@ public partial class IslandsController : InGamePlayNotifiable
         InventoryManager.instance.GetResource(UserResources.Cash, this.addAction<double>(cash =>
         {
             List<BuildingBase> _buildingBaseList = app.model.IslandsModel.PlayerIsland.BuildingBases;
-            app.model.InGameplayModel.canNotify[1] = false;
+            app.model.InGameplayModel.canNotify[(int)EGameplayNotifications.BuildFunds] = false;
 
             for (int i = 0; i < _buildingBaseList.Count; i++)
             {
                 BuildingBase _buildingBase = _buildingBaseList[i];
                 // Order of checks: a damaged base needs half its current price; a built base below
-                // level 4 needs the next level's price; an empty base needs the first level's
+                // the top level needs the next level's price; an empty base needs the first level's
                 // price. The first affordable base stops the scan.
                 if (_buildingBase.CurrentActiveBuilding != null)
                 {
@@ -972,16 +972,16 @@ public partial class IslandsController : InGamePlayNotifiable
                         // affordable with 500 cash.
                         if ((repairPrice / 2) <= cash)
                         {
-                            app.model.InGameplayModel.canNotify[1] = true;
+                            app.model.InGameplayModel.canNotify[(int)EGameplayNotifications.BuildFunds] = true;
                             break;
                         }
                     }
-                    else if (_buildingBase.CurrentActiveBuildingNumber < 4)
+                    else if (_buildingBase.CurrentActiveBuildingNumber < BuildingBase.MaxBuildingsPerBase)
                     {
                         double upgradePrice = _buildingBase.Buildings[_buildingBase.CurrentActiveBuildingNumber + 1].Price;
                         if (upgradePrice <= cash)
                         {
-                            app.model.InGameplayModel.canNotify[1] = true;
+                            app.model.InGameplayModel.canNotify[(int)EGameplayNotifications.BuildFunds] = true;
                             break;
                         }
                     }
@@ -990,7 +990,7 @@ public partial class IslandsController : InGamePlayNotifiable
                 {
                     if (_buildingBase.Buildings[0].Price <= cash)
                     {
-                        app.model.InGameplayModel.canNotify[1] = true;
+                        app.model.InGameplayModel.canNotify[(int)EGameplayNotifications.BuildFunds] = true;
                         break;
                     }
                 }
@@ -1167,7 +1167,7 @@ public partial class IslandsController : InGamePlayNotifiable
         {
             _buildingPrice = buildingBase.Buildings[0].Price;
         }
-        else if (buildingBase.CurrentActiveBuildingNumber < 4)
+        else if (buildingBase.CurrentActiveBuildingNumber < BuildingBase.MaxBuildingsPerBase)
         {
             // Next level price is read at index level + 1, only below the top level.
             _buildingPrice = buildingBase.Buildings[buildingBase.CurrentActiveBuildingNumber + 1].Price;
@@ -1175,9 +1175,9 @@ public partial class IslandsController : InGamePlayNotifiable
 
         InventoryManager.instance.CanBuy(UserResources.Cash, _buildingPrice, this.addAction<bool>((canBuy) =>
         {
-            // Upgrades stop at level 4; at or above it, or when cash is short, the flow goes to
-            // the gem offer instead.
-            if (canBuy && buildingBase.CurrentActiveBuildingNumber < 4)
+            // Upgrades stop at the top level; at or above it, or when cash is short, the flow goes
+            // to the gem offer instead.
+            if (canBuy && buildingBase.CurrentActiveBuildingNumber < BuildingBase.MaxBuildingsPerBase)
             {
                 ExecuteUpgradeBuilding(_buildingPrice, _buildingPrice, 0, buildingBase, buildPopUpItem);
             }
@@ -1522,11 +1522,11 @@ public partial class IslandsController : InGamePlayNotifiable
     {
         // Feature-unlock popups are keyed to the island just reached: island 1 unlocks missions,
         // island 2 unlocks workers and the second spin.
-        if (app.model.IslandsModel.PlayerIsland.IslandNumber == 2)
+        if (app.model.IslandsModel.PlayerIsland.IslandNumber == Constants.UnlockIslandRequirement.IdleWorkers)
             app.hudManager.popUpsHandler.featureUnlockPopup.SetupGenericImageUnlocked(GenericImageUnlockedContent.type.workers);
-        if (app.model.IslandsModel.PlayerIsland.IslandNumber == 2)
+        if (app.model.IslandsModel.PlayerIsland.IslandNumber == Constants.UnlockIslandRequirement.Multiplier2)
             app.hudManager.popUpsHandler.featureUnlockPopup.SetupGenericImageUnlocked(GenericImageUnlockedContent.type.spin2);
-        if (app.model.IslandsModel.PlayerIsland.IslandNumber == 1)
+        if (app.model.IslandsModel.PlayerIsland.IslandNumber == Constants.UnlockIslandRequirement.Missions)
             app.hudManager.popUpsHandler.featureUnlockPopup.SetupGenericImageUnlocked(GenericImageUnlockedContent.type.missions);
         app.hudManager.popUpsHandler.featureUnlockPopup.SetupPetUnlocked(app.controller.petController.GetUnlockablesPets());
         app.hudManager.popUpsHandler.featureUnlockPopup.SetupToShowCards(CardUtils.GetUnlockedCards(app.model.IslandsModel.PlayerIsland.IslandNumber));

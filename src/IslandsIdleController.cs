@@ -110,7 +110,7 @@ public class IslandsIdleController : InGamePlayNotifiable
         case "create.idle.notification":
             app.hudManager.screenNavigationHandler.mainOptionsHUDHandler.m_idleNotificationIcon.Activate();
             // Slot 0 of canNotify belongs to the idle bank; PetController uses slot 5.
-            app.model.InGameplayModel.canNotify[0] = true;
+            app.model.InGameplayModel.canNotify[(int)EGameplayNotifications.IdleBank] = true;
             app.hudManager.screenNavigationHandler.mainOptionsHUDHandler.TryToShowGenericNotificationIcon();
         break;
 
@@ -156,7 +156,7 @@ public class IslandsIdleController : InGamePlayNotifiable
         app.InGamePlayNotify("get.value.server.island.idle", null, "collectingPiggyBank");
 
         // Previous Idle : Stops the notification of the main idle button
-        app.model.InGameplayModel.canNotify[0] = false;        
+        app.model.InGameplayModel.canNotify[(int)EGameplayNotifications.IdleBank] = false;        
         app.hudManager.screenNavigationHandler.mainOptionsHUDHandler.m_idleNotificationIcon.Deactivate();
         app.hudManager.screenNavigationHandler.mainOptionsHUDHandler.TryToShowGenericNotificationIcon();
 
@@ -466,7 +466,7 @@ public class IslandsIdleController : InGamePlayNotifiable
         float _coinsEarned = 0;
 
         // Clears the full-bank notice because the bank is expected to refill after this change.
-        app.model.InGameplayModel.canNotify [0] = false;
+        app.model.InGameplayModel.canNotify [(int)EGameplayNotifications.IdleBank] = false;
         app.hudManager.screenNavigationHandler.mainOptionsHUDHandler.m_idleNotificationIcon.Deactivate();
 
         AddCoinToPiggyBankVar.StartTimer(1f/_ratePerSecond, (elapsedTime) => {

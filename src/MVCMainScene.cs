@@ -76,7 +76,7 @@ public class MVCMainScene : MVCScene {
 						if (user.Friends [i].HasEnergy) {
 							// One friend with energy is enough to raise the notification, hence
 							// the early break.
-							application.model.InGameplayModel.canNotify [3] = true;
+							application.model.InGameplayModel.canNotify [(int)EGameplayNotifications.FriendGifts] = true;
 							break;
 						}
 					}
