@@ -145,15 +145,12 @@ public class QuestController : MVCElement
         List<string> lastQuests = GetLastQuests();
         List<DBData.PetQuest> activeQuests = app.model.UserModel.UserQuests.PetQuestList.Values.ToList();
 
-        bool hasEligibleQuest = app.model.QuestsModel.AllQuests.Keys.Skip(1).Any(k =>
-        {
-            IQuest candidate = GetNewQuest(k);
-            return !lastQuests.Contains(candidate.Id) && activeQuests.Find(q => q.Id == candidate.Id) == null && candidate.UnlockIsland <= app.model.IslandsModel.CurrentIslandNumber;
-        });
+        Func<IQuest, bool> isEligible = quest => !lastQuests.Contains(quest.Id) && activeQuests.Find(q => q.Id == quest.Id) == null && quest.UnlockIsland <= app.model.IslandsModel.CurrentIslandNumber;
+        bool hasEligibleQuest = app.model.QuestsModel.AllQuests.Keys.Skip(1).Any(k => isEligible(GetNewQuest(k)));
 
         // Redraws until the quest is not among the last three saved, not active on any pet and
         // unlocked on the current island; if no quest meets all three, the first draw is kept.
-        while (hasEligibleQuest && (lastQuests.Contains(newQuest.Id) || activeQuests.Find(q => q.Id == newQuest.Id) != null || newQuest.UnlockIsland > app.model.IslandsModel.CurrentIslandNumber))
+        while (hasEligibleQuest && !isEligible(newQuest))
         {
             questIndex = UnityEngine.Random.Range(1, app.model.QuestsModel.AllQuests.Count);
             newQuest = GetNewQuest(app.model.QuestsModel.AllQuests.Keys.ElementAt(questIndex));
