@@ -838,7 +838,10 @@ public class UserDB {
 	/// <param name="playerStatusCB">Player status C.</param>
 	/// <param name="errorCB">Error C.</param>
 	public static void SetImmunity(string type, Action<PlayerStatus> playerStatusCB, Action<string> errorCB = null) {
-		GamesparksPlugin.Instance.SendRequest("SetImmunity", delegate(LogEventResponse response) {
+		GSRequestData data = new GSRequestData ();
+		data.Add ("Type", type);
+
+		GamesparksPlugin.Instance.SendJsonTODB("SetImmunity", data, delegate(LogEventResponse response) {
 			string updatedPlayerStatusJson = string.Empty;
 			if(response.ScriptData != null && response.ScriptData.ContainsKey("PlayerStatus") && !string.IsNullOrEmpty(response.ScriptData.GetGSData("PlayerStatus").JSON)) {
 				updatedPlayerStatusJson = response.ScriptData.GetGSData("PlayerStatus").JSON;

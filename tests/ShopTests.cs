@@ -41,6 +41,9 @@ public class ShopTests : GameTest
         Assert.Equal(90, (int)Record["UserResources"]["Gems"]);
         Assert.Equal(2000, (int)Record["UserResources"]["Cash"]);
         Until(() => Text(App.controller.shopController.m_gemsText[0]) == "90");
+        // Bought coins buy the config's StealImmunityOnPurchase hour of steal immunity.
+        Until(() => App.model.UserModel.PlayerStatus.Immunity > 0);
+        Assert.InRange(DBUtils.DateTimeFromMilliseconds(App.model.UserModel.PlayerStatus.Immunity) - DateTime.UtcNow, TimeSpan.FromMinutes(59), TimeSpan.FromHours(1));
     }
 
     // The billing stand-in declines unless the test pays; a paid purchase meets the receipt validator, which refuses

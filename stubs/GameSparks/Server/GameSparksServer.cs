@@ -24,9 +24,9 @@ namespace GameSparks.Core
     /// Each event key applies what the request says in the plainest way (set, increment, append,
     /// take off the price sent) and answers the ScriptData keys the client reads, always with a
     /// scriptData object. Nothing the client does not send is made up: pet costs come from the game config, no rewards
-    /// for invites or gifts, no stats. SetImmunity and SwitchToSpecialRoulette send neither a
-    /// duration nor a roulette type, so they answer the stored PlayerStatus / RouletteInfo as they
-    /// are. Where the client asks the server to choose, the answer comes from the other records:
+    /// for invites or gifts, no stats. SetImmunity's duration is the game config's number under the
+    /// type sent; SwitchToSpecialRoulette sends no roulette type, so it answers the stored RouletteInfo
+    /// as it is. Where the client asks the server to choose, the answer comes from the other records:
     /// the cash king is the richest other player (within min..max for GetCashKing, else the king named
     /// last), kept on the caller's record as CashKing; the steal targets are that cash king and the other players, a
     /// random attack target is one of the other players with a building (seeded random).
@@ -541,7 +541,8 @@ namespace GameSparks.Core
                     Put(sd, me, "RouletteInfo");
                     break;
                 case "SetImmunity":
-                    // No immunity time is sent: the stored status is answered.
+                    // The immunity ends as many seconds from now as the game config gives the type sent.
+                    status["Immunity"] = GSJson.Number(now + 1000 * Num(Config[(string)json["Type"]]));
                     Put(sd, me, "PlayerStatus");
                     break;
                 case "WatchAd":
